@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MELVOTIX
+{
+    public class CustomCollectionView : CollectionView
+    {
+        public CustomCollectionView()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELVOTIX
+{
+    public interface IApkInstaller
+    {
+        void InstallApk(string filePath);
+    }
+}

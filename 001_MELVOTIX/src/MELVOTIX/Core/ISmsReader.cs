@@ -1,0 +1,7 @@
+namespace MELVOTIX
+{
+    public interface ISmsReader
+    {
+        string ReadLatestSms();
+    }
+}

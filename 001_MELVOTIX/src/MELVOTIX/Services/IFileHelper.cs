@@ -1,0 +1,7 @@
+namespace MELVOTIX
+{
+    public interface IFileHelper
+    {
+        string GetDownloadFolderPath();
+    }
+}

@@ -1,0 +1,8 @@
+namespace MELVOTIX
+{
+    public interface IGpsService
+    {
+        bool IsGpsEnabled();
+        void OpenSettings();
+    }
+}

@@ -1,0 +1,7 @@
+namespace MELVOTIX
+{
+    public interface IToastMessage
+    {
+        void Show(string message);
+    }
+}

@@ -1,0 +1,6 @@
+using Xamarin.Forms;
+
+namespace MELVOTIX {
+	public partial class ClubRaceList : ContentPage {
+	}
+}

@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MELVOTIX
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ViewOnlineRacePigeon : ContentPage
+	{
+	}
+}
