@@ -45,6 +45,7 @@ namespace MELVOTIX
 		public Madar()
 		{
 			InitializeComponent();
+			clv1.ItemTemplate = CreateItemTemplate();
 			lblretrymsg.FontSize = Models.MyClass.DSFont(3.13);
 			btnretry.FontSize = Models.MyClass.DSFont(2.5);
 			btnretry.CornerRadius = Models.MyClass.DSW(2);
@@ -236,6 +237,14 @@ namespace MELVOTIX
 			if (Timer3 != null) { Timer3.Enabled = false; }
 			_isRunning = false;
 			listener.Stop();
+		}
+		private void OnTimer1Elapsed(object sender, ElapsedEventArgs e)
+		{
+			Task.Run(() => {
+				Device.BeginInvokeOnMainThread(() => {
+					BlinkMadarStatus();
+				});
+			});
 		}
 		private void OnTimer2Elapsed(object sender, ElapsedEventArgs e)
 		{

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Serial : ContentPage
     {
         private DataTemplate LoadDataTemplate()

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using MELVOTIX.Helpers;
 using MELVOTIX.Models;
 using Plugin.SimpleAudioPlayer;
 using Xamarin.Forms;
@@ -9,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SerialByDevice : ContentPage
     {
         private static int InfoCounterCOUNT = 20;
@@ -55,24 +53,16 @@ namespace MELVOTIX
             }
         }
 
-
-        private bool isfirsttime = true;
-
-        protected override async void OnAppearing()
+        void OnTimer1Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            isfirsttime = true;
-            base.OnAppearing();
+            Task.Run(() =>
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Report();
+                });
+            });
         }
-
-        public SerialByDevice()
-        {
-            InitializeComponent();
-
-        }
-
-
-        int SendStep = 0;
-        string Tag = "";
 
 
         async Task<int> TestTag(string input0)

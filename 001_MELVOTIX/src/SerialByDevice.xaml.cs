@@ -54,11 +54,6 @@ namespace MELVOTIX
         private Label lblPopMasafat;
         private Label lblPopInfo;
 
-        public SerialByDevice()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             FlowDirection = FlowDirection.RightToLeft;
@@ -412,56 +407,6 @@ namespace MELVOTIX
                 MaxLines = 1,
                 FontAttributes = FontAttributes.Bold
             };
-        }
-
-        private void btnretry_Clicked(object sender, EventArgs e)
-        {
-
-        }
-
-        private void buttonSelectDevice_Clicked(object sender, EventArgs e)
-        {
-        }
-
-        private void buttonClear_Clicked(object sender, EventArgs e)
-        {
-            clv1.ItemsSource = null;
-            slFrame.IsVisible = false;
-            boxDOD2.IsVisible = false;
-            buttonClear.IsVisible = false;
-            lblInfo.Text = "";
-            lblInfo.IsVisible = false;
-        }
-
-        private void TapGestureRecognizer2_Tapped(object sender, EventArgs e)
-        {
-            if (clv1.ItemsSource != null)
-            {
-                slFrame.IsVisible = false;
-                boxDOD2.IsVisible = false;
-            }
-
-        }
-
-        public void btnPopClose_Clicked(object sender, EventArgs e)
-        {
-            PigeonPopup.IsVisible = false;
-            frmPigeonPop.IsVisible = false;
-            imgPigeonPop.Source = null;
-            frmUserPop.IsVisible = false;
-            imgUserPop.Source = null;
-        }
-
-        public void TapimgUserPop(object sender, EventArgs e)
-        {
-            frmUserPop.IsVisible = false;
-            imgUserPop.Source = null;
-        }
-
-        public void TapimgPigeonPop(object sender, EventArgs e)
-        {
-            frmPigeonPop.IsVisible = false;
-            imgPigeonPop.Source = null;
         }
 
 

@@ -58,7 +58,7 @@ namespace MELVOTIX
                         lblZaman.TextColor = Color.DarkRed;
                     }
 
-                    await LoadCacheResult();
+                    await LoadResultAsync();
                     var onload2 = await LoadCachedMaghamMorabian();
                     var onload1 = await LoadCachedInfo();
 

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ViewOnlineRace : ContentPage
     {
         private static readonly Color DarkGray = Color.FromHex("#555555");

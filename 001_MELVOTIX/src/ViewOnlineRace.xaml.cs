@@ -116,54 +116,6 @@ namespace MELVOTIX
             await changeTAB(0);
         }
 
-        private Task<int> changeTAB(int iiTab)
-        {
-
-            return Task.Run(() =>
-            {
-                if (iiTab == 0)
-                {
-                    if (this.btnTab1.Source == null)
-                    {
-                        this.btnTab1.Source = "_btnTab1.png";
-                        this.btnTab2.Source = "btnTab2.png";
-                        this.btnTab3.Source = "btnTab3.png";
-                        this.sttab1.IsVisible = true;
-                        this.sttab2.IsVisible = false;
-                        this.sttab3.IsVisible = false;
-                    }
-                }
-                else if (iiTab == 1)
-                {
-                    if (this.btnTab2.Source == null)
-                    {
-                        this.btnTab1.Source = "btnTab1.png";
-                        this.btnTab2.Source = "_btnTab2.png";
-                        this.btnTab3.Source = "btnTab3.png";
-                        this.sttab1.IsVisible = false;
-                        this.sttab2.IsVisible = true;
-                        this.sttab3.IsVisible = false;
-                    }
-                }
-                else if (iiTab == 2)
-                {
-                    if (this.btnTab3.Source == null)
-                    {
-                        this.btnTab1.Source = "btnTab1.png";
-                        this.btnTab2.Source = "btnTab2.png";
-                        this.btnTab3.Source = "_btnTab3.png";
-                        this.sttab1.IsVisible = false;
-                        this.sttab2.IsVisible = false;
-                        this.sttab3.IsVisible = true;
-                    }
-                }
-                return 1;
-            });
-
-
-
-        }
-
         private async void grViewMap_Tapped(object sender, EventArgs e)
         {
             await Navigation.PushModalAsync(new ViewOnlineRaceMap(), App.animationTF);

@@ -11,7 +11,6 @@ using Timer = System.Timers.Timer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MELVOTIX.Models;
-using Api = MELVOTIX.Models.MyClass;
 
 
 namespace MELVOTIX
@@ -281,7 +280,7 @@ namespace MELVOTIX
                 await Navigation.PushModalAsync(new Login(), App.animationTF);
                 return;
             }
-            if (Api.vbLength(App.UserData.clubid) == 0)
+            if (MyClass.vbLength(App.UserData.clubid) == 0)
             {
                 Xamarin.Forms.Application.Current.MainPage = new MainPage();
                 return;
@@ -386,10 +385,10 @@ namespace MELVOTIX
                     return;
                 }
 
-                if (Api.vbLength(data) == 14 && Api.vbContain(data, "[") && Api.vbContain(data, "]"))
+                if (MyClass.vbLength(data) == 14 && MyClass.vbContain(data, "[") && MyClass.vbContain(data, "]"))
                 {
                     var tag = data.Replace("[", "").Replace("]", "");
-                    if (Api.vbLength(tag) == 12)
+                    if (MyClass.vbLength(tag) == 12)
                     {
                         IAmCounter = 0;
                         Tag = tag;
@@ -421,7 +420,7 @@ namespace MELVOTIX
                     req = "racepigeoncount",
                     v0 = App.selecteddavari.f_racingid.ToString(),
                 });
-                if (Api.vbStartsWith(response, "true,"))
+                if (MyClass.vbStartsWith(response, "true,"))
                 {
                     Timer3Counter = int.Parse(response.Replace("true,", ""));
                     lblCount.Text = Localization.Instance["serialed_count"] + " " + Timer3Counter.ToString() + " " + Localization.Instance["pigeon1"];

@@ -179,6 +179,36 @@ namespace MELVOTIX
             txtPelak.Text = "";
         }
 
+        private async void buttonSend_Clicked(object sender, EventArgs e)
+        {
+            if (MyClass.vbLength(txtPelak.Text) < 3) { MyClass.ShowToast(Localization.Instance["error"] + Environment.NewLine + Localization.Instance["inp_plk_err"]); return; }
+            if (Sending == true) return;
+
+            Sending = true;
+            int ssR = await ShowPigeonList(txtPelak.Text);
+            if (ssR == 0) { InfoCounter = 0; lblInfo.TextColor = Color.Red; }
+            else { lblInfo.TextColor = Color.Blue; SendStep = 1; InfoCounter = InfoCounterCOUNT; }
+            Sending = false;
+        }
+
+        private async void buttonRegister_Clicked(object sender, EventArgs e)
+        {
+            if (SendStep != 2 || SelectedRow < 0) return;
+            if (MyClass.vbLength(txtCode.Text) < 3) { MyClass.ShowToast(Localization.Instance["error"] + Environment.NewLine + Localization.Instance["inp_rc_cod_err"]); return; }
+            if (Sending == true) return;
+
+            Sending = true;
+            clv1.ItemsSource = null;
+            PigeonPopup.IsVisible = false;
+            boxDOD2.IsVisible = false;
+            int ssR = await SendPigeon(txtCode.Text);
+            InfoCounter = 0;
+            SendStep = 0;
+            if (ssR == 0) lblInfo.TextColor = Color.Red;
+            else { lblInfo.TextColor = Color.Green; txtCode.Text = ""; }
+            Sending = false;
+        }
+
         private async void btnPopClose_Clicked(object sender, EventArgs e)
         {
             SendStep = 1;

@@ -91,7 +91,7 @@ namespace MELVOTIX
                 }
                 else if (MyClass.vbLength(re) > 10)
                 {
-                    davars = JsonSerializer.Deserialize<List<DavarType>>(re, null);
+                    davars = JsonSerializer.Deserialize<List<DavarType>>(re);
                     part_view.IsVisible = true;
                     part_add.IsVisible = part_view.IsVisible;
                     for (int i = 0; i < davars.Count; i++)

@@ -1,4 +1,3 @@
-using MELVOTIX.Services;
 using System;
 using System.Text.Json;
 using System.Net.Http;
@@ -9,84 +8,34 @@ using static Xamarin.Essentials.Permissions;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ClubRaceList : ContentPage
     {
         public string pagetype = "all"; //display club_owner's ads only or all races
         public bool InternetIteAccess;
         public static string allrouter { get; set; }
 
-        public ClubRaceList()
-        {
-            this.FlowDirection = FlowDirection.RightToLeft;
-
-            InitializeComponent();
-            BindingContext = new MainViewModel();
-            // if class go to runnig part
-            if (Helpers.Settings.GeneralSettings == "go_classes")
-            { 
-                part_view.IsVisible = false;
-                Helpers.Settings.GeneralSettings = "";
-
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    btnrun.TextColor = Color.Black;
-                    btnnext.TextColor = Color.White;
-                    btnend.TextColor = Color.Black;
-
-                    part_view.IsVisible = false;
-                    tabrun.IsVisible = false;
-                    tabnext.IsVisible = true;
-                    tabend.IsVisible = false;
-                    await StartTimer();
-                });
-            }
-
-            allrouter = "all_race_of_area";
-
-            // all content Refresh
-            part_view.IsRefreshing = false;
-            part_view.Refreshing += (object o, EventArgs e) =>
-            {
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    await StartTimer();
-                });
-            };
-
-            // manage only my club
-            if (Helpers.Settings.AccountType == "6")
-            { 
-                InternetIteAccess = false;
-                slOnlyMyClub.IsVisible = true;
-                cbxOnlyMyClub.IsChecked = false;
-
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    await StartTimer();
-                });
-
-                Device.StartTimer(TimeSpan.FromSeconds(10), () =>
-                {
-                    if (pagetype == "all") StartTimer();
-
-                    return true;
-                });
-            }
-
-            // if show club owner's ads only
-            if (Variables.OwnerNo > 0) slOnlyMyClub.IsVisible = false;
-
-            // if is retry from new class
-            if (Helpers.Settings.IsRetry == "yes")
-            {
-                Helpers.Settings.IsRetry = "no";
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    await StartTimer();
-                });
-            }
-        }
+        private Label lblTitle;
+        private StackLayout tabtitlerun;
+        private Button btnrun;
+        private StackLayout tabtitlenext;
+        private Button btnnext;
+        private StackLayout tabtitleend;
+        private Button btnend;
+        private ActivityIndicator ai1;
+        private StackLayout part_retry;
+        private Label lblretrymsg;
+        private Button btnretry;
+        private RefreshView part_view;
+        private StackLayout tabrun;
+        private CollectionView clv0;
+        private StackLayout tabnext;
+        private CollectionView clv1;
+        private StackLayout tabend;
+        private CollectionView clv2;
+        private Grid slOnlyMyClub;
+        private CheckBox cbxOnlyMyClub;
+        private Label lblOnlyMyClub;
+        private TapGestureRecognizer cbxOnlyMyClubClick;
 
         #region layout
         private void InitializeComponent()
@@ -304,119 +253,6 @@ namespace MELVOTIX
             };
             button.SetBinding(Button.TextProperty, new Binding(key, source: loc));
             return button;
-        }
-        #endregion
-
-        #region  tabs
-        private void btnrun_Clicked(object sender, EventArgs e)
-        {
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                btnrun.TextColor = Color.White;
-                btnnext.TextColor = Color.Black;
-                btnend.TextColor = Color.Black;
-
-                part_view.IsVisible = false;
-                tabrun.IsVisible = true;
-                tabnext.IsVisible = false;
-                tabend.IsVisible = false;
-                Helpers.Settings.MWhichPartNext = "tabrun";
-                await StartTimer();
-            });
-        }
-        private void btnnext_Clicked(object sender, EventArgs e)
-        {
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                btnrun.TextColor = Color.Black;
-                btnnext.TextColor = Color.White;
-                btnend.TextColor = Color.Black;
-
-                part_view.IsVisible = false;
-                tabrun.IsVisible = false;
-                tabnext.IsVisible = true;
-                tabend.IsVisible = false;
-                Helpers.Settings.MWhichPartNext = "tabnext";
-                await StartTimer();
-            });
-        }
-        private void btnend_Clicked(object sender, EventArgs e)
-        {
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                btnrun.TextColor = Color.Black;
-                btnnext.TextColor = Color.Black;
-                btnend.TextColor = Color.White;
-
-                part_view.IsVisible = false;
-                tabrun.IsVisible = false;
-                tabnext.IsVisible = false;
-                tabend.IsVisible = true;
-                Helpers.Settings.MWhichPartNext = "tabend";
-                await StartTimer();
-            });
-        }
-        #endregion
-
-        #region retry_part
-        private void btnretry_Clicked(object sender, EventArgs e)
-        {
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                await StartTimer();
-            });
-        }
-        #endregion
-
-        #region cbxOnlyMyClub
-        private void cbxOnlyMyClub_CheckedChanged(object sender, CheckedChangedEventArgs e)
-        {
-            // if first go
-            if (InternetIteAccess)
-            {
-                this.InternetIteAccess = false;
-            }
-            else
-            {
-                if (cbxOnlyMyClub.IsChecked)
-                {
-                    pagetype = "all";
-                    allrouter = "all_race_of_area";
-                }
-                else
-                {
-                    pagetype = "all";
-                    allrouter = "all_race_of_area_club_museum";
-                }
-
-                // now run rfresh proc
-                Device.BeginInvokeOnMainThread(async () =>
-                {
-                    await StartTimer();
-                });
-            }
-        }
-        #endregion
-
-        #region onlymyclub_clicked
-        private void cbxOnlyMyClubClick_Tapped(object sender, EventArgs e)
-        {
-            if (cbxOnlyMyClub.IsChecked)
-            {
-                pagetype = "race";
-                allrouter = "all_race_of_area";
-            }
-            else
-            {
-                pagetype = "all";
-                allrouter = "all_race_of_area_club_museum";
-            }
-
-            // now run rfresh proc
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                await StartTimer();
-            });
         }
         #endregion
     }

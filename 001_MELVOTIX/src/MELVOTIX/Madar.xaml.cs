@@ -232,11 +232,5 @@ namespace MELVOTIX
             {
             }
         }
-
-        protected async override void OnAppearing()
-        {
-            isfirsttime = true;
-            base.OnAppearing();
-        }
     }
 }

@@ -12,6 +12,29 @@ namespace MELVOTIX
         private static int InfoCounterCOUNT = 20;
         private static int InfoCounterMAX = 19;
 
+        private void OnTimer2Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        {
+            HandleScannedTag();
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                InfoCounter++;
+                if (InfoCounter > InfoCounterMAX)
+                {
+                    InfoCounter = InfoCounterCOUNT;
+                    lblInfo.IsVisible = false;
+                }
+                else
+                {
+                    lblInfo.IsVisible = true;
+                }
+            });
+        }
+
+        private void OnTimer3Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        {
+            BlinkCounterAndRefresh();
+        }
+
         private void HandleScannedTag()
         {
             Device.BeginInvokeOnMainThread(async () =>

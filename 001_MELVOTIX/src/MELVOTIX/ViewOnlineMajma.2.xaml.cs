@@ -213,97 +213,6 @@ namespace MELVOTIX
         {
             await changeTAB(0);
         }
-        async Task<int> changeTAB(int iiTab)
-        {
-            LocalTab = iiTab;
-            int iiRet = 0;
-            if (!string.IsNullOrEmpty(App.ErrorOfSendRequest))
-            {
-                iiRet = await LoadTable(LocalTab);
-            }
-            if (iiRet == 0)
-            {
-                iiRet = await LoadCachedTable(LocalTab);
-            }
-            if (iiTab == 0)
-            {
-                gridnos.IsVisible = true;
-                gridnoresult.IsVisible = false;
-                grdgrid.IsVisible = true;
-                gridaccess.IsVisible = false;
-                sttab1.IsVisible = false;
-                sttab2.IsVisible = false;
-                sttab3.IsVisible = false;
-                btnResend.IsVisible = false;
-                btnVarizi.IsVisible = true;
-                btnResult.IsEnabled = false;
-                btnInfo.IsEnabled = true;
-                btnMorabian.IsEnabled = true;
-                cbxRefresh.IsEnabled = true;
-                frame1.TranslateTo(0, 0, 500, Easing.Linear);
-                tabbtn0.TranslateTo(0, 0, 500, Easing.Linear);
-                if (App.selectedmajma4online.vaziat == 0)
-                {
-                    await App.Database.DeleteById("race" + App.selectedmajma4online.id.ToString() + "x");
-                    dlyrunning.IsVisible = false;
-                }
-                else if (App.selectedmajma4online.vaziat == 1)
-                {
-                    if (IsUserSelected)
-                    {
-                        await App.Database.DeleteById("race" + App.selectedmajma4online.id.ToString());
-                        RefreshAgain = true;
-                    }
-                }
-                else if (App.selectedmajma4online.vaziat == 2)
-                {
-                    await App.Database.DeleteById("race" + App.selectedmajma4online.id.ToString() + "x");
-                    dlyrunning.IsVisible = false;
-                }
-            }
-            else if (iiTab == 1)
-            {
-                gridnos.IsVisible = true;
-                gridnoresult.IsVisible = false;
-                grdgrid.IsVisible = false;
-                gridaccess.IsVisible = false;
-                sttab1.IsVisible = false;
-                sttab2.IsVisible = true;
-                sttab3.IsVisible = false;
-                btnResend.IsVisible = false;
-                btnVarizi.IsVisible = false;
-                btnResult.IsEnabled = true;
-                btnInfo.IsEnabled = false;
-                btnMorabian.IsEnabled = true;
-                cbxRefresh.IsEnabled = false;
-                tabbtn0.TranslateTo(0, -50, 500, Easing.Linear);
-                await frame1.TranslateTo(0, frame1.Height, 500, Easing.Linear);
-                dlyrunning.IsVisible = false;
-                App.Database.DeleteById("race" + App.selectedmajma4online.id.ToString() + "x");
-            }
-            else if (iiTab == 2)
-            {
-                gridnos.IsVisible = true;
-                gridnoresult.IsVisible = false;
-                grdgrid.IsVisible = false;
-                gridaccess.IsVisible = false;
-                sttab1.IsVisible = false;
-                sttab2.IsVisible = false;
-                sttab3.IsVisible = true;
-                btnResend.IsVisible = false;
-                btnVarizi.IsVisible = false;
-                btnResult.IsEnabled = true;
-                btnInfo.IsEnabled = true;
-                btnMorabian.IsEnabled = false;
-                cbxRefresh.IsEnabled = false;
-                tabbtn0.TranslateTo(0, -50, 500, Easing.Linear);
-                await frame1.TranslateTo(0, frame1.Height, 500, Easing.Linear);
-                dlyrunning.IsVisible = false;
-                App.Database.DeleteById("race" + App.selectedmajma4online.id.ToString() + "x");
-                await LoadCachedMaghamMorabian();
-            }
-            return 0;
-        }
         private async void grViewMap_Tapped(object sender, EventArgs e)
         {
             await Navigation.PushModalAsync(new ViewOnlineMajmaMap(), App.animationTF);
@@ -748,7 +657,7 @@ namespace MELVOTIX
                     object lastItem = clv1.ItemsSource.Cast<object>().LastOrDefault();
                     if (lastItem != null)
                     {
-                        clv1.ScrollTo(lastItem, ScrollToPosition.End, true);
+                        clv1.ScrollTo(lastItem, null, ScrollToPosition.End, true);
                     }
                 }
                 catch
@@ -779,7 +688,7 @@ namespace MELVOTIX
             {
                 try
                 {
-                    clv1.ScrollTo(clv1.ItemsSource.Cast<object>().FirstOrDefault(), ScrollToPosition.Start, true);
+                    clv1.ScrollTo(clv1.ItemsSource.Cast<object>().FirstOrDefault(), null, ScrollToPosition.Start, true);
                 }
                 catch
                 {

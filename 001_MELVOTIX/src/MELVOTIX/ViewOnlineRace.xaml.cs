@@ -1,5 +1,3 @@
-using MELVOTIX.Helpers;
-using MELVOTIX.libs;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

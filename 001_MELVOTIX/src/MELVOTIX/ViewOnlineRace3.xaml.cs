@@ -474,7 +474,7 @@ namespace MELVOTIX
                     var lastItem = clv1.ItemsSource.Cast<object>().LastOrDefault();
                     if (lastItem != null)
                     {
-                        clv1.ScrollTo(lastItem, ScrollToPosition.End, true);
+                        clv1.ScrollTo(lastItem, null, ScrollToPosition.End, true);
                     }
                 }
                 catch { }
@@ -502,7 +502,7 @@ namespace MELVOTIX
                 try
                 {
                     var firstItem = clv1.ItemsSource.Cast<object>().FirstOrDefault();
-                    clv1.ScrollTo(firstItem, ScrollToPosition.Start, true);
+                    clv1.ScrollTo(firstItem, null, ScrollToPosition.Start, true);
                 }
                 catch { }
             });

@@ -1,4 +1,3 @@
-using MELVOTIX.Api;
 using MELVOTIX.Models;
 using System;
 using System.Globalization;

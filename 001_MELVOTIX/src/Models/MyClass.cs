@@ -180,6 +180,76 @@ namespace MELVOTIX.Models
             return iimainstr.StartsWith(iisubstr);
         }
 
+        public static double MainWidthSize = 100;
+        public static double MarginSize = 2;
+        public static double _FONT_SIZE_N = 2.5;
+
+        static public string vbLower(string str)
+        {
+            if (string.IsNullOrEmpty(str))
+            {
+                return string.Empty;
+            }
+
+            return str.ToLower();
+        }
+
+        static public string vbReplace(string iimainstr, string iifind, string iireplacement)
+        {
+            if (string.IsNullOrEmpty(iimainstr) || string.IsNullOrEmpty(iifind))
+            {
+                return iimainstr ?? string.Empty;
+            }
+
+            return iimainstr.Replace(iifind, iireplacement ?? string.Empty);
+        }
+
+        static public string vbLeft(string str, int iiLength)
+        {
+            if (string.IsNullOrEmpty(str) || iiLength <= 0)
+            {
+                return string.Empty;
+            }
+
+            return iiLength >= str.Length ? str : str.Substring(0, iiLength);
+        }
+
+        static public string vbRight(string str, int iiLength)
+        {
+            if (string.IsNullOrEmpty(str) || iiLength <= 0)
+            {
+                return string.Empty;
+            }
+
+            return iiLength >= str.Length ? str : str.Substring(str.Length - iiLength);
+        }
+
+        static public string CleanString(string str)
+        {
+            if (string.IsNullOrEmpty(str))
+            {
+                return string.Empty;
+            }
+
+            StringBuilder sb = new StringBuilder();
+            foreach (char c in str)
+            {
+                if (c >= '\u06F0' && c <= '\u06F9')
+                {
+                    sb.Append((char)('0' + (c - '\u06F0')));
+                }
+                else if (c >= '\u0660' && c <= '\u0669')
+                {
+                    sb.Append((char)('0' + (c - '\u0660')));
+                }
+                else if (!char.IsWhiteSpace(c) && !char.IsControl(c) && CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.Format)
+                {
+                    sb.Append(c);
+                }
+            }
+            return sb.ToString();
+        }
+
         public static void ShowToast(string message)
         {
             /// platform-specific implementations

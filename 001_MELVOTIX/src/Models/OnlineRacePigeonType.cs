@@ -69,6 +69,7 @@ namespace MELVOTIX.Models
         public string e_pelak { get; set; }
 
         public string pelakcolor2 { get; set; }
+        public Color rowcolor { get; set; }
 
     }
 }

@@ -73,7 +73,7 @@ namespace MELVOTIX
 
                 if (!MyClass.vbStartsWith(resp, App.ErrorOfSendRequest) && MyClass.vbLength(resp) > 10)
                 {
-                    pigeons = JsonSerializer.Deserialize<List<UserPigeonType>>(resp, null);
+                    pigeons = JsonSerializer.Deserialize<List<UserPigeonType>>(resp);
                     part_view.IsVisible = true;
                     for (int i = 0; i < pigeons.Count; i++)
                     {

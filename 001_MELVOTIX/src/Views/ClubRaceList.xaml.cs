@@ -7,15 +7,12 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static MELVOTIX.AppComm;
-using static MELVOTIX.FunctionClass;
-using static MELVOTIX.Rccar;
 
 namespace MELVOTIX
 {
     public partial class ClubRaceList : ContentPage
     {
-        public async Task<int> Init(int iiTab, Boolean iiIsFirstLoad)
+        public async Task<int> changeTAB(int iiTab, Boolean iiIsFirstLoad = false)
         {
             if (!iiIsFirstLoad)
             {

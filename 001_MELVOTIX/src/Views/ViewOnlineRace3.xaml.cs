@@ -13,7 +13,7 @@ namespace MELVOTIX
 {
     public partial class ViewOnlineRace3 : ContentPage
     {
-        private async Task LoadResult()
+        private async Task LoadCacheResult()
         {
             int ssLocalTab = LocalTab;
             await Task.Run(async () =>

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ViewOnlineRacePigeon : ContentPage
     {
         /// <summary>

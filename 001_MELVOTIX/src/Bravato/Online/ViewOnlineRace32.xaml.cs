@@ -1,13 +1,11 @@
 using System;
 using FFImageLoading.Cache;
 using FFImageLoading.Forms;
-using Bravato;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ViewOnlineRace3 : ContentPage
 	{
 		private DataTemplate CreateRaceItemTemplate()

@@ -13,7 +13,6 @@ using Environment = System.Environment;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ViewOnlineRahkesh : ContentPage
     {
         private void UpdateScreen()

@@ -47,6 +47,7 @@ namespace MELVOTIX
         public AdminDavari()
         {
             InitializeComponent();
+            BuildDavariTemplate();
 
             //label
             lblretrymsg.FontSize = MyClass.DSFont(3.13);
@@ -322,7 +323,7 @@ namespace MELVOTIX
                     v0 = (App.selectedrace4admin.id).ToString(),
                     v1 = DavarID.ToString(),
                     v2 = MobileNo,
-                    v3 = App.UserData.phone,
+                    v3 = App.UserData.tell,
                     v4 = App.UserData.id.ToString()
                 };
                 string aa = await MyClass.SendRequestPostAsync(r);
@@ -347,6 +348,7 @@ namespace MELVOTIX
                         }
                     }
                     await ShowRaceDavarList();
+                    await SetDavarDuties(DavarID, MobileNo);
                     goto lproc;
                 }
                 if (MyClass.vbStartsWith(aa, "already"))
@@ -855,6 +857,7 @@ namespace MELVOTIX
 
         async void pikDavar_PropertyChanged(System.Object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
+            if (e.PropertyName != VisualElement.IsFocusedProperty.PropertyName || !pikDavar.IsFocused) return;
             await GetClubDavarList();
             await ShowRaceDavarList();
         }
@@ -863,6 +866,83 @@ namespace MELVOTIX
         {
             await GetClubDavarList();
             await ShowRaceDavarList();
+        }
+
+        void buttonStart_Clicked(System.Object sender, System.EventArgs e)
+        {
+            ToggleDuty(buttonStart);
+        }
+
+        void buttonEnd_Clicked(System.Object sender, System.EventArgs e)
+        {
+            ToggleDuty(buttonEnd);
+        }
+
+        void buttonSerial_Clicked(System.Object sender, System.EventArgs e)
+        {
+            ToggleDuty(buttonSerial);
+        }
+
+        void buttonHamrah_Clicked(System.Object sender, System.EventArgs e)
+        {
+            ToggleDuty(buttonHamrah);
+        }
+
+        void buttonNazer_Clicked(System.Object sender, System.EventArgs e)
+        {
+            ToggleDuty(buttonNazer);
+        }
+
+        void ToggleDuty(Button iiButton)
+        {
+            if (iiButton.BackgroundColor == Color.Blue)
+            {
+                iiButton.BackgroundColor = Color.Gray;
+            }
+            else
+            {
+                iiButton.BackgroundColor = Color.Blue;
+            }
+        }
+
+        int DutyFlag(Button iiButton)
+        {
+            if (iiButton.BackgroundColor == Color.Blue)
+            {
+                return 1;
+            }
+            return 0;
+        }
+        //SetDavarDuties
+        async Task<int> SetDavarDuties(int iiDavarID, string iiMobile)
+        {
+            if (davars == null)
+            {
+                return default;
+            }
+
+            for (int i = 0; i < davars.Count; i++)
+            {
+                if (davars[i].f_davarid == iiDavarID || davars[i].f_davartell == iiMobile)
+                {
+                    if (davars[i].f_startrace != DutyFlag(buttonStart)
+                        || davars[i].f_endrace != DutyFlag(buttonEnd)
+                        || davars[i].f_davarserial != DutyFlag(buttonSerial)
+                        || davars[i].f_davarhamrah != DutyFlag(buttonHamrah)
+                        || davars[i].f_davarnazer != DutyFlag(buttonNazer))
+                    {
+                        davars[i].f_startrace = DutyFlag(buttonStart);
+                        davars[i].f_endrace = DutyFlag(buttonEnd);
+                        davars[i].f_davarserial = DutyFlag(buttonSerial);
+                        davars[i].f_davarhamrah = DutyFlag(buttonHamrah);
+                        davars[i].f_davarnazer = DutyFlag(buttonNazer);
+                        await UpdateDavar(i);
+                    }
+                    break;
+                }
+            }
+
+            return default;
         }
     }
 }

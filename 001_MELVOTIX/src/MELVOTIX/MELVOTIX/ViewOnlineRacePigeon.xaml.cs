@@ -1,7 +1,5 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using MELVOTIX.Api;
-using MELVOTIX.Classes;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,6 +12,8 @@ namespace MELVOTIX
         public ViewOnlineRacePigeon()
         {
             InitializeComponent();
+            UpdateScreen();
+            clv2.ItemTemplate = CreateMorabianItemTemplate();
         }
 
         private DataTemplate CreateMorabianItemTemplate()

@@ -1,5 +1,3 @@
-using MELVOTIX.Controller;
-using MELVOTIX.Model;
 using System.Threading;
 using System.Timers;
 using Xamarin.Essentials;
@@ -15,6 +13,8 @@ namespace MELVOTIX
         public ViewOnlineRahkesh()
         {
             InitializeComponent();
+            UpdateScreen();
+            clv1.ItemTemplate = CreateItemTemplate();
         }
     }
 }

@@ -74,7 +74,7 @@ namespace MELVOTIX
 
                 if (!MyClass.vbStartsWith(rahkesh_s, App.ErrorOfSendRequest) && MyClass.vbLength(rahkesh_s) > 10)
                 {
-                    rahkeshs = JsonSerializer.Deserialize<List<RahkeshType>>(rahkesh_s, null);
+                    rahkeshs = JsonSerializer.Deserialize<List<RahkeshType>>(rahkesh_s);
                     part_view.IsVisible = true;
 
                     for (int i = 0; i < rahkeshs.Count; i++)

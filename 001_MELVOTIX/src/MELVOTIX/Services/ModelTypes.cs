@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace MELVOTIX.Models
 {
-    public class DavarType
+    public partial class DavarType
     {
         public int f_racingid { get; set; }
         public int f_davarid { get; set; }
@@ -349,6 +349,7 @@ namespace MELVOTIX.Models
         public FontAttributes fontatr { get; set; }
         public string icon { get; set; }
         public int width1 { get; set; }
+        public Color color1 { get; set; }
     }
 
     public class SmsType

@@ -10,13 +10,13 @@ using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ViewOnlineMajma3 : ContentPage
     {
 
         private async Task LoadResult()
         {
             string ssReqKey = "";
+            int ssLocalTab = LocalTab;
             if (LocalTab == 0)
             {
                 Action UpdateCallback = () => { if (pigeonCounter == 0) sttab1.IsVisible = true; };

@@ -13,9 +13,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 using MELVOTIX.Models;
-using MELVOTIX.Data;
-using MELVOTIX.Services;
-using MELVOTIX.Views.LanguageViews;
 
 using System.Net.Http;
 using System.Net.NetworkInformation;
@@ -27,11 +24,9 @@ using System.Timers;
 
 using System.Runtime.CompilerServices;
 
-using logservices;
 using MELVOTIX;
 using Path = System.IO.Path;
 
-using sms;
 
 namespace MELVOTIX
 {

@@ -161,14 +161,7 @@ namespace MELVOTIX
 
         async Task<int> GetLastPigeonAndCountFINISH()
         {
-            PigeonList retinfo = await PigeonWebserviceController.GetPigeonList(1, 1, App.SelectedLang);
-            if (retinfo != null)
-            {
-
-                return retinfo.countall;
-            }
-
-            return 0;
+            return await TestTag(Tag);
         }
 
         void OnTimer2Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -177,6 +170,7 @@ namespace MELVOTIX
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    Report2();
                 });
             });
 

@@ -1,12 +1,10 @@
 using FFImageLoading.Forms;
-using MELVOTIX.Model;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ViewOnlineMajma3 : ContentPage
     {
         private ViewCell LoadDataTemplate()

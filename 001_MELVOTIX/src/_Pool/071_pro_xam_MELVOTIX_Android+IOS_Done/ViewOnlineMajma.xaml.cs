@@ -8,11 +8,9 @@ using CachedImage = FFImageLoading.Forms.CachedImage;
 
 using Xamarin.Essentials;
 using MELVOTIX.Models;
-using MELVOTIX.Data;
 
 namespace MELVOTIX
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ViewOnlineMajma : ContentPage
 	{
 		private void dim()

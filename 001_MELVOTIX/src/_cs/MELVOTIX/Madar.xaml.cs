@@ -1,5 +1,4 @@
 using MELVOTIX.Models;
-using MELVOTIX.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;

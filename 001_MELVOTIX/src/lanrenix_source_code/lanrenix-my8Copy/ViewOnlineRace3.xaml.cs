@@ -21,6 +21,7 @@ namespace MELVOTIX
         {
             string tmpres = "";
             bool removeRepeated = false;
+            int ssLocalTab = LocalTab;
             if (LocalTab == 0)
             {
                 Device.BeginInvokeOnMainThread(() =>

@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SerialByDevice : ContentPage
     {
         private bool disappeared;

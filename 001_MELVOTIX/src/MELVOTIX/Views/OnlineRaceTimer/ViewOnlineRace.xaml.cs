@@ -9,17 +9,17 @@ namespace MELVOTIX
     {
         private async void Zaman()
         {
-            if (Models.App.selectedrace4online != null)
+            if (App.selectedrace4online != null)
             {
                 var s = "";
                 await Task.Run(() =>
                 {
                     s = Localization.Instance["usd_time"] + " ";
                     var time = new DateTime();
-                    try { time = DateTime.Parse(Models.App.selectedrace4online.startdate + " " + Models.App.selectedrace4online.starttime); }
+                    try { time = DateTime.Parse(App.selectedrace4online.startdate + " " + App.selectedrace4online.starttime); }
                     catch { time = DateTime.Now; }
                     TimeSpan x = DateTime.Now - time;
-                    if (MyClass.vbStartsWith(MELVOTIX.Models.App.Mobile, "07")) { x = DateTime.Now.AddMinutes(Models.App.defiqtime) - time; }
+                    if (MyClass.vbStartsWith(App.Mobile, "07")) { x = DateTime.Now.AddMinutes(App.defiqtime) - time; }
                     if (x.Days > 0) s += string.Format("{0}{1} {2:D2}{3} {4:D2}{5} {6:D2}{7}", x.Days, Localization.Instance["day"], x.Hours, Localization.Instance["hour"], x.Minutes, Localization.Instance["min"], x.Seconds, Localization.Instance["sec"]);
                     else if (x.Days < 1 && x.Hours > 0) s += string.Format("{0:D2}{1} {2:D2}{3} {4:D2}{5}", x.Hours, Localization.Instance["hour"], x.Minutes, Localization.Instance["min"], x.Seconds, Localization.Instance["sec"]);
                     else if (x.Days < 1 && x.Hours < 1 && x.Minutes > 0) s += string.Format("{0:D2}{1} {2:D2}{3}", x.Minutes, Localization.Instance["min"], x.Seconds, Localization.Instance["sec"]);

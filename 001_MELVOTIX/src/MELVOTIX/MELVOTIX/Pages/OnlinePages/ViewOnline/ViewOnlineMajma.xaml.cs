@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace MELVOTIX
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ViewOnlineMajma : ContentPage
 	{
 		private void UpdateScreen()

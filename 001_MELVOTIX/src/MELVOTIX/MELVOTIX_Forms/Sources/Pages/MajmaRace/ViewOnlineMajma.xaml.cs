@@ -1,4 +1,4 @@
-using System; using MELVOTIX.Views; using MELVOTIX.Views; using Plugin.SimpleAudioPlayer; using Xamarin.Essentials; using MELVOTIX.Models; using System.Collections.Generic; using System.Linq; using System.Text.Json; using System.Threading.Tasks; using Xamarin.Forms; using Xamarin.Forms.Xaml; using System.Timers;
+using System; using Plugin.SimpleAudioPlayer; using Xamarin.Essentials; using MELVOTIX.Models; using System.Collections.Generic; using System.Linq; using System.Text.Json; using System.Threading.Tasks; using Xamarin.Forms; using Xamarin.Forms.Xaml; using System.Timers;
 
 namespace MELVOTIX
 {

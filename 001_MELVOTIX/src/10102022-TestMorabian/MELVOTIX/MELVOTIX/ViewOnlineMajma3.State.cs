@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using MELVOTIX.Models;
+using Xamarin.Forms;
+
+namespace MELVOTIX
+{
+	public partial class ViewOnlineMajma3 : ContentPage
+	{
+		List<OnlineRacePigeonType> raceonline;
+		List<OnlineRaceUserType> raceusers;
+		List<RaceInfoType> raceinfo;
+
+		int LocalTab = 0;
+		int pigeonCounter = 0;
+		int SelectedRow = -1;
+		bool isfirsttime = true;
+		bool disappeared = false;
+		bool RefreshAgain = false;
+		bool ItsCached = false;
+		bool IsUserSelected = false;
+		bool TimerTicked = false;
+		bool SessionLoaded = false;
+		System.Timers.Timer TimeTimer;
+		System.Timers.Timer RefreshTimer;
+
+		TimedTextData MyDataInfo;
+		TimedTextData MyDataMagham;
+		TimedTextData MyDataRace;
+		bool MyDataInfoBOOL = false;
+		bool MyDataMaghamBOOL = false;
+
+		int fontsize = MyClass.DSFont(2.19);
+		int fontsize2 = MyClass.DSFont(2.5);
+		int frameedge = MyClass.DSW(7.5);
+		int height1 = MyClass.DSW(15);
+		int col1 = MyClass.DSW(18);
+		int col2 = MyClass.DSW(50);
+		int col3 = MyClass.DSW(28);
+		int col22 = MyClass.DSW(66);
+		int col33 = MyClass.DSW(12);
+		int cupwidth = MyClass.DSW(8);
+		int pspacing = MyClass.DSW(1);
+		Thickness framemargin = new Thickness { Left = MyClass.DSW(1), Right = MyClass.DSW(2), Top = MyClass.DSW(1), Bottom = MyClass.DSW(1) };
+		Thickness textmargin = new Thickness { Top = -MyClass.DSW(1.5) };
+		Thickness textmargin2 = new Thickness { Top = -MyClass.DSW(1) };
+		Thickness col2padding = new Thickness { Top = MyClass.DSW(1), Bottom = MyClass.DSW(1), Right = MyClass.DSW(1) };
+		Thickness numberpadding = new Thickness { Top = MyClass.DSW(3) };
+		Thickness medalmargin = new Thickness { Top = MyClass.DSW(1) };
+		Thickness pelakpadding = new Thickness { Left = MyClass.DSW(1), Right = MyClass.DSW(1) };
+
+		void LoadSession()
+		{
+			if (SessionLoaded)
+				return;
+			SessionLoaded = true;
+			UpdateScreen();
+			clv1.ItemTemplate = new DataTemplate(() => LoadDataTemplate().View);
+			clv2.ItemTemplate = (DataTemplate)slMain.Resources["dataEntry"];
+			clvax.ItemTemplate = CreateImageItemTemplate();
+			lblTitle.Text = Localization.Instance["majma"] + " " + App.selectedmajma4online.name;
+		}
+	}
+}

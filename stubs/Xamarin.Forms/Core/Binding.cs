@@ -1,0 +1,74 @@
+// Stand-in for Xamarin.Forms (Xamarin.Forms.Core): BindingBase, Binding, MultiBinding and the value converter interfaces.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Xamarin.Forms
+{
+	public interface IValueConverter
+	{
+		object Convert(object value, Type targetType, object parameter, CultureInfo culture);
+		object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
+	}
+
+	public interface IMultiValueConverter
+	{
+		object Convert(object[] values, Type targetType, object parameter, CultureInfo culture);
+		object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture);
+	}
+
+	public abstract class BindingBase
+	{
+		internal BindingBase()
+		{
+		}
+
+		public BindingMode Mode { get; set; } = BindingMode.Default;
+		public string StringFormat { get; set; }
+		public object FallbackValue { get; set; }
+		public object TargetNullValue { get; set; }
+
+		internal object ApplyStringFormat(object value)
+		{
+			string format = StringFormat;
+			if (format == null)
+				return value;
+			if (format.StartsWith("{}", StringComparison.Ordinal))
+				format = format.Substring(2);
+			return string.Format(CultureInfo.CurrentCulture, format, value);
+		}
+	}
+
+	public sealed class Binding : BindingBase
+	{
+		public const string SelfPath = ".";
+
+		public Binding()
+		{
+		}
+
+		public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null,
+			string stringFormat = null, object source = null)
+		{
+			Path = path;
+			Mode = mode;
+			Converter = converter;
+			ConverterParameter = converterParameter;
+			StringFormat = stringFormat;
+			Source = source;
+		}
+
+		public string Path { get; set; } = SelfPath;
+		public object Source { get; set; }
+		public IValueConverter Converter { get; set; }
+		public object ConverterParameter { get; set; }
+	}
+
+	[ContentProperty(nameof(Bindings))]
+	public sealed class MultiBinding : BindingBase
+	{
+		public IList<BindingBase> Bindings { get; set; } = new List<BindingBase>();
+		public IMultiValueConverter Converter { get; set; }
+		public object ConverterParameter { get; set; }
+	}
+}
