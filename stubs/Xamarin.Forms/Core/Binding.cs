@@ -35,7 +35,14 @@ namespace Xamarin.Forms
 				return value;
 			if (format.StartsWith("{}", StringComparison.Ordinal))
 				format = format.Substring(2);
-			return string.Format(CultureInfo.CurrentCulture, format, value);
+			try
+			{
+				return string.Format(CultureInfo.CurrentCulture, format, value);
+			}
+			catch (FormatException)
+			{
+				return value;
+			}
 		}
 	}
 
