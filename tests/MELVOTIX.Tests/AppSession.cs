@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using MELVOTIX.Droid;
+using MelvotixServer;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform;
+using Xunit;
+
+namespace MELVOTIX.Tests
+{
+	// The app as the start joins it, on the console platform, against the server replacement in-process.
+	[Collection("MELVOTIX app")]
+	public abstract class AppSession : IDisposable
+	{
+		protected static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
+
+		protected readonly Server server;
+		protected readonly string dataFolder;
+		protected readonly ConsolePlatform phone;
+
+		protected AppSession()
+		{
+			server = Server.Start();
+			server.Log = line => { };
+			server.State.Release.Latest = server.State.Release.Minimum;
+			dataFolder = Path.Combine(Path.GetTempPath(), "melvotix-test-" + Guid.NewGuid().ToString("N"));
+			App.UpdateMst = false;
+			App.UpdateReq = false;
+			App.UpdateRequested = true;
+			EssentialsPlatform.NetworkAccess = NetworkAccess.Internet;
+			EssentialsPlatform.Fix = null;
+			EssentialsPlatform.LocationPermissionGranted = true;
+			phone = MainActivity.Start(server.BaseAddress, dataFolder, null);
+		}
+
+		public void Dispose()
+		{
+			EssentialsPlatform.NetworkAccess = NetworkAccess.Internet;
+			server.Dispose();
+		}
+
+		protected static string Loc(string key) => Localization.Instance[key];
+
+		protected static T Find<T>(string name) where T : Element => PlatformServices.TopPage.FindByName<T>(name);
+
+		protected string Run(string command)
+		{
+			var screen = phone.Execute(command);
+			Assert.DoesNotContain("[error]", screen);
+			return screen;
+		}
+
+		protected string AlertMessage()
+		{
+			Assert.True(phone.WaitFor(() => phone.WaitingAlerts.Count > 0, Patience), phone.Transcript);
+			return phone.WaitingAlerts[0].Message;
+		}
+
+		protected void LogIn(string mobile)
+		{
+			Run("tap lblUser");
+			Assert.IsType<Login>(PlatformServices.TopPage);
+			Run("type txtMobile " + mobile);
+			Run("tap btnSendMobile");
+			Run("type txtSms " + server.SmsOutbox[mobile]);
+			Run("tap btnSendSms");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is MainPage && App.LogedIn && App.UserData?.tell == mobile, Patience), phone.Transcript);
+		}
+	}
+}
