@@ -17,6 +17,7 @@ namespace MELVOTIX.Droid
 				EssentialsPlatform.DataFolder = dataFolder;
 			if (!string.IsNullOrEmpty(serverLink))
 				Preferences.Set(App.ServerLinkKey, serverLink);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", EssentialsPlatform.DataFolder);
 
 			var console = new ConsolePlatform(output);
 			DeviceCommands.Add(console);

@@ -297,7 +297,7 @@ namespace MELVOTIX
                     return;
                 }
 
-                if (await DisplayAlert(Localization.Instance["attention"],
+                if (!await DisplayAlert(Localization.Instance["attention"],
                     Localization.Instance["q_deleting_majma"],
                     Localization.Instance["yes"],
                     Localization.Instance["no"]

@@ -164,7 +164,7 @@ namespace MELVOTIX
 				part_view.IsVisible = true;
 				part_madar.IsVisible = true;
 				_isRunning = true;
-				await StartTcpServerAsync();
+				_ = StartTcpServerAsync();
 			}
 			if (Timer1 != null) { Timer1.Enabled = true; }
 			if (Timer2 != null) { Timer2.Enabled = true; }

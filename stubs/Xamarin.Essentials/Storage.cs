@@ -25,7 +25,7 @@ namespace Xamarin.Essentials
 				if (File.Exists(FilePath))
 					foreach (var line in File.ReadAllLines(FilePath))
 					{
-						var cut = line.IndexOf('=');
+						var cut = line.IndexOf('\t');
 						if (cut > 0)
 							values[Decode(line.Substring(0, cut))] = Decode(line.Substring(cut + 1));
 					}
@@ -73,7 +73,7 @@ namespace Xamarin.Essentials
 		{
 			var lines = new List<string>();
 			foreach (var pair in Values)
-				lines.Add(Encode(pair.Key) + "=" + Encode(pair.Value));
+				lines.Add(Encode(pair.Key) + "\t" + Encode(pair.Value));
 			File.WriteAllLines(FilePath, lines);
 		}
 

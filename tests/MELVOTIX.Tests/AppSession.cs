@@ -37,6 +37,8 @@ namespace MELVOTIX.Tests
 
 		public void Dispose()
 		{
+			for (int i = 0; i < 10 && phone.WaitingAlerts.Count > 0; i++)
+				phone.Execute("back");
 			EssentialsPlatform.NetworkAccess = NetworkAccess.Internet;
 			server.Dispose();
 		}

@@ -15,54 +15,19 @@ using Xunit;
 
 namespace MELVOTIX.Tests
 {
-	[Collection("MELVOTIX app")]
-	public sealed class StartJobsTests : IDisposable
+	public sealed class StartJobsTests : AppSession
 	{
 		const string Member = "09122222222";
 		const string MemberName = "علی محمدی";
-		static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
-
-		readonly Server server;
-		readonly string dataFolder;
-		readonly ConsolePlatform phone;
 
 		public StartJobsTests()
 		{
-			server = Server.Start();
-			server.Log = line => { };
-			dataFolder = Path.Combine(Path.GetTempPath(), "melvotix-start-" + Guid.NewGuid().ToString("N"));
-			App.UpdateMst = false;
-			App.UpdateReq = false;
-			App.UpdateRequested = true;
-			EssentialsPlatform.NetworkAccess = NetworkAccess.Internet;
-			phone = MainActivity.Start(server.BaseAddress, dataFolder, null);
-		}
-
-		public void Dispose()
-		{
-			EssentialsPlatform.NetworkAccess = NetworkAccess.Internet;
-			server.Dispose();
-		}
-
-		static string Loc(string key) => Localization.Instance[key];
-
-		static T Find<T>(string name) where T : Element => PlatformServices.TopPage.FindByName<T>(name);
-
-		string Run(string command)
-		{
-			var screen = phone.Execute(command);
-			Assert.DoesNotContain("[error]", screen);
-			return screen;
+			server.State.Release.Latest = "1.0.1";
 		}
 
 		void LogIn()
 		{
-			Run("tap lblUser");
-			Assert.IsType<Login>(PlatformServices.TopPage);
-			Run("type txtMobile " + Member);
-			Run("tap btnSendMobile");
-			Run("type txtSms " + server.SmsOutbox[Member]);
-			Run("tap btnSendSms");
+			LogIn(Member);
 			Assert.True(phone.WaitFor(MemberName, Patience), phone.Transcript);
 		}
 

@@ -85,7 +85,7 @@ namespace MELVOTIX
                             {
 
                                lblPBack.Text = Localization.Instance["count"] + " " + pigeonCounter.ToString() + Localization.Instance["pigeon_of"] + 
-                               App.selectedrace4online.pigeoncount +" "+ Localization.Instance["n_of_png"];
+                               App.selectedrace4online?.pigeoncount +" "+ Localization.Instance["n_of_png"];
 
                             });
 
@@ -469,7 +469,7 @@ namespace MELVOTIX
                             {
 
                               lblPBack.Text = Localization.Instance["count"] + " " + pigeonCounter.ToString() + Localization.Instance["pigeon_of"] + 
-                               App.selectedrace4online.pigeoncount +" "+ Localization.Instance["n_of_png"];
+                               App.selectedrace4online?.pigeoncount +" "+ Localization.Instance["n_of_png"];
 
                             });
 

@@ -86,9 +86,9 @@ namespace MELVOTIX
                                 q[2] = MyClass.MaskLast5(q[2]);
                             }
 
-                            pp += "var endLatLng = L.latLng('#s1', '#s2'); " +
+                            pp += ("var endLatLng = L.latLng('#s1', '#s2'); " +
                                      "L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); " +
-                                     "map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());"
+                                     "map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());")
                                 .Replace("#s1", JsEscape(q[0]))
                                 .Replace("#s2", JsEscape(q[1]))
                                 .Replace("#s3", JsEscape(WebUtility.HtmlEncode(q[7]) + "<br><b>" + WebUtility.HtmlEncode(q[2]) + "</b><br>" + WebUtility.HtmlEncode(q[3]) + "<br>" + WebUtility.HtmlEncode(q[5]) + " M/M<br>" + WebUtility.HtmlEncode(q[4]) + " KM<br><img src=\"" + WebUtility.HtmlEncode(q[6]) + "\" style=\"width: 100px;\">"))

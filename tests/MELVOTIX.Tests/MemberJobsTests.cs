@@ -1,0 +1,480 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using MELVOTIX.Models;
+using MelvotixServer;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform;
+using Xunit;
+
+namespace MELVOTIX.Tests
+{
+	public sealed class MemberJobsTests : AppSession
+	{
+		const string Fancier = "09122222222";
+		const string Referee = "09123333333";
+		const string TehranManager = "09121111111";
+		const string IsfahanFancier = "09135555555";
+		const int FancierId = 2;
+		const int RunningRace = 20;
+
+		Member Me => server.State.Members.First(m => m.Id == FancierId);
+
+		Pigeon PigeonWithRing(string ring) => server.State.Pigeons.First(p => p.Ring == ring);
+
+		int Rows(string list) => ((IEnumerable)Find<ItemsView>(list)?.ItemsSource)?.Cast<object>().Count() ?? 0;
+
+		bool WaitForRows(string list, int count) => phone.WaitFor(() => Rows(list) == count, Patience);
+
+		string TapInRow(string list, int row, string buttonText)
+		{
+			Button button = null;
+			phone.OnLoop(() => button = ConsoleScreen.Descendants(ConsoleScreen.Rows(Find<ItemsView>(list))[row - 1], false).OfType<Button>().First(b => b.Text == buttonText));
+			phone.OnLoop(button.SendClicked);
+			return Run("show");
+		}
+
+		void OpenProfile(string mobile = Fancier)
+		{
+			LogIn(mobile);
+			Run("tap lblUser");
+			Assert.IsType<Profile>(PlatformServices.TopPage);
+		}
+
+		void Open<T>(string button) where T : Page
+		{
+			Run("tap " + button);
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is T, Patience), phone.Transcript);
+		}
+
+		string AnswerAlert(string answer = "ok")
+		{
+			var message = AlertMessage();
+			Run("alert " + answer);
+			return message;
+		}
+
+		string Photo(string name, byte[] bytes)
+		{
+			var path = Path.Combine(dataFolder, name);
+			File.WriteAllBytes(path, bytes);
+			return path;
+		}
+
+		static byte[] Png(int width, int height, int padding = 0)
+		{
+			var raw = new byte[(width * 3 + 1) * height];
+			byte[] pixels;
+			using (var packed = new MemoryStream())
+			{
+				using (var zlib = new ZLibStream(packed, CompressionLevel.Fastest))
+					zlib.Write(raw, 0, raw.Length);
+				pixels = packed.ToArray();
+			}
+			var png = new MemoryStream();
+			png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
+			void Chunk(string type, byte[] data)
+			{
+				var head = new byte[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length };
+				var body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+				uint crc = 0xFFFFFFFF;
+				foreach (var b in body)
+				{
+					crc ^= b;
+					for (int k = 0; k < 8; k++)
+						crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+				}
+				crc ^= 0xFFFFFFFF;
+				png.Write(head);
+				png.Write(body);
+				png.Write(new byte[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc });
+			}
+			Chunk("IHDR", new byte[] { (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width,
+				(byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height, 8, 2, 0, 0, 0 });
+			Chunk("IDAT", pixels);
+			if (padding > 0)
+				Chunk("tEXt", new byte[padding]);
+			Chunk("IEND", Array.Empty<byte>());
+			return png.ToArray();
+		}
+
+		string Upload(string path)
+		{
+			Run("photo " + path);
+			Run("tap btnOpen");
+			return Run("tap btnUpload");
+		}
+
+		async Task<string> DeviceSays(string action)
+		{
+			using var http = new HttpClient();
+			return await http.GetStringAsync(server.BaseAddress + "device/" + action);
+		}
+
+		void SignInForRequests(string mobile)
+		{
+			App.Mobile = mobile;
+			App.Token = server.State.IssueToken(mobile);
+		}
+
+		static Task<string> Send(Req request) => MyClass.SendRequestPostAsync(request);
+
+		[Fact]
+		public void Job17_EditMyProfileAndSeeMyLoftOnTheMap()
+		{
+			OpenProfile();
+			Open<EditProfile>("buttonEditProfile");
+			Run("type txtName Al");
+			Assert.Contains("[toast] " + Loc("nam_3_err"), Run("tap buttonSave"));
+			Run("type txtName Ali Mohammadi");
+			Run("type txtText Lofts in north Tehran");
+			Run("tap buttonSave");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Profile, Patience), phone.Transcript);
+			Assert.Equal("Ali Mohammadi", Find<Label>("lblName").Text);
+			Assert.Equal(("Ali Mohammadi", "Lofts in north Tehran"), (Me.Name, Me.Comment));
+
+			Open<EditProfile>("buttonEditProfile");
+			Open<ViewMap>("ViewMapTap");
+			var map = (HtmlWebViewSource)Find<WebView>("MapWebView").Source;
+			Assert.Contains("L.latLng(" + Me.Lat + ", " + Me.Lng + ")", map.Html);
+		}
+
+		[Fact]
+		public void ViewingTheLoftWithoutAStoredLocationSaysThereIsNone()
+		{
+			Me.Lat = "";
+			OpenProfile();
+			Open<EditProfile>("buttonEditProfile");
+			Run("tap ViewMapTap");
+			Assert.Equal(Loc("bad_usr_gps"), AnswerAlert());
+			Assert.IsType<EditProfile>(PlatformServices.TopPage);
+		}
+
+		[Fact]
+		public void Job18_ManageMyProfilePhotos()
+		{
+			OpenProfile();
+			Open<ImageUser>("buttonImageUser");
+			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
+			Run("photo " + Photo("notes.txt", new byte[] { 1, 2, 3 }));
+			Run("tap btnOpen");
+			Assert.StartsWith(Loc("bad_sel_ax"), AnswerAlert());
+
+			Upload(Photo("loft.png", Png(400, 300)));
+			Assert.True(WaitForRows("clv1", 2), phone.Transcript);
+			var added = server.State.Photos.Last();
+			Assert.Equal(FancierId, added.MemberId);
+			TapInRow("clv1", 2, Loc("set_main_ax"));
+			Assert.True(phone.WaitFor(() => Me.Image == added.File, Patience), phone.Transcript);
+			TapInRow("clv1", 2, Loc("do_del"));
+			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
+			Assert.Equal(added.File, Me.Image);
+			Assert.DoesNotContain("member2.jpg", server.State.Files.Keys);
+		}
+
+		[Fact]
+		public void UploadedPhotosAreCheckedForTypeSizeDimensionsAndCount()
+		{
+			OpenProfile();
+			Open<ImageUser>("buttonImageUser");
+			Upload(Photo("fake.jpg", System.Text.Encoding.ASCII.GetBytes("not really a photo")));
+			Assert.StartsWith(Loc("bad_ax_type"), AnswerAlert());
+			Upload(Photo("small.png", Png(120, 120)));
+			Assert.Equal(Loc("small_ax_err"), AnswerAlert());
+			Upload(Photo("wide.png", Png(1200, 300)));
+			Assert.StartsWith(Loc("bad_ax_size"), AnswerAlert());
+			server.State.MaxPhotoBytes = 64 * 1024;
+			Upload(Photo("big.png", Png(400, 300, server.State.MaxPhotoBytes)));
+			Assert.StartsWith(Loc("large_ax_siz_err"), AnswerAlert());
+			for (int i = 1; i < server.State.MaxPhotos; i++)
+				server.State.Photos.Add(new Photo { Id = 100 + i, MemberId = FancierId, File = "old" + i + ".jpg" });
+			Upload(Photo("one-more.png", Png(400, 300)));
+			Assert.StartsWith(Loc("max_ax_count"), AnswerAlert());
+			Assert.Equal(server.State.MaxPhotos, server.State.Photos.Count(p => p.MemberId == FancierId && p.PigeonId == 0));
+		}
+
+		[Fact]
+		public void Job19_ReviewMyPigeonsFindOneByRingAddAndEditAPigeon()
+		{
+			OpenProfile();
+			Open<PigeonUser>("buttonPigeonUser");
+			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
+			Run("type txtPelak 20002");
+			Run("tap buttonSearch");
+			Assert.Equal("20002", ((IEnumerable)Find<ItemsView>("clv1").ItemsSource).Cast<UserPigeonType>().First().shomarpelak);
+
+			Open<NewPigeonUser>("buttonNew");
+			Run("type txtName Sahand");
+			Run("type txtPelak 12");
+			Assert.Contains("[toast] " + Loc("inp_plk_err"), Run("tap buttonSave"));
+			Run("type txtPelak 20004");
+			Run("type txtSal 140");
+			Assert.Contains("[toast] " + Loc("plk_sal_err"), Run("tap buttonSave"));
+			Run("type txtSal 1403");
+			Run("type txtCountry IR");
+			Run("pick pikGender 1");
+			Run("tap buttonSave");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is PigeonUser && Rows("clv1") == 4, Patience), phone.Transcript);
+			var added = PigeonWithRing("20004");
+			Assert.Equal((FancierId, "Sahand", "1403", App.ListGenderFA[0]), (added.OwnerId, added.Name, added.RingYear, added.Gender));
+
+			Open<EditPigeonUser>("Sahand");
+			Run("type txtName Sahand Two");
+			Run("type txtPelak 20005");
+			Run("tap buttonSave");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is PigeonUser, Patience), phone.Transcript);
+			Assert.Equal(("Sahand Two", "20005"), (added.Name, added.Ring));
+		}
+
+		[Fact]
+		public async Task RingsAreRegisteredOnceAndOnlyWhereTheClubAndItsManagerAllow()
+		{
+			OpenProfile();
+			Open<PigeonUser>("buttonPigeonUser");
+			Open<NewPigeonUser>("buttonNew");
+			Run("type txtPelak 20001");
+			Run("type txtSal 1403");
+			Run("type txtCountry IR");
+			Run("tap buttonSave");
+			Assert.Equal(Loc("pgn_plk_exist"), AnswerAlert());
+
+			server.State.Clubs.First(c => c.Id == Me.ClubId).Settings.AddPigeon = 0;
+			Run("type txtPelak 20009");
+			Run("tap buttonSave");
+			Assert.Equal("ثبت و ویرایش کبوتر توسط مدیر باشگاه محدود شده است.", AnswerAlert());
+			Assert.DoesNotContain(server.State.Pigeons, p => p.Ring == "20009");
+
+			SignInForRequests(TehranManager);
+			Req Pigeon(string ring, string member) => new Req { req = "adminuserpigeonadd", v0 = "Baran", v1 = ring, v2 = "1403", v3 = "IR", v8 = member };
+			Assert.StartsWith("add,true,", await Send(Pigeon("20009", Fancier)));
+			Assert.Equal(FancierId, PigeonWithRing("20009").OwnerId);
+			Assert.StartsWith("add,false,", await Send(Pigeon("50009", IsfahanFancier)));
+			var edit = new Req { req = "adminuserpigeonedit", v0 = PigeonWithRing("20009").Id.ToString(), v1 = "Baran", v2 = "20010", v3 = "1403", v4 = "IR", v9 = Fancier };
+			Assert.Equal("edit,true", await Send(edit));
+			SignInForRequests(Fancier);
+			Assert.StartsWith("false,access", await Send(new Req { req = "adminuserpigeonadd", v1 = "20011", v2 = "1403", v8 = Fancier }));
+		}
+
+		[Fact]
+		public void Job20_ManageMyPigeonsPhotos()
+		{
+			OpenProfile();
+			Open<PigeonUser>("buttonPigeonUser");
+			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
+			Open<EditPigeonUser>("آرش");
+			Open<ImageUserPigeon>("buttonImages");
+			Run("photo " + Photo("notes.txt", new byte[] { 1, 2, 3 }));
+			Run("tap btnOpen");
+			Assert.StartsWith(Loc("bad_sel_ax_4_pgn"), AnswerAlert());
+			Upload(Photo("first.png", Png(400, 300)));
+			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
+			Upload(Photo("second.png", Png(300, 400)));
+			Assert.True(WaitForRows("clv1", 2), phone.Transcript);
+			var arash = PigeonWithRing("20002");
+			var second = server.State.Photos.Last();
+			TapInRow("clv1", 2, Loc("set_main_ax"));
+			Assert.True(phone.WaitFor(() => arash.Image == second.File, Patience), phone.Transcript);
+			TapInRow("clv1", 1, Loc("do_del"));
+			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
+			Assert.NotEqual(second.File, arash.Image);
+			Assert.Single(server.State.Photos, p => p.PigeonId == arash.Id);
+		}
+
+		[Fact]
+		public async Task ManagersWorkOnTheirOwnClubMembersPhotosOnly()
+		{
+			SignInForRequests(TehranManager);
+			var png = Convert.ToBase64String(Png(400, 300));
+			var pigeon = PigeonWithRing("20002").Id.ToString();
+			Assert.Equal("true,upload", await Send(new Req { req = "adminupuserpigeon", v0 = "a.png", v1 = pigeon, v2 = Fancier, fil = png }));
+			Assert.Equal("true,upload", await Send(new Req { req = "adminupuser", v0 = "b.png", v1 = Fancier, fil = png }));
+			var photo = server.State.Photos.Last().Id.ToString();
+			Assert.Equal("true,mark", await Send(new Req { req = "adminmarkuserimage", v0 = photo, v1 = Fancier }));
+			Assert.Equal(server.State.Photos.Last().File, Me.Image);
+			Assert.Equal("false,tell", await Send(new Req { req = "adminupuser", v0 = "c.png", v1 = IsfahanFancier, fil = png }));
+			Assert.Equal("false,delete", await Send(new Req { req = "admindeluserimage", v0 = photo, v1 = IsfahanFancier }));
+			Assert.Equal("true,delete", await Send(new Req { req = "admindeluserimage", v0 = photo, v1 = Fancier }));
+
+			SignInForRequests(Referee);
+			Assert.Equal("[]", await Send(new Req { req = "userimages", v0 = Fancier }));
+			Assert.Equal("false,delete", await Send(new Req { req = "deluserpigeonimage", v0 = server.State.Photos.First(p => p.PigeonId != 0 && p.MemberId == FancierId).Id.ToString() }));
+		}
+
+		[Fact]
+		public async Task Job21_AttachReplaceOrRemoveAChipRingWithMyReader()
+		{
+			foreach (var chip in new[] { "0A1B2C3D4E99", "0A1B2C3D4E01", "ABC123" })
+				Assert.StartsWith("true,", await DeviceSays("read?device=RNX10002&chip=" + chip));
+			OpenProfile();
+			Open<PigeonUser>("buttonPigeonUser");
+			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
+			Open<SetChipring>("row 1");
+			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
+			Assert.Equal("ABC123", Find<Label>("lblChipring").Text);
+			Assert.Contains("[toast] " + Loc("sel_chp_err"), Run("tap buttonSave"));
+			Run("tap " + Loc("chp_inf"));
+			Assert.Equal(Loc("chp_not_val"), AnswerAlert());
+
+			Run("tap 0A1B2C3D4E01");
+			Run("tap buttonSave");
+			Assert.Equal(Loc("usd_chp_bef"), AnswerAlert());
+			Run("tap 0A1B2C3D4E99");
+			Run("tap buttonSave");
+			Assert.Equal(Loc("complete"), AnswerAlert());
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is PigeonUser, Patience), phone.Transcript);
+			var mahtab = PigeonWithRing("20003");
+			Assert.Equal("0A1B2C3D4E99", mahtab.Chip);
+
+			Open<SetChipring>("row 1");
+			Assert.Equal("0A1B2C3D4E99", Find<Label>("lbllocalchip1").Text);
+			Run("tap " + Loc("clean"));
+			Assert.True(WaitForRows("clv1", 0), phone.Transcript);
+			Assert.DoesNotContain(server.State.ChipLog, l => l.MemberId == FancierId);
+			Run("tap buttonRemove");
+			Assert.Equal(Loc("complete"), AnswerAlert());
+			Assert.Equal("", mahtab.Chip);
+		}
+
+		[Fact]
+		public async Task ChipInfoNamesThePigeonAndOnlyMyOwnReadersFeedMyLog()
+		{
+			SignInForRequests(Fancier);
+			Assert.StartsWith("tag,true,", await Send(new Req { req = "getchipringinfo", v0 = "0A1B2C3D4E01" }));
+			Assert.Contains("طوفان", await Send(new Req { req = "getchipringinfo", v0 = "0A1B2C3D4E01" }));
+			Assert.Equal("tag,false", await Send(new Req { req = "getchipringinfo", v0 = "0A1B2C3D" }));
+			await DeviceSays("read?device=RNX10001&chip=0A1B2C3D4E77");
+			await DeviceSays("read?device=RNX10002&chip=0A1B2C3D4E78");
+			Assert.Equal("[{\"code\":\"0A1B2C3D4E78\"}]", await Send(new Req { req = "getchiplog" }));
+			Assert.StartsWith("false,", await Send(new Req { req = "removechip", v0 = "0A1B2C3D4E01" }));
+			Assert.StartsWith("false,", await Send(new Req { req = "setchipring", v0 = "0A1B2C3D4E01", v1 = "10001" }));
+		}
+
+		[Fact]
+		public void Job22_ReadMyInbox()
+		{
+			OpenProfile();
+			Open<Inbox>("buttonInbox");
+			Assert.True(WaitForRows("clv1", 2), phone.Transcript);
+			Open<InboxShow>("row 1");
+			Assert.True(phone.WaitFor(() => (Find<WebView>("WebViewText").Source as HtmlWebViewSource)?.Html?.Contains("<br>") == true, Patience), phone.Transcript);
+			Assert.Contains("لطفاً کبوترهای خود را ثبت کنید.", ((HtmlWebViewSource)Find<WebView>("WebViewText").Source).Html);
+			Assert.True(server.State.Messages.First(m => m.Id == 1).Read);
+			Run("back");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Inbox && !App.inbox_new_msg, Patience), phone.Transcript);
+		}
+
+		[Fact]
+		public void Job23_SeeWhoSearchedForMyPigeons()
+		{
+			LogIn(Referee);
+			Run("tap " + Loc("pelak"));
+			Run("type txtPelak 20001");
+			Run("tap buttonSearch");
+			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
+			Run("back");
+			Run("tap imgSignOut");
+			Run("alert yes");
+			OpenProfile();
+			Open<SearchedPigeons>("buttonSearchedPigeons");
+			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
+			var row = ((IEnumerable)Find<ItemsView>("clv1").ItemsSource).Cast<SearchedPigeonType>().Single();
+			Assert.Equal((Referee, "20001", "1403", "حسین کریمی"), (row.f_searchtell, row.f_pelak, row.f_sal, row.username));
+		}
+
+		[Fact]
+		public void Job24_ClockAPigeonInARunningRaceWithARaceCode()
+		{
+			var race = server.State.Races.First(r => r.Id == RunningRace);
+			var arash = PigeonWithRing("20002");
+			race.Entries.First(e => e.PigeonId == arash.Id).Code = "4321";
+			OpenProfile();
+			Open<SendRaceCode>("buttonSendRaceCode");
+			Assert.True(phone.WaitFor(() => Rows("clv1") > 1, Patience), phone.Transcript);
+			Run("tap مسابقه قم به تهران");
+			Assert.Equal(Loc("snd_cod_oly_4_run_ing"), AnswerAlert());
+			Open<SendRaceCode2>(race.Title);
+			Run("type txtPelak 20");
+			Assert.Contains(Loc("inp_plk_err"), Run("tap buttonSend"));
+			Run("type txtPelak 20002");
+			Run("type txtCode 12");
+			Assert.Contains(Loc("inp_rc_cod_err"), Run("tap buttonSend"));
+			Run("type txtCode 4321");
+			Run("tap buttonSend");
+			Assert.Equal(Loc("complete"), AnswerAlert());
+			Assert.Equal("", Find<Entry>("txtPelak").Text);
+			Assert.Contains(race.Arrivals, a => a.PigeonId == arash.Id && a.DeviceId == "");
+		}
+
+		[Fact]
+		public async Task RaceCodesClockOnlyMyEnteredPigeonsOnceWithTheirOwnCode()
+		{
+			var race = server.State.Races.First(r => r.Id == RunningRace);
+			var arash = PigeonWithRing("20002");
+			race.Entries.First(e => e.PigeonId == arash.Id).Code = "4321";
+			SignInForRequests(Fancier);
+			Req Code(string code, string ring, int raceId = RunningRace) => new Req { req = "sendracecode", v0 = code, v1 = ring, v2 = raceId.ToString() };
+			Assert.StartsWith("false,send,", await Send(Code("1111", "20002")));
+			Assert.StartsWith("false,send,", await Send(Code("4321", "10001")));
+			Assert.StartsWith("false,send,", await Send(Code("4321", "20002", 21)));
+			Assert.StartsWith("true,send,", await Send(Code("4321", "20002")));
+			Assert.StartsWith("false,send,", await Send(Code("4321", "20002")));
+			Assert.Single(race.Arrivals, a => a.PigeonId == arash.Id);
+			Assert.DoesNotContain(race.Arrivals, a => a.PigeonId == PigeonWithRing("20003").Id);
+		}
+
+		[Fact]
+		public async Task Job25_RegisterDeleteOrHandOverMyClockingDevice()
+		{
+			OpenProfile();
+			Open<RegisterRenletix>("buttonRegisterRenletix");
+			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
+			Run("tap buttonAdd");
+			Run("alert ok");
+			Assert.StartsWith(Loc("reg_new_dev_err"), AnswerAlert());
+			Assert.Equal("true,pair", await DeviceSays("pair?device=RNX55555&tell=" + Fancier));
+			Run("tap buttonAdd");
+			Run("alert ok");
+			Assert.True(WaitForRows("clv1", 2), phone.Transcript);
+
+			Open<MoveDevice>(Loc("btn_mov_dev"));
+			Assert.Contains("[toast] " + Loc("input_tell"), Run("tap buttonGetInfo"));
+			Run("type txtMobile 0712345678");
+			Assert.Contains("[toast] " + Loc("bad_tell"), Run("tap buttonGetInfo"));
+			Run("type txtMobile 091234");
+			Assert.Contains("[toast] " + Loc("tell_11_dig"), Run("tap buttonGetInfo"));
+			Run("type txtMobile 09129999999");
+			Assert.Contains("[toast] " + Loc("usr_not_fnd"), Run("tap buttonGetInfo"));
+			Run("type txtMobile " + Referee);
+			Run("tap buttonGetInfo");
+			Assert.True(phone.WaitFor(() => Find<Button>("buttonSend").IsEnabled, Patience), phone.Transcript);
+			Run("tap buttonSend");
+			Run("alert yes");
+			Assert.Equal(Loc("complete"), AnswerAlert());
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is RegisterRenletix && Rows("clv1") == 1, Patience), phone.Transcript);
+			Assert.Equal(3, server.State.Devices.First(d => d.DeviceId == "RNX10002").OwnerId);
+
+			Run("tap " + Loc("btn_del_dev"));
+			Run("alert yes");
+			Assert.True(phone.WaitFor(() => Find<Label>("lblretrymsg").Text == Loc("dev_not_fnd"), Patience), phone.Transcript);
+			Assert.Equal(0, server.State.Devices.First(d => d.DeviceId == "RNX55555").OwnerId);
+		}
+
+		[Fact]
+		public async Task ADeviceIsPairedOnlyByItsOwnRequestAndOnlyWhenFree()
+		{
+			SignInForRequests(Fancier);
+			Assert.Equal("false,tell", await DeviceSays("pair?device=RNX66666&tell=09129999999"));
+			Assert.Equal("true,pair", await DeviceSays("pair?device=RNX10001&tell=" + Fancier));
+			Assert.Equal("add,exist", await Send(new Req { req = "adddevice" }));
+			Assert.Equal(1, server.State.Devices.First(d => d.DeviceId == "RNX10001").OwnerId);
+			Assert.Equal("add,not", await Send(new Req { req = "adddevice" }));
+			Assert.Equal("del,false", await Send(new Req { req = "deldevice", v0 = "RNX10001" }));
+			Assert.Equal("send,false", await Send(new Req { req = "senddevice", v0 = "RNX10002", v1 = "09129999999" }));
+		}
+	}
+}

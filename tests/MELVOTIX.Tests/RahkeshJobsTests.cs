@@ -1,0 +1,281 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Net.Http;
+using MELVOTIX.Models;
+using MelvotixServer;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace MELVOTIX.Tests
+{
+	public sealed class RahkeshJobsTests : AppSession
+	{
+		const string Member = "09122222222";
+		const int MemberId = 2;
+		const string MemberDevice = "RNX10002";
+
+		static readonly HttpClient device = new HttpClient();
+
+		TrainingFlight Seed(int status = TrainingFlight.New, bool points = false, params int[] pigeons)
+		{
+			var flight = new TrainingFlight
+			{
+				Id = 7, OwnerId = MemberId, Title = "Qom training", Km = 100, Date = new DateTime(2025, 5, 1), Status = status,
+				Start = status == TrainingFlight.New ? null : new DateTime(2025, 5, 1, 8, 0, 0),
+			};
+			if (points)
+			{
+				flight.StartLat = "35.0"; flight.StartLng = "51.0"; flight.EndLat = "35.9"; flight.EndLng = "51.0";
+			}
+			flight.PigeonIds.AddRange(pigeons);
+			lock (server.State)
+				server.State.TrainingFlights.Add(flight);
+			return flight;
+		}
+
+		void OpenTrainingFlights()
+		{
+			LogIn(Member);
+			Run("tap " + Loc("rahkesh"));
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Rahkesh && !Find<ActivityIndicator>("ai1").IsVisible, Patience), phone.Transcript);
+		}
+
+		void OpenFlight()
+		{
+			OpenTrainingFlights();
+			Run("tap row 1 of clv1");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is ViewOnlineRahkesh && Find<ScrollView>("part_view").IsVisible, Patience), phone.Transcript);
+			Run("tap btnInfo");
+		}
+
+		string Read(string deviceId, string chip, DateTime time) =>
+			device.GetStringAsync(server.BaseAddress + "device/read?device=" + deviceId + "&chip=" + chip
+				+ "&time=" + Uri.EscapeDataString(time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture))).GetAwaiter().GetResult();
+
+		static string Send(string req, string v0 = "", string v1 = "", string v2 = "") =>
+			MyClass.SendRequestPostAsync(new Req { req = req, v0 = v0, v1 = v1, v2 = v2 }).GetAwaiter().GetResult();
+
+		[Fact]
+		public void Job13_PlanATrainingFlightThenEditAndDeleteIt()
+		{
+			OpenTrainingFlights();
+			Assert.Equal(Loc("rks_not_fnd"), Find<Label>("lblretrymsg").Text);
+			Run("tap buttonNew");
+			Assert.Contains("[toast] " + Loc("rks_mst_3"), Run("tap buttonSave"));
+			Run("type txtName Qom training");
+			Assert.Contains("[toast] " + Loc("in_masafat_err"), Run("tap buttonSave"));
+			Run("type txtMasafat 125");
+			Assert.Contains("[toast] " + Loc("sel_rks_dat"), Run("tap buttonSave"));
+			Run("tap txtDate");
+			Assert.IsType<ShamsiDatePicker2>(PlatformServices.TopPage);
+			var year = new PersianCalendar().GetYear(DateTime.Today);
+			Run("pick pikMonth 2");
+			Run("pick pikDay 11");
+			Run("tap buttonSelect");
+			Assert.Equal(year + "/2/11", Find<Label>("txtDate").Text);
+			Run("tap buttonSave");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Rahkesh && Find<CollectionView>("clv1").ItemsSource?.Cast<RahkeshType>().Count() == 1, Patience), phone.Transcript);
+			var flight = server.State.TrainingFlights.Single();
+			Assert.Equal(("Qom training", 125.0, new PersianCalendar().ToDateTime(year, 2, 11, 0, 0, 0, 0), MemberId), (flight.Title, flight.Km, flight.Date, flight.OwnerId));
+			Assert.Equal(Loc("new"), Find<CollectionView>("clv1").ItemsSource.Cast<RahkeshType>().Single().strvaziat);
+
+			Run("tap row 1 of clv1");
+			Run("tap btnInfo");
+			Run("tap buttonEdit");
+			Run("type txtName Qo");
+			Assert.Contains("[toast] " + Loc("rks_mst_3"), Run("tap buttonSave"));
+			Run("type txtName Qom morning");
+			Run("type txtMabda Qom");
+			Run("type txtMaghsad Tehran loft");
+			Run("tap buttonSave");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is ViewOnlineRahkesh, Patience), phone.Transcript);
+			Assert.Equal(("Qom morning", "Qom", "Tehran loft"), (Find<Label>("lblName1").Text, Find<Label>("lblALocationName1").Text, Find<Label>("lblBLocationName1").Text));
+			Assert.Equal(("Qom morning", "Qom", "Tehran loft"), (flight.Title, flight.Origin, flight.Destination));
+
+			Run("tap buttonDelete");
+			Assert.Equal(Loc("q_del_rah_sur"), AlertMessage());
+			Run("alert no");
+			Assert.Single(server.State.TrainingFlights);
+			Run("tap buttonDelete");
+			Run("alert yes");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Rahkesh && Find<Label>("lblretrymsg").Text == Loc("rks_not_fnd"), Patience), phone.Transcript);
+			Assert.Empty(server.State.TrainingFlights);
+		}
+
+		[Fact]
+		public void Job14_SetTheReleaseAndLoftPointsOnTheMapAndViewTheRoute()
+		{
+			var flight = Seed();
+			OpenFlight();
+			Run("tap buttonMasir");
+			Assert.StartsWith(Loc("mbda_gps_not_selected"), AlertMessage());
+			Run("alert ok");
+
+			Run("tap buttonLocationA");
+			Assert.Contains("[settings]", phone.Transcript);
+			Assert.EndsWith(Loc("gps_is_off"), Find<Label>("lblretrymsg").Text);
+			Run("gps 34.6399 50.8759");
+			EssentialsPlatform.LocationPermissionGranted = false;
+			Run("tap btnretry");
+			Assert.StartsWith(Loc("no_acc_to_gps"), Find<Label>("lblretrymsg").Text);
+			EssentialsPlatform.LocationPermissionGranted = true;
+			Run("tap btnretry");
+			Assert.True(Find<StackLayout>("part_view").IsVisible);
+			Run("js 34.6412345,50.8771234");
+			Run("tap buttonOK");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is ViewOnlineRahkesh, Patience), phone.Transcript);
+			Assert.Equal("34.6412345,50.8771234", Find<Label>("lblALocation1").Text);
+			Assert.Equal(("34.6412345", "50.8771234"), (flight.StartLat, flight.StartLng));
+
+			Run("gps 35.6892 51.389");
+			Run("tap buttonLocationB");
+			Run("tap buttonOK");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is ViewOnlineRahkesh, Patience), phone.Transcript);
+			Assert.Equal(("35.6892000", "51.3890000"), (flight.EndLat, flight.EndLng));
+
+			Run("tap buttonMasir");
+			Assert.IsType<ViewOnlineRahkeshMap>(PlatformServices.TopPage);
+			var html = ((HtmlWebViewSource)Find<WebView>("MapWebView").Source).Html;
+			Assert.Contains("L.latLng(34.6412345, 50.8771234)", html);
+			Assert.Contains("L.latLng(35.6892, 51.389)", html);
+			Assert.Contains("'100 km'", html);
+		}
+
+		[Fact]
+		public void Job15_ChooseThePigeonsThatFly()
+		{
+			var flight = Seed(points: true);
+			OpenFlight();
+			Run("tap buttonPigeons");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is PigeonRahkesh && Find<CollectionView>("clv1").ItemsSource != null, Patience), phone.Transcript);
+			Assert.Equal(new[] { 4, 5, 6 }, Find<CollectionView>("clv1").ItemsSource.Cast<UserPigeonType>().Select(p => p.id));
+
+			Run("tap row 1 of clv1");
+			Assert.True(phone.WaitFor(() => flight.PigeonIds.Contains(4), Patience), phone.Transcript);
+			Assert.Contains("[toast] " + Loc("pgn_no_chp"), Run("tap row 3 of clv1"));
+			Run("tap buttonAll0");
+			Assert.True(phone.WaitFor(() => flight.PigeonIds.Count == 0, Patience), phone.Transcript);
+			Run("tap buttonAll1");
+			Assert.True(phone.WaitFor(() => Find<CollectionView>("clv1").ItemsSource?.Cast<UserPigeonType>().Count(p => p.color == "LightGreen") == 2, Patience), phone.Transcript);
+			Assert.Equal(new[] { 4, 5 }, flight.PigeonIds.OrderBy(id => id));
+		}
+
+		[Fact]
+		public void Job16_RunTheTrainingFlightAndWatchArrivals()
+		{
+			var flight = Seed(TrainingFlight.New, true, 4, 5);
+			OpenFlight();
+			Run("tap buttonBegin");
+			Run("alert no");
+			Assert.Equal(TrainingFlight.New, flight.Status);
+			Run("tap buttonBegin");
+			Run("alert yes");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Rahkesh && Find<CollectionView>("clv1").ItemsSource != null, Patience), phone.Transcript);
+			Assert.Equal(TrainingFlight.Running, flight.Status);
+
+			var start = flight.Start.Value;
+			Read(MemberDevice, "0A1B2C3D4E04", start.AddMinutes(25));
+			Read(MemberDevice, "0A1B2C3D4E05", start.AddMinutes(20));
+			Run("tap row 1 of clv1");
+			Assert.True(phone.WaitFor(() => Find<CollectionView>("clv1").ItemsSource != null, Patience), phone.Transcript);
+			var arrivals = Find<CollectionView>("clv1").ItemsSource.Cast<OnlineRacePigeonType>().ToList();
+			Assert.Equal(new[] { ("آرش", "1"), ("پرستو", "2") }, arrivals.Select(a => (a.pigeonname, a.rotbe)));
+			var minutes = (start.AddMinutes(20).AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond)) - start).TotalMinutes;
+			Assert.InRange(double.Parse(arrivals[0].speed, CultureInfo.InvariantCulture), 100075.7 / minutes - 0.1, 100075.7 / minutes + 0.1);
+			Assert.True(Find<CheckBox>("cbxRefresh").IsChecked);
+			Run("tap row 1 of clv1");
+			Assert.True(Find<StackLayout>("PigeonPopup").IsVisible);
+			Assert.Equal("100.08 " + Loc("km"), Find<Label>("lblPopMasafat").Text);
+			Run("tap btnPopClose");
+
+			Assert.Contains("Liverahkeshdisplay.aspx?rid=7&", Run("tap btnSamane"));
+			Run("back");
+			Run("tap btnInfo");
+			Run("tap buttonEnd");
+			Run("alert yes");
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Rahkesh && Find<CollectionView>("clv1").ItemsSource != null, Patience), phone.Transcript);
+			Assert.StartsWith(Loc("finished"), Find<CollectionView>("clv1").ItemsSource.Cast<RahkeshType>().Single().strvaziat);
+		}
+
+		[Fact]
+		public void StatusMovesFromNewToRunningToFinishedOnlyWithBothPointsSetAndOneActiveFlightAtATime()
+		{
+			LogIn(Member);
+			Assert.StartsWith("true,add", Send("newrahkesh", "First", "80", "2025/5/1"));
+			Assert.StartsWith("false,exist", Send("newrahkesh", "Second", "80", "2025/5/2"));
+			var id = server.State.TrainingFlights.Single().Id.ToString();
+			Assert.StartsWith("false,status", Send("endrahkesh", id));
+			Assert.StartsWith("false,gps", Send("startrahkesh", id));
+			Assert.StartsWith("true,set", Send("fromrahkeshset", id, "34.6399", "50.8759"));
+			Assert.StartsWith("false,gps", Send("startrahkesh", id));
+			Assert.StartsWith("true,set", Send("torahkeshset", id, "35.6892", "51.389"));
+			Assert.StartsWith("true,start", Send("startrahkesh", id));
+			Assert.StartsWith("false,status", Send("startrahkesh", id));
+			Assert.StartsWith("false,status", Send("torahkeshset", id, "35.7", "51.4"));
+			Assert.StartsWith("false,running", Send("deleterahkesh", id));
+			Assert.StartsWith("true,end", Send("endrahkesh", id));
+			Assert.StartsWith("false,status", Send("endrahkesh", id));
+			Assert.StartsWith("true,add", Send("newrahkesh", "Second", "80", "2025/5/2"));
+			Assert.StartsWith("true,delete", Send("deleterahkesh", id));
+			Assert.Equal(new[] { TrainingFlight.New }, server.State.TrainingFlights.Select(f => f.Status));
+		}
+
+		[Fact]
+		public void OnlyPigeonsWithAChipRingFlyAndOnlyTheMembersDeviceClocksThem()
+		{
+			var flight = Seed(TrainingFlight.New, true);
+			LogIn(Member);
+			Assert.StartsWith("false,chip", Send("setrahkeshpigeon1", "7", "6", "20003"));
+			Assert.StartsWith("false,pigeon", Send("setrahkeshpigeon1", "7", "1", "10001"));
+			Assert.StartsWith("true,change", Send("setrahkeshpigeon1all", "7"));
+			Assert.Equal(new[] { 4, 5 }, flight.PigeonIds.OrderBy(id => id));
+			Assert.StartsWith("true,change", Send("setrahkeshpigeon0", "7", "4", "20001"));
+			Read(MemberDevice, "0A1B2C3D4E05", DateTime.Now);
+			Assert.StartsWith("true,start", Send("startrahkesh", "7"));
+			var start = flight.Start.Value;
+			Read(MemberDevice, "0A1B2C3D4E05", start.AddMinutes(-5));
+
+			Read("RNX10001", "0A1B2C3D4E05", start.AddMinutes(10));
+			Read(MemberDevice, "0A1B2C3D4E04", start.AddMinutes(11));
+			Read(MemberDevice, "0A1B2C3D4E01", start.AddMinutes(12));
+			Read(MemberDevice, "0a1b2c3d4e05", start.AddMinutes(25));
+			Read(MemberDevice, "0A1B2C3D4E05", start.AddMinutes(30));
+			Assert.Equal(new[] { (5, start.AddMinutes(25).ToString("HH:mm:ss")) }, flight.Arrivals.Select(a => (a.PigeonId, a.Time.ToString("HH:mm:ss"))));
+			Assert.StartsWith("true,repeat", MyClass.SendRequestPostAsync(new Req { req = "getrahkeshonline", v0 = "7", v1 = "0", v2 = "4999", v3 = "1" }).GetAwaiter().GetResult());
+
+			Assert.StartsWith("true,end", Send("endrahkesh", "7"));
+			Assert.StartsWith("false,status", Send("setrahkeshpigeon1", "7", "4", "20001"));
+		}
+
+		[Fact]
+		public void BothDatePickersHandOnTheGregorianAndShamsiDatesOfTheChosenDay()
+		{
+			OpenTrainingFlights();
+			Run("tap buttonNew");
+			Run("tap txtDate");
+			var lastYear = new PersianCalendar().GetYear(DateTime.Today) - 1;
+			var lastDay = new PersianCalendar().ToDateTime(lastYear, 12, 29, 0, 0, 0, 0);
+			Run("pick pikYear " + lastYear);
+			Run("pick pikMonth 12");
+			Run("pick pikDay 29");
+			Assert.Equal((lastYear + "/12/29", lastDay.Year + "/" + lastDay.Month + "/" + lastDay.Day), (App.ShamsiDate, App.MiladiDate));
+			Run("tap buttonSelect");
+			Assert.Equal(lastYear + "/12/29", Find<Label>("txtDate").Text);
+
+			Run("back");
+			Run("back");
+			Run("tap lblEnglish");
+			Run("tap " + Loc("rahkesh"));
+			Run("tap buttonNew");
+			Run("tap txtDate");
+			Assert.IsType<MiladiDatePicker>(PlatformServices.TopPage);
+			Run("date MiladiDatePickerControl 2025-03-21");
+			Assert.Equal(("2025/3/21", "1404/1/1"), (App.MiladiDate, App.ShamsiDate));
+			Run("tap buttonSelect");
+			Assert.Equal("2025/3/21", Find<Label>("txtDate").Text);
+		}
+	}
+}

@@ -1,0 +1,382 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using MELVOTIX.Models;
+using MelvotixServer;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace MELVOTIX.Tests
+{
+	public sealed class RefereeJobsTests : AppSession
+	{
+		const string Referee = "09123333333";
+		const int RefereeId = 3;
+		const int NewRace = 90;
+		const int FinishedRace = 1;
+		const string NewRaceTitle = "مسابقه کاشان به تهران";
+
+		Race RaceById(int id) => server.State.Races.First(r => r.Id == id);
+
+		RaceReferee MyDuties(int race) => RaceById(race).Referees.First(d => d.MemberId == RefereeId);
+
+		Pigeon PigeonWithRing(string ring) => server.State.Pigeons.First(p => p.Ring == ring);
+
+		bool Registered(int race, string ring) => RaceById(race).Entries.Any(e => e.PigeonId == PigeonWithRing(ring).Id);
+
+		static T Field<T>(string name) where T : class =>
+			PlatformServices.TopPage.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.GetValue(PlatformServices.TopPage) as T;
+
+		static string Text(string label) => Field<Label>(label)?.Text ?? "";
+
+		static int Rows() => ((IEnumerable)Field<CollectionView>("clv1")?.ItemsSource)?.Cast<object>().Count() ?? 0;
+
+		void WaitUntil(Func<bool> condition) => Assert.True(phone.WaitFor(condition, Patience), phone.Transcript);
+
+		void Open<T>(string command) where T : Page
+		{
+			Run(command);
+			WaitUntil(() => PlatformServices.TopPage is T);
+		}
+
+		string AnswerAlert(string answer = "ok")
+		{
+			var message = AlertMessage();
+			Run("alert " + answer);
+			return message;
+		}
+
+		void OpenRace(string title = NewRaceTitle)
+		{
+			LogIn(Referee);
+			Open<Profile>("tap lblUser");
+			Open<Davar>("tap buttonDavar");
+			WaitUntil(() => Rows() > 0);
+			Open<Davar2>("tap " + title);
+		}
+
+		void SignInForRequests()
+		{
+			App.Mobile = Referee;
+			App.Token = server.State.IssueToken(Referee);
+		}
+
+		static string Send(string request, params string[] values)
+		{
+			var req = new Req { req = request };
+			var fields = new Action<string>[] { v => req.v0 = v, v => req.v1 = v, v => req.v2 = v, v => req.v3 = v };
+			for (int i = 0; i < values.Length; i++)
+				fields[i](values[i]);
+			return MyClass.SendRequestPostAsync(req).GetAwaiter().GetResult();
+		}
+
+		string DeviceReads(string device, string chip)
+		{
+			using var http = new HttpClient();
+			return http.GetStringAsync(server.BaseAddress + "device/read?device=" + device + "&chip=" + chip).GetAwaiter().GetResult();
+		}
+
+		static void Reader(NetworkStream reader, string line)
+		{
+			var bytes = Encoding.UTF8.GetBytes(line);
+			reader.Write(bytes, 0, bytes.Length);
+			reader.Flush();
+		}
+
+		[Fact]
+		public void Job26_SeeMyRefereeAssignmentsAndTheRacePigeonList()
+		{
+			LogIn(Referee);
+			Open<Profile>("tap lblUser");
+			Open<Davar>("tap buttonDavar");
+			WaitUntil(() => Rows() >= 2);
+			var screen = Run("show");
+			Assert.Contains(NewRaceTitle + " · " + Loc("new_race") + " · " + Loc("start_race") + " · " + Loc("end_race"), screen);
+			Assert.Contains(Loc("finished"), screen);
+
+			Open<Davar2>("tap " + NewRaceTitle);
+			Assert.Equal("220 " + Loc("km"), Text("lblMasafat"));
+			Open<RacePigeonList>("tap buttonList");
+			WaitUntil(() => Rows() == 2);
+			Assert.Contains("1 · 1403 · IR · 10001 · 09121111111", Run("show"));
+			Open<Davar2>("back");
+			Run("tap buttonHamrah");
+			Assert.Equal(Loc("no_duty"), AnswerAlert());
+			Run("tap buttonNazer");
+			Assert.Equal(Loc("no_duty"), AnswerAlert());
+		}
+
+		[Fact]
+		public void Job27_RegisterPigeonsWithTheMasterReader()
+		{
+			OpenRace();
+			Open<Madar>("tap buttonSerial");
+			WaitUntil(() => Text("lblCount").Contains("2"));
+			try
+			{
+				using var client = new TcpClient { NoDelay = true };
+				client.Connect("127.0.0.1", 54123);
+				var reader = client.GetStream();
+				Reader(reader, "[renletix]");
+				WaitUntil(() => Text("lblMadar") == Loc("master_device_is_on"));
+
+				Reader(reader, "[0A1B2C3D4E05]");
+				WaitUntil(() => Rows() == 1);
+				Run("tap row 1");
+				Assert.Equal("20002", Text("lblPopPigeonPelakC"));
+				Reader(reader, "[0A1B2C3D4E05]");
+				WaitUntil(() => Text("lblInfo").StartsWith(Loc("add_pgn_rac_ok")));
+				Assert.Contains("3", Text("lblCount"));
+				Assert.Equal("0A1B2C3D4E05", RaceById(NewRace).Entries.Single(e => e.PigeonId == PigeonWithRing("20002").Id).Code);
+			}
+			finally
+			{
+				Run("back");
+			}
+		}
+
+		[Fact]
+		public void MasterReaderChecksTheChipOnBothScans()
+		{
+			OpenRace();
+			Open<Madar>("tap buttonSerial");
+			try
+			{
+				using var client = new TcpClient { NoDelay = true };
+				client.Connect("127.0.0.1", 54123);
+				var reader = client.GetStream();
+				Reader(reader, "[FFFFFFFFFFFF]");
+				WaitUntil(() => Text("lblInfo") == Loc("pgn_chp_not_fnd"));
+
+				Reader(reader, "[0A1B2C3D4E07]");
+				WaitUntil(() => Rows() == 1);
+				Run("tap row 1");
+				Reader(reader, "[0A1B2C3D4E02]");
+				WaitUntil(() => Text("lblInfo").Contains(Loc("def_chp_red_err")));
+				Assert.False(Registered(NewRace, "30001"));
+				Assert.False(Registered(NewRace, "10002"));
+			}
+			finally
+			{
+				Run("back");
+			}
+		}
+
+		[Fact]
+		public void Job27_RegisterPigeonsByHandWithTheirRaceCode()
+		{
+			OpenRace();
+			Open<Serial>("tap buttonSerial2");
+			Run("type txtPelak 30002");
+			Run("tap buttonSend");
+			WaitUntil(() => Rows() == 1);
+			Run("tap row 1");
+			Run("type txtCode RC3001");
+			Run("tap buttonRegister");
+			WaitUntil(() => Text("lblInfo").StartsWith(Loc("add_pgn_rac_ok")));
+			Assert.Contains("RC3001", Text("lblInfo"));
+			Assert.Equal("RC3001", RaceById(NewRace).Entries.Single(e => e.PigeonId == PigeonWithRing("30002").Id).Code);
+			Run("back");
+		}
+
+		[Fact]
+		public void Job28_RegisterPigeonsThroughTheClubsRenletixDevices()
+		{
+			OpenRace();
+			Open<SerialByDevice>("tap buttonSerial3");
+			Open<SelectSerialDevice>("tap buttonSelectDevice");
+			WaitUntil(() => Rows() == 2);
+			Run("tap buttonOK");
+			Assert.StartsWith(Loc("acs_sel_dev_err"), AnswerAlert());
+			Run("tap RNX10002");
+			Open<SerialByDevice>("tap buttonOK");
+			Assert.Equal("09122222222", App.StrDavariSelectedDevice);
+
+			Assert.StartsWith("true,", DeviceReads("RNX10002", "0A1B2C3D4E02"));
+			WaitUntil(() => Rows() == 1);
+			Run("tap row 1");
+			DeviceReads("RNX10002", "0A1B2C3D4E02");
+			WaitUntil(() => Text("lblInfo").StartsWith(Loc("add_pgn_rac_ok")));
+			Assert.True(Registered(NewRace, "10002"));
+			Run("back");
+		}
+
+		[Fact]
+		public void Job29_StartARaceAtTheReleasePoint()
+		{
+			OpenRace();
+			Run("gps off");
+			Open<DavarMap>("tap buttonStart");
+			Assert.Contains(Loc("gps_is_off"), Text("lblretrymsg"));
+			Run("gps 34.6399 50.8759");
+			Run("tap btnretry");
+			WaitUntil(() => Field<View>("part_view").IsVisible);
+
+			Run("tap buttonOK");
+			Assert.Equal(Loc("q_str_rac_q"), AnswerAlert("no"));
+			Assert.Equal(Race.New, RaceById(NewRace).Status);
+			Run("tap buttonOK");
+			AnswerAlert("yes");
+			Assert.Equal(Loc("complete"), AnswerAlert());
+			WaitUntil(() => PlatformServices.TopPage is Davar);
+			WaitUntil(() => Run("show").Contains(NewRaceTitle + " · " + Loc("running")));
+
+			var race = RaceById(NewRace);
+			Assert.Equal(Race.Running, race.Status);
+			Assert.InRange((DateTime.Now - race.Start.Value).TotalSeconds, 0, 10);
+			Assert.Equal(("34.6399000", "50.8759000"), (race.StartLat, race.StartLng));
+		}
+
+		[Fact]
+		public void Job30_EndARace()
+		{
+			var race = RaceById(NewRace);
+			race.Status = Race.Running;
+			race.Start = DateTime.Now.AddHours(-2);
+			OpenRace();
+			Run("tap buttonEnd");
+			Assert.Equal(Loc("q_end_rac_q"), AnswerAlert("no"));
+			Assert.Equal(Race.Running, race.Status);
+			Run("tap buttonEnd");
+			AnswerAlert("yes");
+			WaitUntil(() => PlatformServices.TopPage is Davar);
+			Assert.Contains("[toast] " + Loc("do_end_rac"), phone.Transcript);
+			Assert.Equal(Race.Finished, race.Status);
+			Assert.InRange((DateTime.Now - race.End.Value).TotalSeconds, 0, 10);
+		}
+
+		[Fact]
+		public void TheServerAnswersByTheDutiesTheManagerGave()
+		{
+			OpenRace("مسابقه قم به تهران");
+			Assert.False(Field<Button>("buttonHamrah").IsVisible);
+			Assert.False(Field<Button>("buttonNazer").IsVisible);
+
+			SignInForRequests();
+			var duties = MyDuties(NewRace);
+			duties.Start = duties.End = duties.Serial = 0;
+			Assert.Equal("false,davar", Send("startrace", NewRace.ToString(), "35.1", "51.2"));
+			Assert.StartsWith("add,false,", Send("davarokcode", "RC3001", "30002", NewRace.ToString(), Referee));
+			RaceById(NewRace).Status = Race.Running;
+			Assert.Equal("false,davar", Send("endrace", NewRace.ToString()));
+			Assert.False(Registered(NewRace, "30002"));
+			Assert.Equal(Race.Running, RaceById(NewRace).Status);
+			RaceById(NewRace).Referees.Clear();
+			Assert.Equal("false,davar", Send("racepigeoncount", NewRace.ToString()));
+			Assert.Equal("false,davar", Send("racepigeonlist", NewRace.ToString()));
+		}
+
+		[Fact]
+		public void ARaceMovesFromNewToRunningToFinishedOnlyOnce()
+		{
+			OpenRace("مسابقه قم به تهران");
+			Run("tap buttonSerial");
+			Assert.Equal(Loc("rac_is_end"), AnswerAlert());
+			Run("tap buttonStart");
+			Assert.Equal(Loc("rac_is_end_bef"), AnswerAlert());
+			Run("tap buttonEnd");
+			Assert.Equal(Loc("rac_is_end_bef"), AnswerAlert());
+
+			SignInForRequests();
+			var race = NewRace.ToString();
+			Assert.Equal("false,notstarted", Send("endrace", race));
+			Assert.Equal("true,start", Send("startrace", race, "35.1", "51.2"));
+			Assert.Equal("false,started", Send("startrace", race, "35.1", "51.2"));
+			Assert.Equal("true,end", Send("endrace", race));
+			Assert.Equal("false,ended", Send("endrace", race));
+			Assert.Equal("false,ended", Send("startrace", race, "35.1", "51.2"));
+			Assert.Equal("false,exist", Send("startrace", "999", "35.1", "51.2"));
+			Assert.True(RaceById(NewRace).End >= RaceById(NewRace).Start);
+		}
+
+		[Fact]
+		public void TheReleaseScreenChecksTheGpsAndWhetherTheRaceHasStarted()
+		{
+			OpenRace();
+			Run("gps 34.6399 50.8759");
+			EssentialsPlatform.LocationPermissionGranted = false;
+			Open<DavarMap>("tap buttonStart");
+			Assert.Contains(Loc("no_acc_to_gps"), Text("lblretrymsg"));
+			EssentialsPlatform.LocationPermissionGranted = true;
+			Run("tap btnretry");
+			WaitUntil(() => Field<View>("part_view").IsVisible);
+
+			RaceById(NewRace).Status = Race.Running;
+			Run("tap buttonOK");
+			AnswerAlert("yes");
+			Assert.Equal(Loc("rac_is_str_bef"), AnswerAlert());
+			WaitUntil(() => PlatformServices.TopPage is Davar2);
+		}
+
+		[Fact]
+		public void RegistrationTakesEachPigeonOfTheClubOnceAndOnlyBeforeTheStart()
+		{
+			OpenRace();
+			Open<Serial>("tap buttonSerial2");
+			Run("type txtPelak 40001");
+			Run("tap buttonSend");
+			WaitUntil(() => Text("lblInfo") == Loc("pgn_not_fnd_plk"));
+			Run("type txtPelak 10001");
+			Run("tap buttonSend");
+			WaitUntil(() => Rows() == 1);
+			Run("tap row 1");
+			Run("type txtCode RC1001");
+			Run("tap buttonRegister");
+			SignInForRequests();
+			var already = Send("davarokcode", "RC1001", "10001", NewRace.ToString(), "09121111111");
+			Assert.StartsWith("add,false,", already);
+			WaitUntil(() => Text("lblInfo") == already.Substring("add,false,".Length));
+			Run("back");
+
+			var race = NewRace.ToString();
+			Assert.Equal("[]", Send("madartag", "0A1B2C3D4E09", "1"));
+			Assert.Equal("[]", Send("serialtag", "40001", "1", race));
+			Assert.StartsWith("add,false,", Send("madaroktag", "0A1B2C3D4E09", "40001", race, "09134444444"));
+			Assert.StartsWith("add,false,", Send("madaroktag", "0A1B2C3D4E02", "20002", race, "09122222222"));
+			Assert.StartsWith("add,false,", Send("davarokcode", "0A1B2C3D4E04", "30002", race, Referee));
+			Assert.Equal("true,2", Send("racepigeoncount", race));
+			RaceById(NewRace).Status = Race.Running;
+			Assert.StartsWith("add,false,", Send("madaroktag", "0A1B2C3D4E05", "20002", race, "09122222222"));
+			Assert.Equal("true,2", Send("racepigeoncount", race));
+			Assert.Equal(new[] { "10001", "20001" }, RaceById(NewRace).Entries.Select(e => server.State.Pigeons.First(p => p.Id == e.PigeonId).Ring));
+		}
+
+		[Fact]
+		public void StartingATournamentsMainRaceReleasesItsAcceptedRaces()
+		{
+			var state = server.State;
+			Race AddRace(int id, int club)
+			{
+				var race = new Race { Id = id, ClubId = club, Title = "race " + id, Status = Race.New, Km = 200 };
+				race.Referees.Add(new RaceReferee { Id = id, MemberId = RefereeId, Start = 1, End = 1, Serial = 1 });
+				state.Races.Add(race);
+				return race;
+			}
+			void Join(int majma, Race race, int accept) =>
+				state.MajmaRequests.Add(new MajmaRequest { Id = State.NextId(state.MajmaRequests.Select(q => q.Id)), MajmaId = majma, ClubId = race.ClubId, RaceId = race.Id, Accept = accept });
+			state.Majmas.Add(new MelvotixServer.Majma { Id = 50, ClubId = 1, Name = "tournament 50", Created = DateTime.Now });
+			state.Majmas.Add(new MelvotixServer.Majma { Id = 51, ClubId = 1, Name = "tournament 51", Created = DateTime.Now });
+			Join(50, RaceById(NewRace), MajmaRequest.Accepted);
+			var joined = AddRace(91, 2);
+			var pending = AddRace(92, 3);
+			var alone = AddRace(93, 1);
+			Join(50, joined, MajmaRequest.Accepted);
+			Join(50, pending, MajmaRequest.Pending);
+			Join(51, alone, MajmaRequest.Accepted);
+
+			SignInForRequests();
+			Assert.Equal("false,majma", Send("startrace", "91", "35.1", "51.2"));
+			Assert.Equal("false,0majma", Send("startrace", "93", "35.1", "51.2"));
+			Assert.Equal("true,majma", Send("startrace", NewRace.ToString(), "35.1", "51.2"));
+			Assert.Equal((Race.Running, Race.Running, Race.New, Race.New), (RaceById(NewRace).Status, joined.Status, pending.Status, alone.Status));
+			Assert.Equal(RaceById(NewRace).Start, joined.Start);
+		}
+	}
+}
