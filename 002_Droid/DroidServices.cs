@@ -55,7 +55,7 @@ namespace MELVOTIX.Droid
 		public static void Add(ConsolePlatform console)
 		{
 			EssentialsPlatform.UriOpened = uri => console.Notice("[open] " + uri);
-			console.AddCommand("gps", "gps <lat> <lon> | gps off        the phone's GPS fix", Gps);
+			console.AddCommand("gps", "gps <lat> <lon> | off | deny | allow  the phone's GPS fix; the user's answer to the location permission", Gps);
 			console.AddCommand("photo", "photo <file>                      the file the photo picker returns next", Photo);
 			console.AddCommand("net", "net on|off                        the phone's internet connection", Net);
 		}
@@ -67,11 +67,16 @@ namespace MELVOTIX.Droid
 				EssentialsPlatform.Fix = null;
 				return "GPS off";
 			}
+			if (rest.Equals("deny", StringComparison.OrdinalIgnoreCase) || rest.Equals("allow", StringComparison.OrdinalIgnoreCase))
+			{
+				EssentialsPlatform.LocationPermissionGranted = rest.Equals("allow", StringComparison.OrdinalIgnoreCase);
+				return "location permission " + (EssentialsPlatform.LocationPermissionGranted ? "granted" : "refused");
+			}
 			var parts = rest.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 			if (parts.Length != 2
 				|| !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double latitude)
 				|| !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double longitude))
-				return "gps <lat> <lon> | gps off";
+				return "gps <lat> <lon> | gps off | gps deny | gps allow";
 			EssentialsPlatform.Fix = new Location(latitude, longitude);
 			return "GPS fix " + latitude.ToString(CultureInfo.InvariantCulture) + ", " + longitude.ToString(CultureInfo.InvariantCulture);
 		}
