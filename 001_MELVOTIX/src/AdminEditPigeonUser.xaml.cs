@@ -36,42 +36,10 @@ namespace MELVOTIX
             buttonImages.CornerRadius = MyClass.DSW(2);
             buttonImages.Margin = new Thickness() { Left = MyClass.DSW(2), Right = MyClass.DSW(2) };
 
-            foreach (var l in new Label[] { lblName, lblPelak, lblSal, lblCountry, lblRangPelak, lblRang, lblGender, lblComment })
-            {
-                l.FontSize = MyClass.DSFont(2.5);
-                l.WidthRequest = MyClass.DSW(30);
-            }
-            foreach (var t in new Entry[] { txtName, txtPelak, txtSal, txtCountry })
-            {
-                t.FontSize = MyClass.DSFont(2.5);
-                t.WidthRequest = MyClass.DSW(68);
-            }
-            foreach (var k in new Picker[] { pikRangPelak, pikRang, pikGender })
-            {
-                k.FontSize = MyClass.DSFont(2.5);
-                k.WidthRequest = MyClass.DSW(68);
-            }
-            txtComment.FontSize = MyClass.DSFont(2.5);
-            txtComment.WidthRequest = MyClass.DSW(68);
-            txtComment.HeightRequest = MyClass.DSW(30);
+            PigeonForm.Size(new Label[] { lblName, lblPelak, lblSal, lblCountry, lblRangPelak, lblRang, lblGender, lblComment },
+                new Entry[] { txtName, txtPelak, txtSal, txtCountry }, new Picker[] { pikRangPelak, pikRang, pikGender }, txtComment);
 
-            string lang = Preferences.Get("language", "fa");
-            List<string> rangpelak = App.ListRangePelakFA, rang = App.ListRangFA, gender = App.ListGenderFA;
-            if (lang == "ar")
-            {
-                rangpelak = App.ListRangePelakAR;
-                rang = App.ListRangAR;
-                gender = App.ListGenderAR;
-            }
-            else if (lang == "en")
-            {
-                rangpelak = App.ListRangePelakEN;
-                rang = App.ListRangEN;
-                gender = App.ListGenderEN;
-            }
-            foreach (var s in rangpelak) pikRangPelak.Items.Add(s);
-            foreach (var s in rang) pikRang.Items.Add(s);
-            foreach (var s in gender) pikGender.Items.Add(s);
+            PigeonForm.FillPickers(pikRangPelak, pikRang, pikGender);
         }
 
         protected override async void OnAppearing()
@@ -119,14 +87,6 @@ namespace MELVOTIX
             part_view.IsVisible = true;
         }
 
-        private static string SelectedFA(Picker picker, List<string> listFA, string old)
-        {
-            int i = picker.SelectedIndex;
-            if (i >= 0 && i < listFA.Count)
-                return listFA[i];
-            return old ?? "";
-        }
-
         private async void buttonSave_Clicked(object sender, EventArgs e)
         {
             if (!MyClass.INTERNET()) { MyClass.ShowToast(Localization.Instance["no_internet"]); return; }
@@ -137,12 +97,11 @@ namespace MELVOTIX
             string country = (txtCountry.Text ?? "").Trim();
             string comment = txtComment.Text ?? "";
 
-            if (MyClass.vbLength(pelak) < 3 || !pelak.All(char.IsDigit)) { MyClass.ShowToast(Localization.Instance["inp_plk_err"]); return; }
-            if ((sal.Length != 2 && sal.Length != 4) || !sal.All(char.IsDigit)) { MyClass.ShowToast(Localization.Instance["plk_sal_err"]); return; }
+            if (!PigeonForm.RingIsValid(pelak, sal)) return;
 
-            string rangpelak = SelectedFA(pikRangPelak, App.ListRangePelakFA, App.pigeon_user_data.rangpelak);
-            string rang = SelectedFA(pikRang, App.ListRangFA, App.pigeon_user_data.rangkabotar);
-            string jensiat = SelectedFA(pikGender, App.ListGenderFA, App.pigeon_user_data.jensiat);
+            string rangpelak = PigeonForm.SelectedFA(pikRangPelak, App.ListRangePelakFA, App.pigeon_user_data.rangpelak);
+            string rang = PigeonForm.SelectedFA(pikRang, App.ListRangFA, App.pigeon_user_data.rangkabotar);
+            string jensiat = PigeonForm.SelectedFA(pikGender, App.ListGenderFA, App.pigeon_user_data.jensiat);
 
             ai1.IsVisible = true;
             part_view.IsVisible = false;
@@ -165,7 +124,7 @@ namespace MELVOTIX
             ai1.IsVisible = false;
             part_view.IsVisible = true;
 
-            if (MyClass.vbStartsWith(res, "edit,true"))
+            if (await PigeonForm.Saved(this, res, "edit"))
             {
                 App.pigeon_user_data.namekabotar = name;
                 App.pigeon_user_data.shomarpelak = pelak;
@@ -177,22 +136,6 @@ namespace MELVOTIX
                 App.pigeon_user_data.f_comment = comment;
                 MyClass.ShowToast(Localization.Instance["complete"]);
                 await Navigation.PopModalAsync(App.animationTF);
-            }
-            else if (MyClass.vbStartsWith(res, "edit,exist"))
-            {
-                await DisplayAlert(Localization.Instance["error"], Localization.Instance["pgn_plk_exist"], Localization.Instance["ok"]);
-            }
-            else if (MyClass.vbStartsWith(res, "edit,false,"))
-            {
-                await DisplayAlert(Localization.Instance["error"], res.Substring("edit,false,".Length), Localization.Instance["ok"]);
-            }
-            else if (MyClass.vbStartsWith(res, App.ErrorOfSendRequest))
-            {
-                await DisplayAlert(Localization.Instance["error"], Localization.Instance["server_con_err"] + Environment.NewLine + Localization.Instance["try_again"], Localization.Instance["ok"]);
-            }
-            else
-            {
-                await DisplayAlert(Localization.Instance["error"], Localization.Instance["sav_err"] + Environment.NewLine + Localization.Instance["try_again"], Localization.Instance["ok"]);
             }
         }
 
