@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
 using MELVOTIX;
@@ -34,9 +33,6 @@ namespace MELVOTIX.Tests
 	[Collection("MELVOTIX app")]
 	public class ServerProtocolTests : IClassFixture<ServerFixture>
 	{
-		static readonly Type myClass = typeof(App).Assembly.GetType("MELVOTIX.Models.MyClass");
-		static readonly string badTokenMessage = (string)myClass.GetField("BadTokenMessageFIX").GetValue(null);
-
 		readonly Server server;
 
 		public ServerProtocolTests(ServerFixture fixture)
@@ -47,8 +43,7 @@ namespace MELVOTIX.Tests
 			App.Token = "";
 		}
 
-		static Task<string> Send(Req request) =>
-			(Task<string>)myClass.GetMethod("SendRequestPostAsync").Invoke(null, new object[] { request });
+		static Task<string> Send(Req request) => MyClass.SendRequestPostAsync(request);
 
 		async Task<string> LogIn(string mobile)
 		{
@@ -118,13 +113,13 @@ namespace MELVOTIX.Tests
 			App.Mobile = "09122222222";
 			App.Token = new string('a', 64);
 
-			Assert.Equal(badTokenMessage, await Send(new Req { req = "getuserdata", v0 = App.Mobile }));
-			Assert.Equal(badTokenMessage, await Send(new Req { req = "text.html", v0 = "fa" }));
-			Assert.Equal(badTokenMessage, await Send(new Req { req = "check4update" }));
+			Assert.Equal(MyClass.BadTokenMessageFIX, await Send(new Req { req = "getuserdata", v0 = App.Mobile }));
+			Assert.Equal(MyClass.BadTokenMessageFIX, await Send(new Req { req = "text.html", v0 = "fa" }));
+			Assert.Equal(MyClass.BadTokenMessageFIX, await Send(new Req { req = "check4update" }));
 
 			App.Token = "";
 			Assert.Contains(App.HeightSign4Webview, await Send(new Req { req = "text.html", v0 = "fa" }));
-			Assert.Equal(badTokenMessage, await Send(new Req { req = "inboxlist" }));
+			Assert.Equal(MyClass.BadTokenMessageFIX, await Send(new Req { req = "inboxlist" }));
 		}
 	}
 }

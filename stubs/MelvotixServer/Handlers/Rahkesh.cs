@@ -68,14 +68,6 @@ namespace MelvotixServer
 			return minutes <= 0 ? 0 : flight.DistanceKm * 1000 / minutes;
 		}
 
-		public static string FlightTime(double minutes)
-		{
-			var time = TimeSpan.FromMinutes(Math.Max(0, minutes));
-			return ((int)time.TotalHours).ToString("00") + ":" + time.Minutes.ToString("00") + ":" + time.Seconds.ToString("00");
-		}
-
-		public static string Number(double value) => Math.Round(value, 2).ToString("0.##", CultureInfo.InvariantCulture);
-
 		public static DateTime ParseDate(string text) =>
 			DateTime.ParseExact((text ?? "").Trim().Replace('-', '/'), new[] { "yyyy/M/d", "yyyy/MM/dd" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
 	}
@@ -102,8 +94,6 @@ namespace MelvotixServer
 
 		static string RahkeshDay(DateTime? time) => time?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "";
 
-		static string RahkeshClock(DateTime? time) => time?.ToString("HH:mm:ss", CultureInfo.InvariantCulture) ?? "";
-
 		TrainingFlight OwnFlight(Request r) =>
 			State.TrainingFlights.FirstOrDefault(f => f.Id.ToString(CultureInfo.InvariantCulture) == (r.Req.v0 ?? "").Trim() && f.OwnerId == r.User.Id);
 
@@ -116,12 +106,12 @@ namespace MelvotixServer
 				onvanrahkesh = f.Title,
 				mabda = f.Origin,
 				maghsad = f.Destination,
-				kilometr = TrainingFlights.Number(f.Km),
+				kilometr = Results.Number(f.Km),
 				vaziat = f.Status,
 				startdate = RahkeshDay(f.Start ?? f.Date),
-				starttime = RahkeshClock(f.Start),
+				starttime = Time(f.Start),
 				enddate = RahkeshDay(f.End),
-				endtime = RahkeshClock(f.End),
+				endtime = Time(f.End),
 				startlat = f.StartLat,
 				startlng = f.StartLng,
 				f_endlat = f.EndLat,
@@ -306,7 +296,7 @@ namespace MelvotixServer
 				return "true,repeat";
 			var owner = State.Members.FirstOrDefault(m => m.Id == flight.OwnerId);
 			var club = State.ClubOf(owner);
-			var km = TrainingFlights.Number(flight.DistanceKm);
+			var km = Results.Number(flight.DistanceKm);
 			return Json.Only(ranked.Select((x, i) =>
 			{
 				var pigeon = State.Pigeons.First(p => p.Id == x.Arrival.PigeonId);
@@ -327,11 +317,11 @@ namespace MelvotixServer
 					clubname = club?.Name ?? "",
 					kilometr = km,
 					distance = km,
-					speed = TrainingFlights.Number(x.Speed),
-					speed2 = TrainingFlights.Number(x.Speed * 60 / 1000),
-					timerace = TrainingFlights.FlightTime(x.Minutes),
+					speed = Results.Number(x.Speed),
+					speed2 = Results.Number(x.Speed * 60 / 1000),
+					timerace = Results.FlightTime(x.Minutes),
 					enddate = RahkeshDay(x.Arrival.Time),
-					endtime = RahkeshClock(x.Arrival.Time),
+					endtime = Time(x.Arrival.Time),
 					startlat = flight.StartLat,
 					startlng = flight.StartLng,
 					endlat = flight.EndLat,
