@@ -2,6 +2,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform;
 
@@ -93,10 +95,14 @@ namespace MELVOTIX.Droid
 			return "the photo picker returns " + path + (File.Exists(path) ? "" : " (no such file)");
 		}
 
+		static IWebProxy onlineProxy;
+
 		static string Net(string rest)
 		{
 			bool on = !rest.Equals("off", StringComparison.OrdinalIgnoreCase);
 			EssentialsPlatform.NetworkAccess = on ? NetworkAccess.Internet : NetworkAccess.None;
+			onlineProxy ??= HttpClient.DefaultProxy;
+			HttpClient.DefaultProxy = on ? onlineProxy : new WebProxy("127.0.0.1", 9);
 			return on ? "internet on" : "internet off";
 		}
 	}

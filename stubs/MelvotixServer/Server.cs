@@ -29,7 +29,6 @@ namespace MelvotixServer
 		public State State { get; }
 		public ConcurrentDictionary<string, string> SmsOutbox => State.SmsOutbox;
 		public Action<string> Log { get; set; } = Console.WriteLine;
-		public Request LastRequest { get; private set; }
 
 		Server(int port, State state)
 		{
@@ -146,7 +145,6 @@ namespace MelvotixServer
 			string answer;
 			lock (State)
 			{
-				LastRequest = request;
 				answer = Dispatch(request);
 			}
 			Log("[req] " + request.Req.req + " tel=" + request.Req.tel + " v0=" + request.Req.v0 + " -> " + (answer.Length > 80 ? answer.Substring(0, 80) + "..." : answer));

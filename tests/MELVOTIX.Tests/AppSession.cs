@@ -39,7 +39,8 @@ namespace MELVOTIX.Tests
 		{
 			for (int i = 0; i < 10 && phone.WaitingAlerts.Count > 0; i++)
 				phone.Execute("back");
-			EssentialsPlatform.NetworkAccess = NetworkAccess.Internet;
+			phone.Execute("net on");
+			phone.OnLoop(() => Application.Current.MainPage = null);
 			server.Dispose();
 		}
 

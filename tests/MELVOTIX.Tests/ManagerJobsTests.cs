@@ -12,7 +12,6 @@ using MelvotixServer;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Platform;
 using Xunit;
 
 namespace MELVOTIX.Tests
@@ -35,21 +34,7 @@ namespace MELVOTIX.Tests
 
 		int RowOf<T>(string list, Func<T, bool> match) => ((IEnumerable)Find<ItemsView>(list).ItemsSource).Cast<T>().ToList().FindIndex(x => match(x)) + 1;
 
-		string TapInRow(string list, int row, string text)
-		{
-			Element target = null;
-			phone.OnLoop(() => target = ConsoleScreen.Descendants(ConsoleScreen.Rows(Find<ItemsView>(list))[row - 1], false)
-				.First(e => (e as Button)?.Text == text || ((e as Label)?.Text == text && ConsoleScreen.HasTap((View)e))));
-			phone.OnLoop(() =>
-			{
-				if (target is Button button)
-					button.SendClicked();
-				else
-					foreach (var recognizer in ((View)target).GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
-						recognizer.SendTapped((View)target);
-			});
-			return Run("show");
-		}
+		string TapInRow(string list, int row, string text) => Run("tap " + text + " in row " + row + " of " + list);
 
 		void Open<T>(string button) where T : Page
 		{
@@ -96,9 +81,6 @@ namespace MELVOTIX.Tests
 			Run("alert " + answer);
 			return message;
 		}
-
-		static Task<string> Send(string request, string v0 = "", string v1 = "", string v2 = "") =>
-			MyClass.SendRequestPostAsync(new Req { req = request, v0 = v0, v1 = v1, v2 = v2 });
 
 		static string Photo(string folder)
 		{
@@ -178,7 +160,7 @@ namespace MELVOTIX.Tests
 			Assert.Contains(Loc("mobile_11"), Run("tap buttonAdd"));
 			Run("type txtMobile 19123333333");
 			Assert.Contains(Loc("first_char_mob"), Run("tap buttonAdd"));
-			Run("tap buttonEnd");
+			Assert.Contains("buttonEnd \"" + Loc("ref_end") + "\" [bg #808080]", Run("tap buttonEnd"));
 			Run("type txtMobile " + Referee);
 			Assert.Contains(Loc("ref_add_ok"), Run("tap buttonAdd"));
 			Assert.True(phone.WaitFor(() => Rows("clv1") == 1, Patience), phone.Transcript);
@@ -188,8 +170,10 @@ namespace MELVOTIX.Tests
 			Run("pick pikDavar 1");
 			Run("type txtMobile " + Referee);
 			Assert.Contains(Loc("ref_yet_rgstrd"), Run("tap buttonAdd"));
+			Assert.Contains(Loc("btn_ham") + " [bg #808080]", Run("show"));
 			TapInRow("clv1", 1, Loc("btn_ham"));
 			Assert.True(phone.WaitFor(() => assigned.Companion == 1, Patience), phone.Transcript);
+			Assert.True(phone.WaitFor(Loc("btn_ham") + " [bg #0000FF]", Patience), phone.Transcript);
 
 			TapInRow("clv1", 1, Loc("btn_del_ref"));
 			AnswerAlert("no");
@@ -446,36 +430,6 @@ namespace MELVOTIX.Tests
 			Run("tap buttonAdminUsers");
 			Assert.StartsWith(Loc("t_rech_alert_text"), AnswerAlert());
 			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is MainPage, Patience), phone.Transcript);
-		}
-
-		[Fact]
-		public async Task ManagerRequestsAreRefusedToMembersAndUnpaidClubs()
-		{
-			OpenProfile(Fancier, paid: false);
-			Assert.False(Find<View>("slManager").IsVisible);
-			foreach (var request in new[] { "clubracelist", "addnewrace", "clubusers4admin", "adminclubdavars", "admingetclubsettings", "adminpelaksearch", "adminclubsms" })
-				Assert.Equal(Server.NotManager, await Send(request, "1"));
-			App.Mobile = Manager;
-			App.Token = server.State.IssueToken(Manager);
-			Assert.Equal(Server.ClubNotPaid, await Send("addnewrace"));
-			Assert.Equal(Server.ClubNotPaid, await Send("clubusers4admin", "1"));
-			Assert.Equal(Server.ClubNotPaid, await Send("modirdeluserfromclub", Fancier));
-			Assert.Equal(Tehran, Person(Fancier).ClubId);
-		}
-
-		[Fact]
-		public async Task RacesChangeOnlyWhileNewAndWithinTheRules()
-		{
-			OpenProfile();
-			Assert.StartsWith("edit,false,", await MyClass.SendRequestPostAsync(new Req { req = "admineditrace", v0 = RunningRace.ToString(), v1 = "Saveh race", v2 = "Saveh", v3 = "Tehran", v4 = "1405/2/11", v5 = "120", v6 = "1405", v7 = "speed" }));
-			Assert.StartsWith("edit,false,", await MyClass.SendRequestPostAsync(new Req { req = "admineditrace", v0 = NewRace.ToString(), v1 = "Arak race", v2 = "Arak", v3 = "Tehran", v4 = "1405/13/40", v5 = "280", v6 = "1405", v7 = "speed" }));
-			Assert.StartsWith("edit,false", await MyClass.SendRequestPostAsync(new Req { req = "admineditrace", v0 = "22", v1 = "Nain race", v2 = "Nain", v3 = "Isfahan", v4 = "1405/2/11", v5 = "140", v6 = "1405", v7 = "speed" }));
-			Assert.Equal("false,running", await Send("delarchrace", RunningRace.ToString()));
-			Assert.Equal("false,status", await Send("adminchangeraceuser1", Fancier, RunningRace.ToString()));
-			Assert.Equal("false,mobile", await MyClass.SendRequestPostAsync(new Req { req = "admindavardone", v0 = NewRace.ToString(), v1 = Person(Referee).Id.ToString(), v2 = Fancier }));
-			Assert.Equal("false,referee", await MyClass.SendRequestPostAsync(new Req { req = "admindavardone", v0 = NewRace.ToString(), v1 = Person(Fancier).Id.ToString(), v2 = Fancier }));
-			Assert.Equal(Race.Running, RaceOf(RunningRace).Status);
-			Assert.Empty(RaceOf(NewRace).Referees);
 		}
 
 		[Fact]

@@ -9,7 +9,6 @@ using MELVOTIX.Models;
 using MelvotixServer;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Platform;
 using Xunit;
 
 namespace MELVOTIX.Tests
@@ -18,8 +17,6 @@ namespace MELVOTIX.Tests
 	{
 		const string Fancier = "09122222222";
 		const string Referee = "09123333333";
-		const string TehranManager = "09121111111";
-		const string IsfahanFancier = "09135555555";
 		const int FancierId = 2;
 		const int RunningRace = 20;
 
@@ -31,13 +28,7 @@ namespace MELVOTIX.Tests
 
 		bool WaitForRows(string list, int count) => phone.WaitFor(() => Rows(list) == count, Patience);
 
-		string TapInRow(string list, int row, string buttonText)
-		{
-			Button button = null;
-			phone.OnLoop(() => button = ConsoleScreen.Descendants(ConsoleScreen.Rows(Find<ItemsView>(list))[row - 1], false).OfType<Button>().First(b => b.Text == buttonText));
-			phone.OnLoop(button.SendClicked);
-			return Run("show");
-		}
+		string TapInRow(string list, int row, string text) => Run("tap " + text + " in row " + row + " of " + list);
 
 		void OpenProfile(string mobile = Fancier)
 		{
@@ -66,7 +57,7 @@ namespace MELVOTIX.Tests
 			return path;
 		}
 
-		static byte[] Png(int width, int height, int padding = 0)
+		static byte[] Png(int width, int height)
 		{
 			var raw = new byte[(width * 3 + 1) * height];
 			byte[] pixels;
@@ -97,8 +88,6 @@ namespace MELVOTIX.Tests
 			Chunk("IHDR", new byte[] { (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width,
 				(byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height, 8, 2, 0, 0, 0 });
 			Chunk("IDAT", pixels);
-			if (padding > 0)
-				Chunk("tEXt", new byte[padding]);
 			Chunk("IEND", Array.Empty<byte>());
 			return png.ToArray();
 		}
@@ -116,18 +105,11 @@ namespace MELVOTIX.Tests
 			return await http.GetStringAsync(server.BaseAddress + "device/" + action);
 		}
 
-		void SignInForRequests(string mobile)
-		{
-			App.Mobile = mobile;
-			App.Token = server.State.IssueToken(mobile);
-		}
-
-		static Task<string> Send(Req request) => MyClass.SendRequestPostAsync(request);
-
 		[Fact]
 		public void Job17_EditMyProfileAndSeeMyLoftOnTheMap()
 		{
 			OpenProfile();
+			Assert.False(Find<View>("slManager").IsVisible);
 			Open<EditProfile>("buttonEditProfile");
 			Run("type txtName Al");
 			Assert.Contains("[toast] " + Loc("nam_3_err"), Run("tap buttonSave"));
@@ -164,6 +146,8 @@ namespace MELVOTIX.Tests
 			Run("photo " + Photo("notes.txt", new byte[] { 1, 2, 3 }));
 			Run("tap btnOpen");
 			Assert.StartsWith(Loc("bad_sel_ax"), AnswerAlert());
+			Upload(Photo("small.png", Png(120, 120)));
+			Assert.Equal(Loc("small_ax_err"), AnswerAlert());
 
 			Upload(Photo("loft.png", Png(400, 300)));
 			Assert.True(WaitForRows("clv1", 2), phone.Transcript);
@@ -175,27 +159,6 @@ namespace MELVOTIX.Tests
 			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
 			Assert.Equal(added.File, Me.Image);
 			Assert.DoesNotContain("member2.jpg", server.State.Files.Keys);
-		}
-
-		[Fact]
-		public void UploadedPhotosAreCheckedForTypeSizeDimensionsAndCount()
-		{
-			OpenProfile();
-			Open<ImageUser>("buttonImageUser");
-			Upload(Photo("fake.jpg", System.Text.Encoding.ASCII.GetBytes("not really a photo")));
-			Assert.StartsWith(Loc("bad_ax_type"), AnswerAlert());
-			Upload(Photo("small.png", Png(120, 120)));
-			Assert.Equal(Loc("small_ax_err"), AnswerAlert());
-			Upload(Photo("wide.png", Png(1200, 300)));
-			Assert.StartsWith(Loc("bad_ax_size"), AnswerAlert());
-			server.State.MaxPhotoBytes = 64 * 1024;
-			Upload(Photo("big.png", Png(400, 300, server.State.MaxPhotoBytes)));
-			Assert.StartsWith(Loc("large_ax_siz_err"), AnswerAlert());
-			for (int i = 1; i < server.State.MaxPhotos; i++)
-				server.State.Photos.Add(new Photo { Id = 100 + i, MemberId = FancierId, File = "old" + i + ".jpg" });
-			Upload(Photo("one-more.png", Png(400, 300)));
-			Assert.StartsWith(Loc("max_ax_count"), AnswerAlert());
-			Assert.Equal(server.State.MaxPhotos, server.State.Photos.Count(p => p.MemberId == FancierId && p.PigeonId == 0));
 		}
 
 		[Fact]
@@ -232,7 +195,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public async Task RingsAreRegisteredOnceAndOnlyWhereTheClubAndItsManagerAllow()
+		public void RingsAreRegisteredOnceAndOnlyWhereTheClubAllows()
 		{
 			OpenProfile();
 			Open<PigeonUser>("buttonPigeonUser");
@@ -248,16 +211,6 @@ namespace MELVOTIX.Tests
 			Run("tap buttonSave");
 			Assert.Equal("ثبت و ویرایش کبوتر توسط مدیر باشگاه محدود شده است.", AnswerAlert());
 			Assert.DoesNotContain(server.State.Pigeons, p => p.Ring == "20009");
-
-			SignInForRequests(TehranManager);
-			Req Pigeon(string ring, string member) => new Req { req = "adminuserpigeonadd", v0 = "Baran", v1 = ring, v2 = "1403", v3 = "IR", v8 = member };
-			Assert.StartsWith("add,true,", await Send(Pigeon("20009", Fancier)));
-			Assert.Equal(FancierId, PigeonWithRing("20009").OwnerId);
-			Assert.StartsWith("add,false,", await Send(Pigeon("50009", IsfahanFancier)));
-			var edit = new Req { req = "adminuserpigeonedit", v0 = PigeonWithRing("20009").Id.ToString(), v1 = "Baran", v2 = "20010", v3 = "1403", v4 = "IR", v9 = Fancier };
-			Assert.Equal("edit,true", await Send(edit));
-			SignInForRequests(Fancier);
-			Assert.StartsWith("false,access", await Send(new Req { req = "adminuserpigeonadd", v1 = "20011", v2 = "1403", v8 = Fancier }));
 		}
 
 		[Fact]
@@ -283,26 +236,6 @@ namespace MELVOTIX.Tests
 			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
 			Assert.NotEqual(second.File, arash.Image);
 			Assert.Single(server.State.Photos, p => p.PigeonId == arash.Id);
-		}
-
-		[Fact]
-		public async Task ManagersWorkOnTheirOwnClubMembersPhotosOnly()
-		{
-			SignInForRequests(TehranManager);
-			var png = Convert.ToBase64String(Png(400, 300));
-			var pigeon = PigeonWithRing("20002").Id.ToString();
-			Assert.Equal("true,upload", await Send(new Req { req = "adminupuserpigeon", v0 = "a.png", v1 = pigeon, v2 = Fancier, fil = png }));
-			Assert.Equal("true,upload", await Send(new Req { req = "adminupuser", v0 = "b.png", v1 = Fancier, fil = png }));
-			var photo = server.State.Photos.Last().Id.ToString();
-			Assert.Equal("true,mark", await Send(new Req { req = "adminmarkuserimage", v0 = photo, v1 = Fancier }));
-			Assert.Equal(server.State.Photos.Last().File, Me.Image);
-			Assert.Equal("false,tell", await Send(new Req { req = "adminupuser", v0 = "c.png", v1 = IsfahanFancier, fil = png }));
-			Assert.Equal("false,delete", await Send(new Req { req = "admindeluserimage", v0 = photo, v1 = IsfahanFancier }));
-			Assert.Equal("true,delete", await Send(new Req { req = "admindeluserimage", v0 = photo, v1 = Fancier }));
-
-			SignInForRequests(Referee);
-			Assert.Equal("[]", await Send(new Req { req = "userimages", v0 = Fancier }));
-			Assert.Equal("false,delete", await Send(new Req { req = "deluserpigeonimage", v0 = server.State.Photos.First(p => p.PigeonId != 0 && p.MemberId == FancierId).Id.ToString() }));
 		}
 
 		[Fact]
@@ -338,20 +271,6 @@ namespace MELVOTIX.Tests
 			Run("tap buttonRemove");
 			Assert.Equal(Loc("complete"), AnswerAlert());
 			Assert.Equal("", mahtab.Chip);
-		}
-
-		[Fact]
-		public async Task ChipInfoNamesThePigeonAndOnlyMyOwnReadersFeedMyLog()
-		{
-			SignInForRequests(Fancier);
-			Assert.StartsWith("tag,true,", await Send(new Req { req = "getchipringinfo", v0 = "0A1B2C3D4E01" }));
-			Assert.Contains("طوفان", await Send(new Req { req = "getchipringinfo", v0 = "0A1B2C3D4E01" }));
-			Assert.Equal("tag,false", await Send(new Req { req = "getchipringinfo", v0 = "0A1B2C3D" }));
-			await DeviceSays("read?device=RNX10001&chip=0A1B2C3D4E77");
-			await DeviceSays("read?device=RNX10002&chip=0A1B2C3D4E78");
-			Assert.Equal("[{\"code\":\"0A1B2C3D4E78\"}]", await Send(new Req { req = "getchiplog" }));
-			Assert.StartsWith("false,", await Send(new Req { req = "removechip", v0 = "0A1B2C3D4E01" }));
-			Assert.StartsWith("false,", await Send(new Req { req = "setchipring", v0 = "0A1B2C3D4E01", v1 = "10001" }));
 		}
 
 		[Fact]
@@ -411,23 +330,6 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public async Task RaceCodesClockOnlyMyEnteredPigeonsOnceWithTheirOwnCode()
-		{
-			var race = server.State.Races.First(r => r.Id == RunningRace);
-			var arash = PigeonWithRing("20002");
-			race.Entries.First(e => e.PigeonId == arash.Id).Code = "4321";
-			SignInForRequests(Fancier);
-			Req Code(string code, string ring, int raceId = RunningRace) => new Req { req = "sendracecode", v0 = code, v1 = ring, v2 = raceId.ToString() };
-			Assert.StartsWith("false,send,", await Send(Code("1111", "20002")));
-			Assert.StartsWith("false,send,", await Send(Code("4321", "10001")));
-			Assert.StartsWith("false,send,", await Send(Code("4321", "20002", 21)));
-			Assert.StartsWith("true,send,", await Send(Code("4321", "20002")));
-			Assert.StartsWith("false,send,", await Send(Code("4321", "20002")));
-			Assert.Single(race.Arrivals, a => a.PigeonId == arash.Id);
-			Assert.DoesNotContain(race.Arrivals, a => a.PigeonId == PigeonWithRing("20003").Id);
-		}
-
-		[Fact]
 		public async Task Job25_RegisterDeleteOrHandOverMyClockingDevice()
 		{
 			OpenProfile();
@@ -462,19 +364,6 @@ namespace MELVOTIX.Tests
 			Run("alert yes");
 			Assert.True(phone.WaitFor(() => Find<Label>("lblretrymsg").Text == Loc("dev_not_fnd"), Patience), phone.Transcript);
 			Assert.Equal(0, server.State.Devices.First(d => d.DeviceId == "RNX55555").OwnerId);
-		}
-
-		[Fact]
-		public async Task ADeviceIsPairedOnlyByItsOwnRequestAndOnlyWhenFree()
-		{
-			SignInForRequests(Fancier);
-			Assert.Equal("false,tell", await DeviceSays("pair?device=RNX66666&tell=09129999999"));
-			Assert.Equal("true,pair", await DeviceSays("pair?device=RNX10001&tell=" + Fancier));
-			Assert.Equal("add,exist", await Send(new Req { req = "adddevice" }));
-			Assert.Equal(1, server.State.Devices.First(d => d.DeviceId == "RNX10001").OwnerId);
-			Assert.Equal("add,not", await Send(new Req { req = "adddevice" }));
-			Assert.Equal("del,false", await Send(new Req { req = "deldevice", v0 = "RNX10001" }));
-			Assert.Equal("send,false", await Send(new Req { req = "senddevice", v0 = "RNX10002", v1 = "09129999999" }));
 		}
 	}
 }

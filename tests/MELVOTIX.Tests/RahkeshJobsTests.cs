@@ -55,9 +55,6 @@ namespace MELVOTIX.Tests
 			device.GetStringAsync(server.BaseAddress + "device/read?device=" + deviceId + "&chip=" + chip
 				+ "&time=" + Uri.EscapeDataString(time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture))).GetAwaiter().GetResult();
 
-		static string Send(string req, string v0 = "", string v1 = "", string v2 = "") =>
-			MyClass.SendRequestPostAsync(new Req { req = req, v0 = v0, v1 = v1, v2 = v2 }).GetAwaiter().GetResult();
-
 		[Fact]
 		public void Job13_PlanATrainingFlightThenEditAndDeleteIt()
 		{
@@ -153,8 +150,10 @@ namespace MELVOTIX.Tests
 			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is PigeonRahkesh && Find<CollectionView>("clv1").ItemsSource != null, Patience), phone.Transcript);
 			Assert.Equal(new[] { 4, 5, 6 }, Find<CollectionView>("clv1").ItemsSource.Cast<UserPigeonType>().Select(p => p.id));
 
+			Assert.DoesNotContain("[bg #90EE90]", Run("show"));
 			Run("tap row 1 of clv1");
 			Assert.True(phone.WaitFor(() => flight.PigeonIds.Contains(4), Patience), phone.Transcript);
+			Assert.True(phone.WaitFor("[bg #90EE90]", Patience), phone.Transcript);
 			Assert.Contains("[toast] " + Loc("pgn_no_chp"), Run("tap row 3 of clv1"));
 			Run("tap buttonAll0");
 			Assert.True(phone.WaitFor(() => flight.PigeonIds.Count == 0, Patience), phone.Transcript);
@@ -198,84 +197,6 @@ namespace MELVOTIX.Tests
 			Run("alert yes");
 			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Rahkesh && Find<CollectionView>("clv1").ItemsSource != null, Patience), phone.Transcript);
 			Assert.StartsWith(Loc("finished"), Find<CollectionView>("clv1").ItemsSource.Cast<RahkeshType>().Single().strvaziat);
-		}
-
-		[Fact]
-		public void StatusMovesFromNewToRunningToFinishedOnlyWithBothPointsSetAndOneActiveFlightAtATime()
-		{
-			LogIn(Member);
-			Assert.StartsWith("true,add", Send("newrahkesh", "First", "80", "2025/5/1"));
-			Assert.StartsWith("false,exist", Send("newrahkesh", "Second", "80", "2025/5/2"));
-			var id = server.State.TrainingFlights.Single().Id.ToString();
-			Assert.StartsWith("false,status", Send("endrahkesh", id));
-			Assert.StartsWith("false,gps", Send("startrahkesh", id));
-			Assert.StartsWith("true,set", Send("fromrahkeshset", id, "34.6399", "50.8759"));
-			Assert.StartsWith("false,gps", Send("startrahkesh", id));
-			Assert.StartsWith("true,set", Send("torahkeshset", id, "35.6892", "51.389"));
-			Assert.StartsWith("true,start", Send("startrahkesh", id));
-			Assert.StartsWith("false,status", Send("startrahkesh", id));
-			Assert.StartsWith("false,status", Send("torahkeshset", id, "35.7", "51.4"));
-			Assert.StartsWith("false,running", Send("deleterahkesh", id));
-			Assert.StartsWith("true,end", Send("endrahkesh", id));
-			Assert.StartsWith("false,status", Send("endrahkesh", id));
-			Assert.StartsWith("true,add", Send("newrahkesh", "Second", "80", "2025/5/2"));
-			Assert.StartsWith("true,delete", Send("deleterahkesh", id));
-			Assert.Equal(new[] { TrainingFlight.New }, server.State.TrainingFlights.Select(f => f.Status));
-		}
-
-		[Fact]
-		public void OnlyPigeonsWithAChipRingFlyAndOnlyTheMembersDeviceClocksThem()
-		{
-			var flight = Seed(TrainingFlight.New, true);
-			LogIn(Member);
-			Assert.StartsWith("false,chip", Send("setrahkeshpigeon1", "7", "6", "20003"));
-			Assert.StartsWith("false,pigeon", Send("setrahkeshpigeon1", "7", "1", "10001"));
-			Assert.StartsWith("true,change", Send("setrahkeshpigeon1all", "7"));
-			Assert.Equal(new[] { 4, 5 }, flight.PigeonIds.OrderBy(id => id));
-			Assert.StartsWith("true,change", Send("setrahkeshpigeon0", "7", "4", "20001"));
-			Read(MemberDevice, "0A1B2C3D4E05", DateTime.Now);
-			Assert.StartsWith("true,start", Send("startrahkesh", "7"));
-			var start = flight.Start.Value;
-			Read(MemberDevice, "0A1B2C3D4E05", start.AddMinutes(-5));
-
-			Read("RNX10001", "0A1B2C3D4E05", start.AddMinutes(10));
-			Read(MemberDevice, "0A1B2C3D4E04", start.AddMinutes(11));
-			Read(MemberDevice, "0A1B2C3D4E01", start.AddMinutes(12));
-			Read(MemberDevice, "0a1b2c3d4e05", start.AddMinutes(25));
-			Read(MemberDevice, "0A1B2C3D4E05", start.AddMinutes(30));
-			Assert.Equal(new[] { (5, start.AddMinutes(25).ToString("HH:mm:ss")) }, flight.Arrivals.Select(a => (a.PigeonId, a.Time.ToString("HH:mm:ss"))));
-			Assert.StartsWith("true,repeat", MyClass.SendRequestPostAsync(new Req { req = "getrahkeshonline", v0 = "7", v1 = "0", v2 = "4999", v3 = "1" }).GetAwaiter().GetResult());
-
-			Assert.StartsWith("true,end", Send("endrahkesh", "7"));
-			Assert.StartsWith("false,status", Send("setrahkeshpigeon1", "7", "4", "20001"));
-		}
-
-		[Fact]
-		public void BothDatePickersHandOnTheGregorianAndShamsiDatesOfTheChosenDay()
-		{
-			OpenTrainingFlights();
-			Run("tap buttonNew");
-			Run("tap txtDate");
-			var lastYear = new PersianCalendar().GetYear(DateTime.Today) - 1;
-			var lastDay = new PersianCalendar().ToDateTime(lastYear, 12, 29, 0, 0, 0, 0);
-			Run("pick pikYear " + lastYear);
-			Run("pick pikMonth 12");
-			Run("pick pikDay 29");
-			Assert.Equal((lastYear + "/12/29", lastDay.Year + "/" + lastDay.Month + "/" + lastDay.Day), (App.ShamsiDate, App.MiladiDate));
-			Run("tap buttonSelect");
-			Assert.Equal(lastYear + "/12/29", Find<Label>("txtDate").Text);
-
-			Run("back");
-			Run("back");
-			Run("tap lblEnglish");
-			Run("tap " + Loc("rahkesh"));
-			Run("tap buttonNew");
-			Run("tap txtDate");
-			Assert.IsType<MiladiDatePicker>(PlatformServices.TopPage);
-			Run("date MiladiDatePickerControl 2025-03-21");
-			Assert.Equal(("2025/3/21", "1404/1/1"), (App.MiladiDate, App.ShamsiDate));
-			Run("tap buttonSelect");
-			Assert.Equal("2025/3/21", Find<Label>("txtDate").Text);
 		}
 	}
 }

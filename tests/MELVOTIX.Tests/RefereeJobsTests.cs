@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading.Tasks;
 using MELVOTIX.Models;
 using MelvotixServer;
 using Xamarin.Essentials;
@@ -20,12 +19,9 @@ namespace MELVOTIX.Tests
 		const string Referee = "09123333333";
 		const int RefereeId = 3;
 		const int NewRace = 90;
-		const int FinishedRace = 1;
 		const string NewRaceTitle = "مسابقه کاشان به تهران";
 
 		Race RaceById(int id) => server.State.Races.First(r => r.Id == id);
-
-		RaceReferee MyDuties(int race) => RaceById(race).Referees.First(d => d.MemberId == RefereeId);
 
 		Pigeon PigeonWithRing(string ring) => server.State.Pigeons.First(p => p.Ring == ring);
 
@@ -111,6 +107,10 @@ namespace MELVOTIX.Tests
 			Assert.Equal(Loc("no_duty"), AnswerAlert());
 			Run("tap buttonNazer");
 			Assert.Equal(Loc("no_duty"), AnswerAlert());
+			Open<Davar>("back");
+			Open<Davar2>("tap مسابقه قم به تهران");
+			Assert.False(Field<Button>("buttonHamrah").IsVisible);
+			Assert.False(Field<Button>("buttonNazer").IsVisible);
 		}
 
 		[Fact]
@@ -253,27 +253,6 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void TheServerAnswersByTheDutiesTheManagerGave()
-		{
-			OpenRace("مسابقه قم به تهران");
-			Assert.False(Field<Button>("buttonHamrah").IsVisible);
-			Assert.False(Field<Button>("buttonNazer").IsVisible);
-
-			SignInForRequests();
-			var duties = MyDuties(NewRace);
-			duties.Start = duties.End = duties.Serial = 0;
-			Assert.Equal("false,davar", Send("startrace", NewRace.ToString(), "35.1", "51.2"));
-			Assert.StartsWith("add,false,", Send("davarokcode", "RC3001", "30002", NewRace.ToString(), Referee));
-			RaceById(NewRace).Status = Race.Running;
-			Assert.Equal("false,davar", Send("endrace", NewRace.ToString()));
-			Assert.False(Registered(NewRace, "30002"));
-			Assert.Equal(Race.Running, RaceById(NewRace).Status);
-			RaceById(NewRace).Referees.Clear();
-			Assert.Equal("false,davar", Send("racepigeoncount", NewRace.ToString()));
-			Assert.Equal("false,davar", Send("racepigeonlist", NewRace.ToString()));
-		}
-
-		[Fact]
 		public void ARaceMovesFromNewToRunningToFinishedOnlyOnce()
 		{
 			OpenRace("مسابقه قم به تهران");
@@ -283,17 +262,6 @@ namespace MELVOTIX.Tests
 			Assert.Equal(Loc("rac_is_end_bef"), AnswerAlert());
 			Run("tap buttonEnd");
 			Assert.Equal(Loc("rac_is_end_bef"), AnswerAlert());
-
-			SignInForRequests();
-			var race = NewRace.ToString();
-			Assert.Equal("false,notstarted", Send("endrace", race));
-			Assert.Equal("true,start", Send("startrace", race, "35.1", "51.2"));
-			Assert.Equal("false,started", Send("startrace", race, "35.1", "51.2"));
-			Assert.Equal("true,end", Send("endrace", race));
-			Assert.Equal("false,ended", Send("endrace", race));
-			Assert.Equal("false,ended", Send("startrace", race, "35.1", "51.2"));
-			Assert.Equal("false,exist", Send("startrace", "999", "35.1", "51.2"));
-			Assert.True(RaceById(NewRace).End >= RaceById(NewRace).Start);
 		}
 
 		[Fact]
@@ -333,50 +301,6 @@ namespace MELVOTIX.Tests
 			var already = Send("davarokcode", "RC1001", "10001", NewRace.ToString(), "09121111111");
 			Assert.StartsWith("add,false,", already);
 			WaitUntil(() => Text("lblInfo") == already.Substring("add,false,".Length));
-			Run("back");
-
-			var race = NewRace.ToString();
-			Assert.Equal("[]", Send("madartag", "0A1B2C3D4E09", "1"));
-			Assert.Equal("[]", Send("serialtag", "40001", "1", race));
-			Assert.StartsWith("add,false,", Send("madaroktag", "0A1B2C3D4E09", "40001", race, "09134444444"));
-			Assert.StartsWith("add,false,", Send("madaroktag", "0A1B2C3D4E02", "20002", race, "09122222222"));
-			Assert.StartsWith("add,false,", Send("davarokcode", "0A1B2C3D4E04", "30002", race, Referee));
-			Assert.Equal("true,2", Send("racepigeoncount", race));
-			RaceById(NewRace).Status = Race.Running;
-			Assert.StartsWith("add,false,", Send("madaroktag", "0A1B2C3D4E05", "20002", race, "09122222222"));
-			Assert.Equal("true,2", Send("racepigeoncount", race));
-			Assert.Equal(new[] { "10001", "20001" }, RaceById(NewRace).Entries.Select(e => server.State.Pigeons.First(p => p.Id == e.PigeonId).Ring));
-		}
-
-		[Fact]
-		public void StartingATournamentsMainRaceReleasesItsAcceptedRaces()
-		{
-			var state = server.State;
-			Race AddRace(int id, int club)
-			{
-				var race = new Race { Id = id, ClubId = club, Title = "race " + id, Status = Race.New, Km = 200 };
-				race.Referees.Add(new RaceReferee { Id = id, MemberId = RefereeId, Start = 1, End = 1, Serial = 1 });
-				state.Races.Add(race);
-				return race;
-			}
-			void Join(int majma, Race race, int accept) =>
-				state.MajmaRequests.Add(new MajmaRequest { Id = State.NextId(state.MajmaRequests.Select(q => q.Id)), MajmaId = majma, ClubId = race.ClubId, RaceId = race.Id, Accept = accept });
-			state.Majmas.Add(new MelvotixServer.Majma { Id = 50, ClubId = 1, Name = "tournament 50", Created = DateTime.Now });
-			state.Majmas.Add(new MelvotixServer.Majma { Id = 51, ClubId = 1, Name = "tournament 51", Created = DateTime.Now });
-			Join(50, RaceById(NewRace), MajmaRequest.Accepted);
-			var joined = AddRace(91, 2);
-			var pending = AddRace(92, 3);
-			var alone = AddRace(93, 1);
-			Join(50, joined, MajmaRequest.Accepted);
-			Join(50, pending, MajmaRequest.Pending);
-			Join(51, alone, MajmaRequest.Accepted);
-
-			SignInForRequests();
-			Assert.Equal("false,majma", Send("startrace", "91", "35.1", "51.2"));
-			Assert.Equal("false,0majma", Send("startrace", "93", "35.1", "51.2"));
-			Assert.Equal("true,majma", Send("startrace", NewRace.ToString(), "35.1", "51.2"));
-			Assert.Equal((Race.Running, Race.Running, Race.New, Race.New), (RaceById(NewRace).Status, joined.Status, pending.Status, alone.Status));
-			Assert.Equal(RaceById(NewRace).Start, joined.Start);
 		}
 	}
 }

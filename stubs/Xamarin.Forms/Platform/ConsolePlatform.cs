@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
@@ -628,26 +629,20 @@ namespace Xamarin.Forms.Platform
 				return new Found { Problem = "name what to use (a name, a text or row N of a list)" };
 			var parts = target.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (parts.Length >= 2 && parts[0].Equals("row", StringComparison.OrdinalIgnoreCase) && int.TryParse(parts[1], out int number))
+				return FindRow(page, number, parts.Length >= 4 && parts[2].Equals("of", StringComparison.OrdinalIgnoreCase) ? string.Join(" ", parts.Skip(3)) : null);
+			var inRow = Regex.Match(target, @"^(.+?) in row (\d+)(?: of (.+))?$", RegexOptions.IgnoreCase);
+			if (inRow.Success)
 			{
-				Element list;
-				if (parts.Length >= 4 && parts[2].Equals("of", StringComparison.OrdinalIgnoreCase))
-				{
-					string listName = string.Join(" ", parts.Skip(3));
-					list = ConsoleScreen.AllElements(page).FirstOrDefault(e => ConsoleScreen.IsList(e) && ConsoleScreen.Name(e) == listName && ConsoleScreen.IsShown(e));
-				}
-				else
-					list = ConsoleScreen.AllElements(page).FirstOrDefault(e => ConsoleScreen.IsList(e) && ConsoleScreen.IsShown(e));
-				if (list == null)
-					return new Found { Problem = "no list " + (parts.Length >= 4 ? parts[3] : "") + " on this page" };
-				var rows = ConsoleScreen.Rows(list);
-				if (number < 1 || number > rows.Count)
-					return new Found { Problem = "the list has " + rows.Count + " rows" };
-				return new Found { Element = rows[number - 1], Row = rows[number - 1], List = list };
+				var cell = FindRow(page, int.Parse(inRow.Groups[2].Value, CultureInfo.InvariantCulture), inRow.Groups[3].Success ? inRow.Groups[3].Value : null);
+				if (cell.Row == null)
+					return cell;
+				var inside = ConsoleScreen.Descendants(cell.Row, false).Prepend(cell.Row)
+					.SelectMany(e => e is View view ? view.GestureRecognizers.Cast<Element>().Prepend(e) : new[] { e }).ToList();
+				var hit = Match(inside, inRow.Groups[1].Value, preferred);
+				return hit == null ? new Found { Problem = "nothing called " + inRow.Groups[1].Value + " in row " + inRow.Groups[2].Value } : new Found { Element = hit, List = cell.List };
 			}
 			var shown = ConsoleScreen.AllElements(page).Where(e => ConsoleScreen.IsShown(e is GestureRecognizer ? e.Parent : e)).ToList();
-			var match = Best(shown.Where(e => ConsoleScreen.Name(e) == target), preferred)
-				?? Best(shown.Where(e => string.Equals(ConsoleScreen.Text(e)?.Trim(), target, StringComparison.OrdinalIgnoreCase)), preferred)
-				?? Best(shown.Where(e => ConsoleScreen.Text(e)?.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0), preferred);
+			var match = Match(shown, target, preferred);
 			if (match == null)
 			{
 				var hidden = ConsoleScreen.AllElements(page).FirstOrDefault(e => ConsoleScreen.Name(e) == target);
@@ -656,6 +651,22 @@ namespace Xamarin.Forms.Platform
 			var row = Ancestors(match).Prepend(match).OfType<View>().FirstOrDefault(v => v.Parent != null && ConsoleScreen.IsList(v.Parent) && ConsoleScreen.Rows(v.Parent).Contains(v));
 			return new Found { Element = match, List = row?.Parent };
 		}
+
+		static Found FindRow(Page page, int number, string listName)
+		{
+			var list = ConsoleScreen.AllElements(page).FirstOrDefault(e => ConsoleScreen.IsList(e) && (listName == null || ConsoleScreen.Name(e) == listName) && ConsoleScreen.IsShown(e));
+			if (list == null)
+				return new Found { Problem = "no list " + listName + " on this page" };
+			var rows = ConsoleScreen.Rows(list);
+			if (number < 1 || number > rows.Count)
+				return new Found { Problem = "the list has " + rows.Count + " rows" };
+			return new Found { Element = rows[number - 1], Row = rows[number - 1], List = list };
+		}
+
+		static Element Match(List<Element> shown, string target, Func<Element, bool> preferred) =>
+			Best(shown.Where(e => ConsoleScreen.Name(e) == target), preferred)
+				?? Best(shown.Where(e => string.Equals(ConsoleScreen.Text(e)?.Trim(), target, StringComparison.OrdinalIgnoreCase)), preferred)
+				?? Best(shown.Where(e => ConsoleScreen.Text(e)?.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0), preferred);
 
 		static Element Best(IEnumerable<Element> candidates, Func<Element, bool> preferred)
 		{
@@ -687,6 +698,7 @@ namespace Xamarin.Forms.Platform
 			var lines = new List<string>
 			{
 				"tap <name|text|row N [of list]>   click a button, tap an element (or its nearest ancestor with a tap) or a list row",
+				"tap <name|text> in row N [of list]  the same, inside that row of the list",
 				"type <name> <text>                type into an entry or editor; enter <name> completes it",
 				"pick <name> <number|text>         choose a picker item (numbers as shown, from 1)",
 				"check <name> [on|off]             tick or untick a check box",

@@ -81,6 +81,9 @@ namespace Xamarin.Forms.Platform
 				if (hidden && !showHidden)
 					continue;
 				text.Append(' ', depth * 2).Append(number.ToString(CultureInfo.InvariantCulture)).Append(". ").Append(RowText(row));
+				var background = Descendants(row, false).Prepend(row).OfType<Layout>().Select(layout => Background(layout, true)).FirstOrDefault(colour => colour != null);
+				if (background != null)
+					text.Append(' ').Append(background);
 				if (HasTapTarget(row))
 					text.Append(" (tap)");
 				if (hidden)
@@ -148,8 +151,22 @@ namespace Xamarin.Forms.Platform
 				marks.Add("(tap)");
 			if (element is VisualElement visual && !visual.IsEnabled)
 				marks.Add("(disabled)");
+			if (Background(element, false) != null)
+				marks.Add(Background(element, false));
 			return marks.Count == 0 ? "" : " " + string.Join(" ", marks);
 		}
+
+		static string Background(Element element, bool row)
+		{
+			if (!(element is VisualElement visual) || !(row || element is Button || element is Frame || (element is View view && HasTap(view))))
+				return null;
+			var colour = visual.BackgroundColor;
+			if (colour.IsDefault || colour.A <= 0)
+				return null;
+			return "[bg #" + ColourByte(colour.R) + ColourByte(colour.G) + ColourByte(colour.B) + "]";
+		}
+
+		static string ColourByte(double part) => ((int)Math.Round(part * 255)).ToString("X2", CultureInfo.InvariantCulture);
 
 		static string Join(params string[] parts) => string.Join(" ", parts.Where(p => !string.IsNullOrEmpty(p)));
 
@@ -205,10 +222,10 @@ namespace Xamarin.Forms.Platform
 				switch (element)
 				{
 					case Label label when !string.IsNullOrWhiteSpace(label.Text):
-						parts.Add(OneLine(label.Text));
+						parts.Add(Join(OneLine(label.Text), Background(label, false)));
 						break;
 					case Button button:
-						parts.Add("[" + OneLine(button.Text) + "]");
+						parts.Add(Join("[" + OneLine(button.Text) + "]", Background(button, false)));
 						break;
 					case InputView input:
 						parts.Add("<" + OneLine(string.IsNullOrEmpty(input.Text) ? input.Placeholder : input.Text) + ">");
