@@ -480,28 +480,6 @@ namespace MELVOTIX
             OnAppearing();
         }
 
-        void MakeIndex(int iiCount)
-        {
-            try
-            {
-                for (int i = 0; ; i++)
-                {
-                    String ss = Localization.Instance["page"] + " " + (i + 1).ToString();
-                    if (!pikPage.Items.Contains(ss))
-                    {
-                        pikPage.Items.Add(ss);
-                    }
-                    if (i * 100 + 100 > iiCount)
-                    {
-                        break;
-                    }
-                }
-            }
-            catch
-            {
-            }
-        }
-
         private async Task LoadResult()
         {
             try
