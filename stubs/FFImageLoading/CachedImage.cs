@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using FFImageLoading.Cache;
-using FFImageLoading.Work;
 using Xamarin.Forms;
 
 namespace FFImageLoading.Forms
@@ -68,7 +67,6 @@ namespace FFImageLoading.Forms
 		public int? LoadingDelay { get; set; }
 		public int RetryCount { get; set; }
 		public int RetryDelay { get; set; }
-		public LoadingPriority LoadingPriority { get; set; }
 	}
 
 	public class ImageSourceConverter : TypeConverter
@@ -88,27 +86,12 @@ namespace FFImageLoading.Forms
 
 namespace FFImageLoading.Cache
 {
-	public enum CacheType { Memory, Disk, All, None }
+	public enum CacheType { Memory }
 }
 
 namespace FFImageLoading.Work
 {
-	public enum LoadingPriority { Lowest = -8, Low = -4, Normal = 0, High = 4, Highest = 8 }
-}
-
-namespace FFImageLoading
-{
-	public interface IImageService
-	{
-		System.Threading.Tasks.Task InvalidateCacheAsync(CacheType cacheType);
-	}
-
-	public class ImageService : IImageService
-	{
-		public static IImageService Instance { get; } = new ImageService();
-
-		public System.Threading.Tasks.Task InvalidateCacheAsync(CacheType cacheType) => System.Threading.Tasks.Task.CompletedTask;
-	}
+	internal static class WorkNamespace { }
 }
 
 namespace FFImageLoading.Config

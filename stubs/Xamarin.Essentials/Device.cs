@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-	public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+	public enum NetworkAccess { None, Internet }
 
 	public static class Connectivity
 	{
@@ -43,7 +43,7 @@ namespace Xamarin.Essentials
 		public double Longitude { get; set; }
 	}
 
-	public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
+	public enum GeolocationAccuracy { High, Best }
 
 	public class GeolocationRequest
 	{
@@ -66,7 +66,7 @@ namespace Xamarin.Essentials
 		public static Task<Location> GetLocationAsync(GeolocationRequest request) => Task.FromResult(EssentialsPlatform.Fix);
 	}
 
-	public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
+	public enum PermissionStatus { Denied, Granted }
 
 	public static class Permissions
 	{

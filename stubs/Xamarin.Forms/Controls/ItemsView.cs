@@ -16,8 +16,6 @@ namespace Xamarin.Forms
 	public enum SelectionMode
 	{
 		None,
-		Single,
-		Multiple,
 	}
 
 	public interface IItemsLayout

@@ -44,17 +44,12 @@ namespace Xamarin.Forms
 
 	public enum WebNavigationEvent
 	{
-		Back = 1,
-		Forward = 2,
 		NewPage = 3,
-		Refresh = 4,
 	}
 
 	public enum WebNavigationResult
 	{
 		Success = 1,
-		Cancel = 2,
-		Timeout = 3,
 		Failure = 4,
 	}
 

@@ -222,9 +222,6 @@ namespace Xamarin.Forms
 
 			object oldValue = GetValue(property);
 			SetValueActual(property, value, oldValue);
-
-			if (!fromBinding && slot.Binding != null)
-				slot.Binding.UpdateSource(value);
 		}
 
 		void SetValueActual(BindableProperty property, object value, object oldValue)

@@ -1,6 +1,5 @@
-// Stand-in for Xamarin.Forms (Xamarin.Forms.Core): BindingBase, Binding, MultiBinding and the value converter interfaces.
+// Stand-in for Xamarin.Forms (Xamarin.Forms.Core): BindingBase, Binding and the value converter interface.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace Xamarin.Forms
@@ -8,13 +7,6 @@ namespace Xamarin.Forms
 	public interface IValueConverter
 	{
 		object Convert(object value, Type targetType, object parameter, CultureInfo culture);
-		object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
-	}
-
-	public interface IMultiValueConverter
-	{
-		object Convert(object[] values, Type targetType, object parameter, CultureInfo culture);
-		object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture);
 	}
 
 	public abstract class BindingBase
@@ -68,14 +60,6 @@ namespace Xamarin.Forms
 		public string Path { get; set; } = SelfPath;
 		public object Source { get; set; }
 		public IValueConverter Converter { get; set; }
-		public object ConverterParameter { get; set; }
-	}
-
-	[ContentProperty(nameof(Bindings))]
-	public sealed class MultiBinding : BindingBase
-	{
-		public IList<BindingBase> Bindings { get; set; } = new List<BindingBase>();
-		public IMultiValueConverter Converter { get; set; }
 		public object ConverterParameter { get; set; }
 	}
 }

@@ -14,7 +14,8 @@ namespace Xamarin.Forms
 	{
 		readonly BindableObject target;
 		readonly BindableProperty property;
-		readonly List<PathObserver> observers = new List<PathObserver>();
+		readonly Binding binding;
+		readonly PathObserver observer;
 		object context;
 		bool detached;
 
@@ -22,103 +23,43 @@ namespace Xamarin.Forms
 		{
 			this.target = target;
 			this.property = property;
-			Binding = binding;
-			if (binding is Binding single)
-				observers.Add(new PathObserver(single.Path, OnSourceChanged));
-			else if (binding is MultiBinding multi)
-				foreach (var child in multi.Bindings)
-					observers.Add(new PathObserver((child as Binding)?.Path, OnSourceChanged));
+			this.binding = (Binding)binding;
+			observer = new PathObserver(this.binding.Path, OnSourceChanged);
 		}
 
-		public BindingBase Binding { get; }
+		public BindingBase Binding => binding;
 
-		public BindingMode Mode => Binding.Mode == BindingMode.Default ? property.DefaultBindingMode : Binding.Mode;
+		public BindingMode Mode => binding.Mode == BindingMode.Default ? property.DefaultBindingMode : binding.Mode;
 
 		public void Apply(object newContext)
 		{
 			if (detached)
 				return;
 			context = newContext;
-			if (Mode == BindingMode.OneWayToSource)
+			object source = binding.Source ?? context;
+			if (source == null)
 			{
-				Evaluate(0, out _);
-				UpdateSource(target.GetValue(property));
+				observer.Detach();
 				return;
 			}
-			if (Binding is Binding single)
+			object value = observer.Evaluate(source, out bool resolved);
+			if (!resolved)
 			{
-				object source = single.Source ?? context;
-				if (source == null)
-				{
-					observers[0].Detach();
-					return;
-				}
-				object value = Evaluate(0, out bool resolved);
-				if (!resolved)
-				{
-					target.SetValueFromBinding(property, Binding.FallbackValue ?? property.DefaultValue);
-					return;
-				}
-				if (single.Converter != null)
-					value = single.Converter.Convert(value, property.ReturnType, single.ConverterParameter, CultureInfo.CurrentUICulture);
-				if (value == null && Binding.TargetNullValue != null)
-					value = Binding.TargetNullValue;
-				value = Binding.ApplyStringFormat(value);
-				target.SetValueFromBinding(property, value);
-			}
-			else if (Binding is MultiBinding multi)
-			{
-				var values = new object[observers.Count];
-				for (int i = 0; i < observers.Count; i++)
-				{
-					values[i] = Evaluate(i, out bool resolved);
-					var child = multi.Bindings[i] as Binding;
-					if (resolved && child?.Converter != null)
-						values[i] = child.Converter.Convert(values[i], typeof(object), child.ConverterParameter, CultureInfo.CurrentUICulture);
-					if (resolved && child != null)
-						values[i] = child.ApplyStringFormat(values[i]);
-				}
-				object value;
-				if (multi.Converter != null)
-					value = multi.Converter.Convert(values, property.ReturnType, multi.ConverterParameter, CultureInfo.CurrentUICulture);
-				else if (multi.StringFormat != null)
-				{
-					string format = multi.StringFormat.StartsWith("{}", StringComparison.Ordinal) ? multi.StringFormat.Substring(2) : multi.StringFormat;
-					value = string.Format(CultureInfo.CurrentCulture, format, values);
-				}
-				else
-					value = values.Length > 0 ? values[0] : null;
-				target.SetValueFromBinding(property, value);
-			}
-		}
-
-		public void UpdateSource(object value)
-		{
-			if (detached || !(Binding is Binding single))
+				target.SetValueFromBinding(property, binding.FallbackValue ?? property.DefaultValue);
 				return;
-			var mode = Mode;
-			if (mode != BindingMode.TwoWay && mode != BindingMode.OneWayToSource)
-				return;
-			if (single.Converter != null)
-				value = single.Converter.ConvertBack(value, typeof(object), single.ConverterParameter, CultureInfo.CurrentUICulture);
-			observers[0].SetLast(single.Source ?? context, value);
+			}
+			if (binding.Converter != null)
+				value = binding.Converter.Convert(value, property.ReturnType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
+			if (value == null && binding.TargetNullValue != null)
+				value = binding.TargetNullValue;
+			value = binding.ApplyStringFormat(value);
+			target.SetValueFromBinding(property, value);
 		}
 
 		public void Detach()
 		{
 			detached = true;
-			foreach (var observer in observers)
-				observer.Detach();
-		}
-
-		object Evaluate(int index, out bool resolved)
-		{
-			object source = context;
-			if (Binding is Binding single)
-				source = single.Source ?? context;
-			else if (Binding is MultiBinding multi && multi.Bindings[index] is Binding child)
-				source = child.Source ?? context;
-			return observers[index].Evaluate(source, out resolved);
+			observer.Detach();
 		}
 
 		void OnSourceChanged()
@@ -174,35 +115,6 @@ namespace Xamarin.Forms
 			return current;
 		}
 
-		public void SetLast(object source, object value)
-		{
-			if (parts.Length == 0 || source == null)
-				return;
-			object current = source;
-			for (int i = 0; i < parts.Length - 1; i++)
-				if (current == null || !TryGetPart(current, parts[i], out current))
-					return;
-			if (current == null)
-				return;
-			var last = parts[parts.Length - 1];
-			if (last.IsIndexer)
-			{
-				var indexer = FindIndexer(current.GetType(), out Type keyType);
-				if (indexer != null && indexer.CanWrite)
-					indexer.SetValue(current, ConvertForMember(value, indexer.PropertyType), new[] { ConvertKey(last.IndexKey, keyType) });
-				return;
-			}
-			var prop = FindProperty(current.GetType(), last.Name);
-			if (prop != null && prop.CanWrite)
-			{
-				prop.SetValue(current, ConvertForMember(value, prop.PropertyType));
-				return;
-			}
-			var field = current.GetType().GetField(last.Name, BindingFlags.Public | BindingFlags.Instance);
-			if (field != null)
-				field.SetValue(current, ConvertForMember(value, field.FieldType));
-		}
-
 		public void Detach()
 		{
 			foreach (var (source, handler) in subscriptions)
@@ -225,13 +137,6 @@ namespace Xamarin.Forms
 			};
 			notifier.PropertyChanged += handler;
 			subscriptions.Add((notifier, handler));
-		}
-
-		static object ConvertForMember(object value, Type type)
-		{
-			if (value == null || type.IsInstanceOfType(value))
-				return value;
-			return ValueConverters.Convert(value, type);
 		}
 
 		static bool TryGetPart(object current, Part part, out object value)

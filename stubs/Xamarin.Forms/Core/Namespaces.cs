@@ -10,9 +10,6 @@ namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific
 {
 	public enum WindowSoftInputModeAdjust
 	{
-		Pan,
-		Resize,
-		Unspecified,
 	}
 }
 
@@ -20,11 +17,6 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
 	public enum UIModalPresentationStyle
 	{
-		FullScreen,
-		FormSheet,
-		Automatic,
-		OverFullScreen,
-		PageSheet,
 	}
 }
 
@@ -32,9 +24,6 @@ namespace Xamarin.Forms.PlatformConfiguration.WindowsSpecific
 {
 	public enum ToolbarPlacement
 	{
-		Default,
-		Top,
-		Bottom,
 	}
 }
 
@@ -42,9 +31,6 @@ namespace Xamarin.Forms.Shapes
 {
 	public enum PenLineCap
 	{
-		Flat,
-		Square,
-		Round,
 	}
 }
 

@@ -182,12 +182,10 @@ namespace Xamarin.Forms
 	{
 		None = 0,
 		Bold = 1,
-		Italic = 2,
 	}
 
 	public enum NamedSize
 	{
-		Default,
 		Micro,
 		Small,
 		Medium,
@@ -203,10 +201,7 @@ namespace Xamarin.Forms
 	{
 		Default,
 		Done,
-		Go,
 		Next,
-		Search,
-		Send,
 	}
 
 	public enum ScrollToPosition
@@ -220,16 +215,11 @@ namespace Xamarin.Forms
 	public enum ScrollBarVisibility
 	{
 		Default,
-		Always,
-		Never,
 	}
 
 	public enum ScrollOrientation
 	{
 		Vertical,
-		Horizontal,
-		Both,
-		Neither,
 	}
 
 	public enum StackOrientation
@@ -250,16 +240,10 @@ namespace Xamarin.Forms
 	{
 		None = 0,
 		Underline = 1,
-		Strikethrough = 2,
 	}
 
 	public enum LineBreakMode
 	{
-		NoWrap,
 		WordWrap,
-		CharacterWrap,
-		HeadTruncation,
-		TailTruncation,
-		MiddleTruncation,
 	}
 }

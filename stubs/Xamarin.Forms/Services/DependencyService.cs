@@ -8,7 +8,6 @@ namespace Xamarin.Forms
 	public enum DependencyFetchTarget
 	{
 		GlobalInstance,
-		NewInstance,
 	}
 
 	public static class DependencyService

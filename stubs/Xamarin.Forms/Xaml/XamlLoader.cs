@@ -381,7 +381,7 @@ namespace Xamarin.Forms.Xaml
 				if (attribute != null)
 					return attribute.Name;
 			}
-			return typeof(MultiBinding).IsAssignableFrom(type) ? "Bindings" : null;
+			return null;
 		}
 
 		void SetOrAdd(object instance, string name, List<KeyValuePair<XElement, object>> values, XElement element)
@@ -551,13 +551,6 @@ namespace Xamarin.Forms.Xaml
 				{
 					case "Static":
 						return ResolveStatic((string)EvaluateArgument(node.Find("Member", 0), element, context, null, null), element);
-					case "Null":
-						return null;
-					case "Type":
-						string typeName = (string)EvaluateArgument(node.Find("TypeName", 0), element, context, null, null);
-						int typeColon = typeName.IndexOf(':');
-						XNamespace typeNamespace = typeColon < 0 ? element.GetDefaultNamespace() : element.GetNamespaceOfPrefix(typeName.Substring(0, typeColon));
-						return ResolveType(typeNamespace + typeName.Substring(typeColon + 1), element);
 				}
 			}
 			else if (xmlNamespace.NamespaceName == FormsNamespace)
