@@ -258,11 +258,11 @@ namespace Xamarin.Forms
 	public static class BindableObjectExtensions
 	{
 		public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-			IValueConverter converter = null, string stringFormat = null)
+			string stringFormat = null)
 		{
 			if (self == null)
 				throw new ArgumentNullException(nameof(self));
-			self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
+			self.SetBinding(targetProperty, new Binding(path, mode, stringFormat));
 		}
 	}
 }

@@ -1,14 +1,9 @@
-// Stand-in for Xamarin.Forms (Xamarin.Forms.Core): BindingBase, Binding and the value converter interface.
+// Stand-in for Xamarin.Forms (Xamarin.Forms.Core): BindingBase and Binding.
 using System;
 using System.Globalization;
 
 namespace Xamarin.Forms
 {
-	public interface IValueConverter
-	{
-		object Convert(object value, Type targetType, object parameter, CultureInfo culture);
-	}
-
 	public abstract class BindingBase
 	{
 		internal BindingBase()
@@ -46,20 +41,15 @@ namespace Xamarin.Forms
 		{
 		}
 
-		public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null,
-			string stringFormat = null, object source = null)
+		public Binding(string path, BindingMode mode = BindingMode.Default, string stringFormat = null, object source = null)
 		{
 			Path = path;
 			Mode = mode;
-			Converter = converter;
-			ConverterParameter = converterParameter;
 			StringFormat = stringFormat;
 			Source = source;
 		}
 
 		public string Path { get; set; } = SelfPath;
 		public object Source { get; set; }
-		public IValueConverter Converter { get; set; }
-		public object ConverterParameter { get; set; }
 	}
 }

@@ -48,8 +48,6 @@ namespace Xamarin.Forms
 				target.SetValueFromBinding(property, binding.FallbackValue ?? property.DefaultValue);
 				return;
 			}
-			if (binding.Converter != null)
-				value = binding.Converter.Convert(value, property.ReturnType, binding.ConverterParameter, CultureInfo.CurrentUICulture);
 			if (value == null && binding.TargetNullValue != null)
 				value = binding.TargetNullValue;
 			value = binding.ApplyStringFormat(value);

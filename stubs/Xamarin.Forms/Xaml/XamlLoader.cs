@@ -545,15 +545,7 @@ namespace Xamarin.Forms.Xaml
 			if (xmlNamespace == null)
 				throw new XamlParseException($"Undeclared prefix in {{{node.TypeName}}}", element);
 			string name = node.TypeName.Substring(colon + 1);
-			if (xmlNamespace.NamespaceName == XamlNamespace)
-			{
-				switch (name)
-				{
-					case "Static":
-						return ResolveStatic((string)EvaluateArgument(node.Find("Member", 0), element, context, null, null), element);
-				}
-			}
-			else if (xmlNamespace.NamespaceName == FormsNamespace)
+			if (xmlNamespace.NamespaceName == FormsNamespace)
 			{
 				switch (name)
 				{
@@ -625,26 +617,6 @@ namespace Xamarin.Forms.Xaml
 			ResourceDictionary applicationResources = Application.Current?.Resources;
 			value = null;
 			return applicationResources != null && applicationResources.TryGetValue(key, out value);
-		}
-
-		object ResolveStatic(string member, XElement element)
-		{
-			int colon = member.IndexOf(':');
-			XNamespace xmlNamespace = colon < 0 ? element.GetDefaultNamespace() : element.GetNamespaceOfPrefix(member.Substring(0, colon));
-			string qualified = member.Substring(colon + 1);
-			int dot = qualified.LastIndexOf('.');
-			if (xmlNamespace == null || dot <= 0)
-				throw new XamlParseException($"x:Static needs prefix:Type.Member, got {member}", element);
-			Type type = ResolveType(xmlNamespace + qualified.Substring(0, dot), element);
-			string name = qualified.Substring(dot + 1);
-			const BindingFlags statics = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy;
-			FieldInfo field = type.GetField(name, statics);
-			if (field != null)
-				return field.GetValue(null);
-			PropertyInfo property = type.GetProperty(name, statics);
-			if (property != null)
-				return property.GetValue(null);
-			throw new XamlParseException($"No static member {name} on {type.FullName}", element);
 		}
 
 		static object ConvertValue(object value, Type targetType, MemberInfo member, XElement element)
