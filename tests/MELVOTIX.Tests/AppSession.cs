@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
 using MELVOTIX.Droid;
 using MelvotixServer;
 using Xamarin.Essentials;
@@ -15,6 +18,7 @@ namespace MELVOTIX.Tests
 	public abstract class AppSession : IDisposable
 	{
 		protected static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
+		static readonly HttpClient devices = new HttpClient();
 
 		protected readonly Server server;
 		protected readonly string dataFolder;
@@ -60,6 +64,29 @@ namespace MELVOTIX.Tests
 			Assert.True(phone.WaitFor(() => phone.WaitingAlerts.Count > 0, Patience), phone.Transcript);
 			return phone.WaitingAlerts[0].Message;
 		}
+
+		protected string AnswerAlert(string answer = "ok")
+		{
+			var message = AlertMessage();
+			Run("alert " + answer);
+			return message;
+		}
+
+		protected void Open<T>(string command) where T : Page
+		{
+			Run(command);
+			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is T, Patience), phone.Transcript);
+		}
+
+		protected static int Rows(string list) => ((IEnumerable)Find<ItemsView>(list)?.ItemsSource)?.Cast<object>().Count() ?? 0;
+
+		protected bool WaitForRows(string list, int count) => phone.WaitFor(() => Rows(list) == count, Patience);
+
+		protected static int RowOf<T>(string list, Func<T, bool> match) => ((IEnumerable)Find<ItemsView>(list).ItemsSource).Cast<T>().ToList().FindIndex(x => match(x)) + 1;
+
+		protected string TapInRow(string list, int row, string text) => Run("tap " + text + " in row " + row + " of " + list);
+
+		protected string DeviceSays(string action) => devices.GetStringAsync(server.BaseAddress + "device/" + action).GetAwaiter().GetResult();
 
 		protected void LogIn(string mobile)
 		{

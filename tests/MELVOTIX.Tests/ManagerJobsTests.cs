@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -30,18 +29,6 @@ namespace MELVOTIX.Tests
 
 		Race RaceOf(int id) => server.State.Races.First(race => race.Id == id);
 
-		int Rows(string list) => ((IEnumerable)Find<ItemsView>(list)?.ItemsSource)?.Cast<object>().Count() ?? 0;
-
-		int RowOf<T>(string list, Func<T, bool> match) => ((IEnumerable)Find<ItemsView>(list).ItemsSource).Cast<T>().ToList().FindIndex(x => match(x)) + 1;
-
-		string TapInRow(string list, int row, string text) => Run("tap " + text + " in row " + row + " of " + list);
-
-		void Open<T>(string button) where T : Page
-		{
-			Run("tap " + button);
-			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is T, Patience), phone.Transcript);
-		}
-
 		void OpenProfile(string mobile = Manager, bool paid = true)
 		{
 			if (paid)
@@ -54,7 +41,7 @@ namespace MELVOTIX.Tests
 		void OpenRaces()
 		{
 			OpenProfile();
-			Open<AdminRace>("buttonAdminRace");
+			Open<AdminRace>("tap buttonAdminRace");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == server.State.Races.Count(race => race.ClubId == Tehran), Patience), phone.Transcript);
 		}
 
@@ -66,20 +53,13 @@ namespace MELVOTIX.Tests
 		void OpenMembers()
 		{
 			OpenProfile();
-			Open<AdminUsers>("buttonAdminUsers");
+			Open<AdminUsers>("tap buttonAdminUsers");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == server.State.Members.Count(m => m.ClubId == Tehran), Patience), phone.Transcript);
 		}
 
 		void OpenMemberRow(string tell, string button)
 		{
 			TapInRow("clv1", RowOf<AdminClubUserType>("clv1", m => m.tell == tell), button);
-		}
-
-		string AnswerAlert(string answer = "ok")
-		{
-			var message = AlertMessage();
-			Run("alert " + answer);
-			return message;
 		}
 
 		static string Photo(string folder)
@@ -126,7 +106,7 @@ namespace MELVOTIX.Tests
 			Assert.Contains(Loc("title_3_err"), Run("tap buttonSave"));
 			Run("type txtName Kashan to Tehran");
 			Assert.Contains(Loc("sel_date_err"), Run("tap buttonSave"));
-			Open<ShamsiDatePicker2>("txtTarikh");
+			Open<ShamsiDatePicker2>("tap txtTarikh");
 			Run("pick pikYear 1405");
 			Run("pick pikMonth 2");
 			Run("pick pikDay 11");
@@ -211,7 +191,7 @@ namespace MELVOTIX.Tests
 		public void Job38_ManageClubMembership()
 		{
 			OpenMembers();
-			Open<NewClubUser>("buttonNew");
+			Open<NewClubUser>("tap buttonNew");
 			foreach (var (mobile, expected) in new[] { ("", Loc("input_tell")), ("0917666", Loc("tel_mst_11_err")), ("19176666666", Loc("tell_str_09_err")), ("09199999999", Loc("usr_by_tel_not_ext")), (Fancier, Loc("usr_ext_in_clb")), (OtherClubFancier, Loc("ext_clb_for_add_clb_usr")) })
 			{
 				Run("type txtMobile " + mobile);
@@ -251,26 +231,26 @@ namespace MELVOTIX.Tests
 			Assert.Equal(("Hossein Karimi", "Referee since 1402"), (Person(Referee).Name, Person(Referee).Comment));
 
 			OpenMemberRow(Referee, Loc("management"));
-			Open<AdminImageUser>("buttonUserImages");
+			Open<AdminImageUser>("tap buttonUserImages");
 			Run("photo " + photo);
 			Run("tap btnOpen");
 			Run("tap btnUpload");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == 1, Patience), phone.Transcript);
 			Run("back");
 
-			Open<AdminPigeonUser>("buttonUserPigeons");
+			Open<AdminPigeonUser>("tap buttonUserPigeons");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == 2, Patience), phone.Transcript);
 			Run("tap row 1");
 			Assert.Equal(Loc("mng_chp_mst_by_usr"), AnswerAlert());
-			Open<AdminNewPigeonUser>("buttonNew");
+			Open<AdminNewPigeonUser>("tap buttonNew");
 			Run("type txtName Saba");
 			Run("type txtPelak 30009");
 			Run("type txtSal 1404");
 			Run("type txtCountry IR");
 			Run("tap buttonSave");
 			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is AdminPigeonUser && Rows("clv1") == 3, Patience), phone.Transcript);
-			Open<AdminEditPigeonUser>("Saba");
-			Open<AdminImageUserPigeon>("buttonImages");
+			Open<AdminEditPigeonUser>("tap Saba");
+			Open<AdminImageUserPigeon>("tap buttonImages");
 			Run("photo " + photo);
 			Run("tap btnOpen");
 			Run("tap btnUpload");
@@ -297,7 +277,7 @@ namespace MELVOTIX.Tests
 		public void Job41_SetClubRulesThatHoldForMembers()
 		{
 			OpenProfile(paid: false);
-			Open<AdminClubSettings>("buttonAdminClubSettings");
+			Open<AdminClubSettings>("tap buttonAdminClubSettings");
 			Assert.True(phone.WaitFor(() => Find<Label>("lblClubName").Text == server.State.Clubs.First(c => c.Id == Tehran).Name, Patience), phone.Transcript);
 			Run("check cbxProfile off");
 			Run("check cbxPigeon off");
@@ -320,7 +300,7 @@ namespace MELVOTIX.Tests
 		public void Job42_MaintainTheClubsRefereePool()
 		{
 			OpenProfile(paid: false);
-			Open<AdminEditDavar>("buttonAdminEditDavar");
+			Open<AdminEditDavar>("tap buttonAdminEditDavar");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == 1, Patience), phone.Transcript);
 			foreach (var (mobile, error) in new[] { ("", "input_tell"), ("091222", "tell_11_dig"), ("19122222222", "bad_tell") })
 			{
@@ -351,14 +331,14 @@ namespace MELVOTIX.Tests
 		public async Task Job43_ManageChipRingsWithTheMasterReader()
 		{
 			OpenProfile(paid: false);
-			Open<ChipringModir>("buttonChipringModir");
+			Open<ChipringModir>("tap buttonChipringModir");
 			Run("type txtPelak ");
 			Run("tap buttonSearch");
 			Assert.False(Find<View>("clv1").IsVisible);
 			Run("type txtPelak 10003");
 			Run("tap buttonSearch");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == 1, Patience), phone.Transcript);
-			Open<MadarChipring>(Loc("set_chipring"));
+			Open<MadarChipring>("tap " + Loc("set_chipring"));
 
 			using var reader = new TcpClient();
 			await reader.ConnectAsync("127.0.0.1", 54123);
@@ -396,7 +376,7 @@ namespace MELVOTIX.Tests
 			Run("tap btnSendMobile");
 			Run("back");
 			OpenProfile(paid: false);
-			Open<Sms>("buttonSms");
+			Open<Sms>("tap buttonSms");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == 2, Patience), phone.Transcript);
 			var codes = ((IEnumerable)Find<ItemsView>("clv1").ItemsSource).Cast<SmsType>().ToDictionary(s => s.tell, s => s.code);
 			Assert.Equal(server.SmsOutbox[Fancier], codes[Fancier]);
@@ -404,16 +384,15 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public async Task Job45_ViewTheChipsDevicesSentForARace()
+		public void Job45_ViewTheChipsDevicesSentForARace()
 		{
-			using (var http = new HttpClient())
-				foreach (var (device, chip, time) in new[] { ("RNX10002", "0A1B2C3D4E04", "08:41:12"), ("RNX10001", "0A1B2C3D4E02", "09:02:31"), ("RNX20001", "0A1B2C3D4E09", "08:50:00"), ("RNX10001", "0A1B2C3D4E01", "13:00:00") })
-					Assert.StartsWith("true,", await http.GetStringAsync(server.BaseAddress + "device/read?device=" + device + "&chip=" + chip + "&time=2025-04-20%20" + time));
+			foreach (var (device, chip, time) in new[] { ("RNX10002", "0A1B2C3D4E04", "08:41:12"), ("RNX10001", "0A1B2C3D4E02", "09:02:31"), ("RNX20001", "0A1B2C3D4E09", "08:50:00"), ("RNX10001", "0A1B2C3D4E01", "13:00:00") })
+				Assert.StartsWith("true,", DeviceSays("read?device=" + device + "&chip=" + chip + "&time=2025-04-20%20" + time));
 			OpenProfile(paid: false);
 			var race = RaceOf(FinishedRace);
 			Assert.True(phone.WaitFor(() => Find<Picker>("pikRace").Items.Count > 0, Patience), phone.Transcript);
 			Run("pick pikRace " + Find<Picker>("pikRace").Items.First(item => item.StartsWith(race.Title)));
-			Open<DeviceSentChipring>("buttonDeviceSentChipring");
+			Open<DeviceSentChipring>("tap buttonDeviceSentChipring");
 			Assert.True(phone.WaitFor(() => Rows("clv1") == 2, Patience), phone.Transcript);
 			var rows = ((IEnumerable)Find<ItemsView>("clv1").ItemsSource).Cast<DavarType>().Select(d => d.f_davartell).ToList();
 			Assert.Equal(new[] { "0A1B2C3D4E04 · 08:41:12", "0A1B2C3D4E02 · 09:02:31" }, rows);

@@ -3,8 +3,6 @@ using System.Collections;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
-using System.Threading.Tasks;
 using MELVOTIX.Models;
 using MelvotixServer;
 using Xamarin.Forms;
@@ -24,30 +22,11 @@ namespace MELVOTIX.Tests
 
 		Pigeon PigeonWithRing(string ring) => server.State.Pigeons.First(p => p.Ring == ring);
 
-		int Rows(string list) => ((IEnumerable)Find<ItemsView>(list)?.ItemsSource)?.Cast<object>().Count() ?? 0;
-
-		bool WaitForRows(string list, int count) => phone.WaitFor(() => Rows(list) == count, Patience);
-
-		string TapInRow(string list, int row, string text) => Run("tap " + text + " in row " + row + " of " + list);
-
 		void OpenProfile(string mobile = Fancier)
 		{
 			LogIn(mobile);
 			Run("tap lblUser");
 			Assert.IsType<Profile>(PlatformServices.TopPage);
-		}
-
-		void Open<T>(string button) where T : Page
-		{
-			Run("tap " + button);
-			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is T, Patience), phone.Transcript);
-		}
-
-		string AnswerAlert(string answer = "ok")
-		{
-			var message = AlertMessage();
-			Run("alert " + answer);
-			return message;
 		}
 
 		string Photo(string name, byte[] bytes)
@@ -99,18 +78,12 @@ namespace MELVOTIX.Tests
 			return Run("tap btnUpload");
 		}
 
-		async Task<string> DeviceSays(string action)
-		{
-			using var http = new HttpClient();
-			return await http.GetStringAsync(server.BaseAddress + "device/" + action);
-		}
-
 		[Fact]
 		public void Job17_EditMyProfileAndSeeMyLoftOnTheMap()
 		{
 			OpenProfile();
 			Assert.False(Find<View>("slManager").IsVisible);
-			Open<EditProfile>("buttonEditProfile");
+			Open<EditProfile>("tap buttonEditProfile");
 			Run("type txtName Al");
 			Assert.Contains("[toast] " + Loc("nam_3_err"), Run("tap buttonSave"));
 			Run("type txtName Ali Mohammadi");
@@ -120,8 +93,8 @@ namespace MELVOTIX.Tests
 			Assert.Equal("Ali Mohammadi", Find<Label>("lblName").Text);
 			Assert.Equal(("Ali Mohammadi", "Lofts in north Tehran"), (Me.Name, Me.Comment));
 
-			Open<EditProfile>("buttonEditProfile");
-			Open<ViewMap>("ViewMapTap");
+			Open<EditProfile>("tap buttonEditProfile");
+			Open<ViewMap>("tap ViewMapTap");
 			var map = (HtmlWebViewSource)Find<WebView>("MapWebView").Source;
 			Assert.Contains("L.latLng(" + Me.Lat + ", " + Me.Lng + ")", map.Html);
 		}
@@ -131,7 +104,7 @@ namespace MELVOTIX.Tests
 		{
 			Me.Lat = "";
 			OpenProfile();
-			Open<EditProfile>("buttonEditProfile");
+			Open<EditProfile>("tap buttonEditProfile");
 			Run("tap ViewMapTap");
 			Assert.Equal(Loc("bad_usr_gps"), AnswerAlert());
 			Assert.IsType<EditProfile>(PlatformServices.TopPage);
@@ -141,7 +114,7 @@ namespace MELVOTIX.Tests
 		public void Job18_ManageMyProfilePhotos()
 		{
 			OpenProfile();
-			Open<ImageUser>("buttonImageUser");
+			Open<ImageUser>("tap buttonImageUser");
 			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
 			Run("photo " + Photo("notes.txt", new byte[] { 1, 2, 3 }));
 			Run("tap btnOpen");
@@ -165,13 +138,13 @@ namespace MELVOTIX.Tests
 		public void Job19_ReviewMyPigeonsFindOneByRingAddAndEditAPigeon()
 		{
 			OpenProfile();
-			Open<PigeonUser>("buttonPigeonUser");
+			Open<PigeonUser>("tap buttonPigeonUser");
 			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
 			Run("type txtPelak 20002");
 			Run("tap buttonSearch");
 			Assert.Equal("20002", ((IEnumerable)Find<ItemsView>("clv1").ItemsSource).Cast<UserPigeonType>().First().shomarpelak);
 
-			Open<NewPigeonUser>("buttonNew");
+			Open<NewPigeonUser>("tap buttonNew");
 			Run("type txtName Sahand");
 			Run("type txtPelak 12");
 			Assert.Contains("[toast] " + Loc("inp_plk_err"), Run("tap buttonSave"));
@@ -186,7 +159,7 @@ namespace MELVOTIX.Tests
 			var added = PigeonWithRing("20004");
 			Assert.Equal((FancierId, "Sahand", "1403", App.ListGenderFA[0]), (added.OwnerId, added.Name, added.RingYear, added.Gender));
 
-			Open<EditPigeonUser>("Sahand");
+			Open<EditPigeonUser>("tap Sahand");
 			Run("type txtName Sahand Two");
 			Run("type txtPelak 20005");
 			Run("tap buttonSave");
@@ -198,8 +171,8 @@ namespace MELVOTIX.Tests
 		public void RingsAreRegisteredOnceAndOnlyWhereTheClubAllows()
 		{
 			OpenProfile();
-			Open<PigeonUser>("buttonPigeonUser");
-			Open<NewPigeonUser>("buttonNew");
+			Open<PigeonUser>("tap buttonPigeonUser");
+			Open<NewPigeonUser>("tap buttonNew");
 			Run("type txtPelak 20001");
 			Run("type txtSal 1403");
 			Run("type txtCountry IR");
@@ -217,10 +190,10 @@ namespace MELVOTIX.Tests
 		public void Job20_ManageMyPigeonsPhotos()
 		{
 			OpenProfile();
-			Open<PigeonUser>("buttonPigeonUser");
+			Open<PigeonUser>("tap buttonPigeonUser");
 			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
-			Open<EditPigeonUser>("آرش");
-			Open<ImageUserPigeon>("buttonImages");
+			Open<EditPigeonUser>("tap آرش");
+			Open<ImageUserPigeon>("tap buttonImages");
 			Run("photo " + Photo("notes.txt", new byte[] { 1, 2, 3 }));
 			Run("tap btnOpen");
 			Assert.StartsWith(Loc("bad_sel_ax_4_pgn"), AnswerAlert());
@@ -239,14 +212,14 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public async Task Job21_AttachReplaceOrRemoveAChipRingWithMyReader()
+		public void Job21_AttachReplaceOrRemoveAChipRingWithMyReader()
 		{
 			foreach (var chip in new[] { "0A1B2C3D4E99", "0A1B2C3D4E01", "ABC123" })
-				Assert.StartsWith("true,", await DeviceSays("read?device=RNX10002&chip=" + chip));
+				Assert.StartsWith("true,", DeviceSays("read?device=RNX10002&chip=" + chip));
 			OpenProfile();
-			Open<PigeonUser>("buttonPigeonUser");
+			Open<PigeonUser>("tap buttonPigeonUser");
 			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
-			Open<SetChipring>("row 1");
+			Open<SetChipring>("tap row 1");
 			Assert.True(WaitForRows("clv1", 3), phone.Transcript);
 			Assert.Equal("ABC123", Find<Label>("lblChipring").Text);
 			Assert.Contains("[toast] " + Loc("sel_chp_err"), Run("tap buttonSave"));
@@ -263,7 +236,7 @@ namespace MELVOTIX.Tests
 			var mahtab = PigeonWithRing("20003");
 			Assert.Equal("0A1B2C3D4E99", mahtab.Chip);
 
-			Open<SetChipring>("row 1");
+			Open<SetChipring>("tap row 1");
 			Assert.Equal("0A1B2C3D4E99", Find<Label>("lbllocalchip1").Text);
 			Run("tap " + Loc("clean"));
 			Assert.True(WaitForRows("clv1", 0), phone.Transcript);
@@ -277,9 +250,9 @@ namespace MELVOTIX.Tests
 		public void Job22_ReadMyInbox()
 		{
 			OpenProfile();
-			Open<Inbox>("buttonInbox");
+			Open<Inbox>("tap buttonInbox");
 			Assert.True(WaitForRows("clv1", 2), phone.Transcript);
-			Open<InboxShow>("row 1");
+			Open<InboxShow>("tap row 1");
 			Assert.True(phone.WaitFor(() => (Find<WebView>("WebViewText").Source as HtmlWebViewSource)?.Html?.Contains("<br>") == true, Patience), phone.Transcript);
 			Assert.Contains("لطفاً کبوترهای خود را ثبت کنید.", ((HtmlWebViewSource)Find<WebView>("WebViewText").Source).Html);
 			Assert.True(server.State.Messages.First(m => m.Id == 1).Read);
@@ -299,7 +272,7 @@ namespace MELVOTIX.Tests
 			Run("tap imgSignOut");
 			Run("alert yes");
 			OpenProfile();
-			Open<SearchedPigeons>("buttonSearchedPigeons");
+			Open<SearchedPigeons>("tap buttonSearchedPigeons");
 			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
 			var row = ((IEnumerable)Find<ItemsView>("clv1").ItemsSource).Cast<SearchedPigeonType>().Single();
 			Assert.Equal((Referee, "20001", "1403", "حسین کریمی"), (row.f_searchtell, row.f_pelak, row.f_sal, row.username));
@@ -312,11 +285,11 @@ namespace MELVOTIX.Tests
 			var arash = PigeonWithRing("20002");
 			race.Entries.First(e => e.PigeonId == arash.Id).Code = "4321";
 			OpenProfile();
-			Open<SendRaceCode>("buttonSendRaceCode");
+			Open<SendRaceCode>("tap buttonSendRaceCode");
 			Assert.True(phone.WaitFor(() => Rows("clv1") > 1, Patience), phone.Transcript);
 			Run("tap مسابقه قم به تهران");
 			Assert.Equal(Loc("snd_cod_oly_4_run_ing"), AnswerAlert());
-			Open<SendRaceCode2>(race.Title);
+			Open<SendRaceCode2>("tap " + race.Title);
 			Run("type txtPelak 20");
 			Assert.Contains(Loc("inp_plk_err"), Run("tap buttonSend"));
 			Run("type txtPelak 20002");
@@ -330,20 +303,20 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public async Task Job25_RegisterDeleteOrHandOverMyClockingDevice()
+		public void Job25_RegisterDeleteOrHandOverMyClockingDevice()
 		{
 			OpenProfile();
-			Open<RegisterRenletix>("buttonRegisterRenletix");
+			Open<RegisterRenletix>("tap buttonRegisterRenletix");
 			Assert.True(WaitForRows("clv1", 1), phone.Transcript);
 			Run("tap buttonAdd");
 			Run("alert ok");
 			Assert.StartsWith(Loc("reg_new_dev_err"), AnswerAlert());
-			Assert.Equal("true,pair", await DeviceSays("pair?device=RNX55555&tell=" + Fancier));
+			Assert.Equal("true,pair", DeviceSays("pair?device=RNX55555&tell=" + Fancier));
 			Run("tap buttonAdd");
 			Run("alert ok");
 			Assert.True(WaitForRows("clv1", 2), phone.Transcript);
 
-			Open<MoveDevice>(Loc("btn_mov_dev"));
+			Open<MoveDevice>("tap " + Loc("btn_mov_dev"));
 			Assert.Contains("[toast] " + Loc("input_tell"), Run("tap buttonGetInfo"));
 			Run("type txtMobile 0712345678");
 			Assert.Contains("[toast] " + Loc("bad_tell"), Run("tap buttonGetInfo"));

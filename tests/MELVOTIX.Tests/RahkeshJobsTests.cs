@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Net.Http;
 using MELVOTIX.Models;
 using MelvotixServer;
 using Xamarin.Essentials;
@@ -16,8 +15,6 @@ namespace MELVOTIX.Tests
 		const string Member = "09122222222";
 		const int MemberId = 2;
 		const string MemberDevice = "RNX10002";
-
-		static readonly HttpClient device = new HttpClient();
 
 		TrainingFlight Seed(int status = TrainingFlight.New, bool points = false, params int[] pigeons)
 		{
@@ -52,8 +49,7 @@ namespace MELVOTIX.Tests
 		}
 
 		string Read(string deviceId, string chip, DateTime time) =>
-			device.GetStringAsync(server.BaseAddress + "device/read?device=" + deviceId + "&chip=" + chip
-				+ "&time=" + Uri.EscapeDataString(time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture))).GetAwaiter().GetResult();
+			DeviceSays("read?device=" + deviceId + "&chip=" + chip + "&time=" + Uri.EscapeDataString(time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)));
 
 		[Fact]
 		public void Job13_PlanATrainingFlightThenEditAndDeleteIt()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -36,19 +35,6 @@ namespace MELVOTIX.Tests
 
 		void WaitUntil(Func<bool> condition) => Assert.True(phone.WaitFor(condition, Patience), phone.Transcript);
 
-		void Open<T>(string command) where T : Page
-		{
-			Run(command);
-			WaitUntil(() => PlatformServices.TopPage is T);
-		}
-
-		string AnswerAlert(string answer = "ok")
-		{
-			var message = AlertMessage();
-			Run("alert " + answer);
-			return message;
-		}
-
 		void OpenRace(string title = NewRaceTitle)
 		{
 			LogIn(Referee);
@@ -71,12 +57,6 @@ namespace MELVOTIX.Tests
 			for (int i = 0; i < values.Length; i++)
 				fields[i](values[i]);
 			return MyClass.SendRequestPostAsync(req).GetAwaiter().GetResult();
-		}
-
-		string DeviceReads(string device, string chip)
-		{
-			using var http = new HttpClient();
-			return http.GetStringAsync(server.BaseAddress + "device/read?device=" + device + "&chip=" + chip).GetAwaiter().GetResult();
 		}
 
 		static void Reader(NetworkStream reader, string line)
@@ -199,10 +179,10 @@ namespace MELVOTIX.Tests
 			Open<SerialByDevice>("tap buttonOK");
 			Assert.Equal("09122222222", App.StrDavariSelectedDevice);
 
-			Assert.StartsWith("true,", DeviceReads("RNX10002", "0A1B2C3D4E02"));
+			Assert.StartsWith("true,", DeviceSays("read?device=RNX10002&chip=0A1B2C3D4E02"));
 			WaitUntil(() => Rows() == 1);
 			Run("tap row 1");
-			DeviceReads("RNX10002", "0A1B2C3D4E02");
+			DeviceSays("read?device=RNX10002&chip=0A1B2C3D4E02");
 			WaitUntil(() => Text("lblInfo").StartsWith(Loc("add_pgn_rac_ok")));
 			Assert.True(Registered(NewRace, "10002"));
 			Run("back");

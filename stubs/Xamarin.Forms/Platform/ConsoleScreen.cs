@@ -151,8 +151,9 @@ namespace Xamarin.Forms.Platform
 				marks.Add("(tap)");
 			if (element is VisualElement visual && !visual.IsEnabled)
 				marks.Add("(disabled)");
-			if (Background(element, false) != null)
-				marks.Add(Background(element, false));
+			var background = Background(element, false);
+			if (background != null)
+				marks.Add(background);
 			return marks.Count == 0 ? "" : " " + string.Join(" ", marks);
 		}
 
