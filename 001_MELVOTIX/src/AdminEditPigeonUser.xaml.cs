@@ -17,24 +17,8 @@ namespace MELVOTIX
         {
             InitializeComponent();
 
-            lblretrymsg.FontSize = MyClass.DSFont(3.13);
-            btnretry.FontSize = MyClass.DSFont(2.5);
-            btnretry.CornerRadius = MyClass.DSW(2);
-            lblTitle.FontSize = MyClass.DSFont(2.8);
-            int r = MyClass.DSW(1);
-            lblTitle.Margin = new Thickness() { Bottom = -r, Left = r, Right = r };
-            lblTitle.WidthRequest = MyClass.DSW(100);
-            slFrame.Margin = new Thickness() { Top = MyClass.DSW(1), Bottom = MyClass.DSW(1), Left = MyClass.DSW(1), Right = MyClass.DSW(1) };
-            buttonSave.CornerRadius = MyClass.DSW(2);
-            buttonSave.FontSize = MyClass.DSFont(2.5);
-
-            framePigeon.CornerRadius = MyClass.DSW(3);
-            framePigeon.Margin = new Thickness() { Top = MyClass.DSW(1), Bottom = MyClass.DSW(1) };
-            imgPigeon.WidthRequest = MyClass.DSW(40);
-            imgPigeon.HeightRequest = MyClass.DSW(30);
-            buttonImages.FontSize = MyClass.DSFont(2.5);
-            buttonImages.CornerRadius = MyClass.DSW(2);
-            buttonImages.Margin = new Thickness() { Left = MyClass.DSW(2), Right = MyClass.DSW(2) };
+            PigeonForm.SizePage(lblretrymsg, btnretry, lblTitle, slFrame, buttonSave);
+            PigeonForm.SizePicture(framePigeon, imgPigeon, buttonImages);
 
             PigeonForm.Size(new Label[] { lblName, lblPelak, lblSal, lblCountry, lblRangPelak, lblRang, lblGender, lblComment },
                 new Entry[] { txtName, txtPelak, txtSal, txtCountry }, new Picker[] { pikRangPelak, pikRang, pikGender }, txtComment);

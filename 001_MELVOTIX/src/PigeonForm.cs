@@ -10,6 +10,31 @@ namespace MELVOTIX
 {
     static class PigeonForm
     {
+        public static void SizePage(Label lblretrymsg, Button btnretry, Label lblTitle, View slFrame, Button buttonSave)
+        {
+            lblretrymsg.FontSize = MyClass.DSFont(3.13);
+            btnretry.FontSize = MyClass.DSFont(2.5);
+            btnretry.CornerRadius = MyClass.DSW(2);
+            lblTitle.FontSize = MyClass.DSFont(2.8);
+            int r = MyClass.DSW(1);
+            lblTitle.Margin = new Thickness() { Bottom = -r, Left = r, Right = r };
+            lblTitle.WidthRequest = MyClass.DSW(100);
+            slFrame.Margin = new Thickness() { Top = MyClass.DSW(1), Bottom = MyClass.DSW(1), Left = MyClass.DSW(1), Right = MyClass.DSW(1) };
+            buttonSave.CornerRadius = MyClass.DSW(2);
+            buttonSave.FontSize = MyClass.DSFont(2.5);
+        }
+
+        public static void SizePicture(Frame framePigeon, View imgPigeon, Button buttonImages)
+        {
+            framePigeon.CornerRadius = MyClass.DSW(3);
+            framePigeon.Margin = new Thickness() { Top = MyClass.DSW(1), Bottom = MyClass.DSW(1) };
+            imgPigeon.WidthRequest = MyClass.DSW(40);
+            imgPigeon.HeightRequest = MyClass.DSW(30);
+            buttonImages.FontSize = MyClass.DSFont(2.5);
+            buttonImages.CornerRadius = MyClass.DSW(2);
+            buttonImages.Margin = new Thickness() { Left = MyClass.DSW(2), Right = MyClass.DSW(2) };
+        }
+
         public static void Size(Label[] labels, Entry[] entries, Picker[] pickers, Editor comment)
         {
             foreach (var l in labels)
