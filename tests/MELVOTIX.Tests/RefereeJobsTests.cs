@@ -33,7 +33,7 @@ namespace MELVOTIX.Tests
 
 		static int Rows() => ((IEnumerable)Field<CollectionView>("clv1")?.ItemsSource)?.Cast<object>().Count() ?? 0;
 
-		void WaitUntil(Func<bool> condition) => Assert.True(phone.WaitFor(condition, Patience), phone.Transcript);
+		void WaitUntil(Func<bool> condition) => Assert.True(phone.WaitFor(condition, Patience), phone.Transcript + "\nnow:\n" + phone.Screen(true));
 
 		void OpenRace(string title = NewRaceTitle)
 		{
