@@ -77,8 +77,7 @@ namespace MelvotixServer
 		{
 			var member = ManagedMember(r, r.Req.v0);
 			if (member == null) return "false,gps";
-			if (!double.TryParse(r.Req.v1, NumberStyles.Float, CultureInfo.InvariantCulture, out var lat) || lat < -90 || lat > 90
-				|| !double.TryParse(r.Req.v2, NumberStyles.Float, CultureInfo.InvariantCulture, out var lng) || lng < -180 || lng > 180)
+			if (NotAPoint(r.Req.v1, r.Req.v2))
 				return "false,gps";
 			member.Lat = r.Req.v1.Trim();
 			member.Lng = r.Req.v2.Trim();

@@ -158,6 +158,13 @@ namespace MelvotixServer
 			return "true,edit";
 		}
 
+		static bool NotAPoint(string latText, string lngText)
+		{
+			var lat = TrainingFlight.Coordinate(latText);
+			var lng = TrainingFlight.Coordinate(lngText);
+			return lat == null || lng == null || Math.Abs(lat.Value) > 90 || Math.Abs(lng.Value) > 180;
+		}
+
 		[Handles("fromrahkeshset", Access.User)]
 		[Handles("torahkeshset", Access.User)]
 		string SetRahkeshPoint(Request r)
@@ -167,9 +174,7 @@ namespace MelvotixServer
 				return "false,id";
 			if (flight.Status != TrainingFlight.New)
 				return "false,status";
-			var lat = TrainingFlight.Coordinate(r.Req.v1);
-			var lng = TrainingFlight.Coordinate(r.Req.v2);
-			if (lat == null || lng == null || Math.Abs(lat.Value) > 90 || Math.Abs(lng.Value) > 180)
+			if (NotAPoint(r.Req.v1, r.Req.v2))
 				return "false,gps";
 			if (r.Req.req == "fromrahkeshset")
 			{

@@ -109,7 +109,7 @@ namespace MelvotixServer
 					onvanmosabeghe = race.Title ?? "",
 					mabda = race.Origin ?? "",
 					maghsad = race.Destination ?? "",
-					kilometr = race.Km.ToString("0.##", CultureInfo.InvariantCulture),
+					kilometr = Results.Number(race.Km),
 					vaziat = race.Status,
 					f_startrace = duties.Start,
 					f_endrace = duties.End,
