@@ -210,7 +210,7 @@ namespace MELVOTIX
 
             await ShowUsersList();
 
-            if (!isfirsttime)
+            if (!isfirsttime || clv1.ItemsSource == null)
                 return;
 
             isfirsttime = false;
@@ -358,7 +358,7 @@ namespace MELVOTIX
 
                 var filteredUsers = await Task.Run(() =>
                 {
-                    var exactMatches = users.Where(item => item.name != searchKeyword && item.name.Contains(searchKeyword)).ToList();
+                    var exactMatches = users.Where(item => item.name.Contains(searchKeyword)).ToList();
                     var otherMatches = users.Where(item => !item.name.Contains(searchKeyword)).ToList();
                     return exactMatches.Concat(otherMatches).ToList();
                 });
@@ -387,7 +387,7 @@ namespace MELVOTIX
 
                 var filteredUsers = await Task.Run(() =>
                 {
-                    var exactMatches = users.Where(item => item.tell != searchKeyword && item.tell.Contains(searchKeyword)).ToList();
+                    var exactMatches = users.Where(item => item.tell.Contains(searchKeyword)).ToList();
                     var otherMatches = users.Where(item => !item.tell.Contains(searchKeyword)).ToList();
                     return exactMatches.Concat(otherMatches).ToList();
                 });
