@@ -205,6 +205,14 @@ namespace MELVOTIX
                     }
                     clv1.ItemsSource = pigeons2.ToList();
                 }
+                else if (MyClass.vbStartsWith(res, App.ErrorOfSendRequest))
+                {
+                    ai1.IsVisible = false;
+                    part_view.IsVisible = false;
+                    part_retry.IsVisible = true;
+                    lblretrymsg.Text = Localization.Instance["no_internet"];
+                    return 0;
+                }
             }
             catch { }
             ai1.IsVisible = false;
@@ -270,7 +278,7 @@ namespace MELVOTIX
         private async void buttonSearch_Clicked(object sender, EventArgs e)
         {
             string searchKeyword = txtPelak.Text?.Trim();
-            if (string.IsNullOrEmpty(searchKeyword) || pigeons == null) return;
+            if (string.IsNullOrEmpty(searchKeyword) || pigeons2 == null) return;
 
             ai1.IsVisible = true;
             part_view.IsVisible = false;
@@ -278,8 +286,8 @@ namespace MELVOTIX
 
             var filteredPigeons = await Task.Run(() =>
             {
-                var matched = pigeons.Where(item => item.shomarpelak.Contains(searchKeyword)).ToList();
-                var others = pigeons.Where(item => !item.shomarpelak.Contains(searchKeyword)).ToList();
+                var matched = pigeons2.Where(item => item.shomarpelak.Contains(searchKeyword)).ToList();
+                var others = pigeons2.Where(item => !item.shomarpelak.Contains(searchKeyword)).ToList();
                 return matched.Concat(others).ToList();
             });
 
