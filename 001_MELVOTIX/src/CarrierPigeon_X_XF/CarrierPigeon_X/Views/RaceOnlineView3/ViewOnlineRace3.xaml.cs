@@ -492,8 +492,10 @@ namespace MELVOTIX
 
                 if (TimerTicked == true)
                 {
-                    bwTimer.RunWorkerCompleted += async delegate
+                    System.ComponentModel.RunWorkerCompletedEventHandler onCompleted = null;
+                    onCompleted = async delegate
                     {
+                        bwTimer.RunWorkerCompleted -= onCompleted;
                         if (disappeared)
                         {
                             return;
@@ -522,6 +524,7 @@ namespace MELVOTIX
                             pnlLoading.InputTransparent = true;
                         });
                     };
+                    bwTimer.RunWorkerCompleted += onCompleted;
                     bwtimerend = false;
                     bwTimer.RunWorkerAsync();
                     return;
@@ -616,9 +619,12 @@ namespace MELVOTIX
                     MyClass.SortType = 1;
                     if (PigeonList.GetItemIndexInList(MyClass.list4locker, new PigeonListOnlineItem() { id = MyClass.Sortinglocker, morghnomreferadi = MyClass.SortinglockerKey }) != -1)
                     {
-                        YarangehList5.Unfocus();
-                        sl_unfocuser.Unfocus();
-                        PigeonList.ScrollOnlineViewItemPositionTo(MyClass.list4locker, new PigeonListOnlineItem() { id = MyClass.Sortinglocker, morghnomreferadi = MyClass.SortinglockerKey }, YarangehList5);
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            YarangehList5.Unfocus();
+                            sl_unfocuser.Unfocus();
+                            PigeonList.ScrollOnlineViewItemPositionTo(MyClass.list4locker, new PigeonListOnlineItem() { id = MyClass.Sortinglocker, morghnomreferadi = MyClass.SortinglockerKey }, YarangehList5);
+                        });
                         MyClass.iMorghChecked5 = PigeonList.GetItemIndexInList(MyClass.list4locker, new PigeonListOnlineItem() { id = MyClass.Sortinglocker, morghnomreferadi = MyClass.SortinglockerKey });
 
                     }
