@@ -297,7 +297,7 @@ namespace MELVOTIX
                         sTimeFarceTitr += string.Format("{0:D2}", tsTS.Minutes) + Localization.Instance["min"] + " " + string.Format("{0:D2}", tsTS.Seconds) + Localization.Instance["sec"];
                     else
                         sTimeFarceTitr += string.Format("{0:D2}", tsTS.Seconds) + Localization.Instance["sec"];
-                });
+                }).Wait();
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     if (Models.MyClass.vbLength(sTimeFarceTitr) > 0 && sTimeFarceTitr != Localization.Instance["usd_time"] + " ")
