@@ -46,7 +46,7 @@ public partial class ViewOnlineMajma : ContentPage
                             e = e + Environment.NewLine;
                         }
                         c = c + raceinfo[x].clubname;
-                        d = raceinfo[x].onvanmosabeghe;
+                        d = d + raceinfo[x].onvanmosabeghe;
                         e = e + raceinfo[x].maghsad;
                         t = t + raceinfo[x].usercount;
                         k = k + raceinfo[x].pcount;
@@ -58,7 +58,7 @@ public partial class ViewOnlineMajma : ContentPage
                     lblRace.Text = d;
                     lblFrom.Text = raceinfo[0].mabda;
                     lblTo.Text = e;
-                    lblCount.Text = (raceinfo.Count + 32).ToString() + Localization.Instance["bashgah"] + "  ,  " + t.ToString() + " " + Localization.Instance["user"] + "  ,  " + k.ToString() + " " + Localization.Instance["pigeon1"];
+                    lblCount.Text = raceinfo.Count.ToString() + Localization.Instance["bashgah"] + "  ,  " + t.ToString() + " " + Localization.Instance["user"] + "  ,  " + k.ToString() + " " + Localization.Instance["pigeon1"];
                     lblDistance.Text = raceinfo[0].kilometr + " " + Localization.Instance["km"];
                     App.onlinemap_from = raceinfo[0].mabda;
                     App.onlinemap_to = raceinfo[0].maghsad;
