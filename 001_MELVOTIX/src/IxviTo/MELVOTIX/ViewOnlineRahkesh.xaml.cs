@@ -262,6 +262,10 @@ namespace MELVOTIX
                 {
                     try
                     {
+                        if (App.selectedrahkesh4online.vaziat != 1)
+                        {
+                            return;
+                        }
                         lblZaman.Text = Localization.Instance["usd_time"] + " ";
                         DateTime st = DateTime.Now;
                         try
@@ -376,7 +380,7 @@ namespace MELVOTIX
 
             if (App.selectedrahkesh4online.vaziat != 0)
             {
-                if (dt == App.selectedrahkesh4online.startdate)
+                if (dt == App.selectedrahkesh4online.startdate && (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07")))
                 {
                     dt = Localization.Instance["unknow"];
                 }
@@ -406,7 +410,7 @@ namespace MELVOTIX
             {
                 dt = Localization.Instance["unknow"];
             }
-            else if (dt == App.selectedrahkesh4online.enddate)
+            else if (dt == App.selectedrahkesh4online.enddate && (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07")))
             {
                 dt = Localization.Instance["unknow"];
             }
