@@ -163,8 +163,8 @@ namespace MELVOTIX
                     return 0;
                 }
             }
-            AumRahkeshMapLat = location.Latitude.ToString("F7").Replace("/", ".");
-            AumRahkeshMapLng = location.Longitude.ToString("F7").Replace("/", ".");
+            AumRahkeshMapLat = location.Latitude.ToString("F7", CultureInfo.InvariantCulture).Replace("/", ".");
+            AumRahkeshMapLng = location.Longitude.ToString("F7", CultureInfo.InvariantCulture).Replace("/", ".");
 
             string frmstr = @"<b>" + Localization.Instance["new_gps"] + @"</b><br>" + WebUtility.HtmlEncode(App.selecteduser4admingps.name) + @"<br>" + WebUtility.HtmlEncode(App.selecteduser4admingps.tell) + @"<br>" + AumRahkeshMapLat + @"<br>" + AumRahkeshMapLng;
 
