@@ -858,7 +858,9 @@ namespace MELVOTIX
         async void pikDavar_PropertyChanged(System.Object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName != VisualElement.IsFocusedProperty.PropertyName || !pikDavar.IsFocused) return;
+            string typedMobile = this.txtMobile.Text;
             await GetClubDavarList();
+            this.txtMobile.Text = typedMobile;
             await ShowRaceDavarList();
         }
 
