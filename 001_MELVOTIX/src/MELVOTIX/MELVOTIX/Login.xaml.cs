@@ -284,6 +284,7 @@ namespace MELVOTIX
                     App.Mobile = txtMobile.Text;
                     string response = await MyClass.SendRequestPostAsync(rq);
                     part_view.IsVisible = true;
+                    ai1.IsVisible = false;
                     if (!MyClass.vbStartsWith(response, App.ErrorOfSendRequest))
                     {
                         ai1.IsVisible = false;
@@ -325,6 +326,10 @@ namespace MELVOTIX
                         }
 
 
+                    }
+                    else
+                    {
+                        lblMsg.Text = Localization.Instance["try_again_err"];
                     }
                 }
                 catch (Exception e1)
