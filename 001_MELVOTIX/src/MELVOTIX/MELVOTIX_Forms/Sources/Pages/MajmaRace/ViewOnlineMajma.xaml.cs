@@ -900,7 +900,7 @@ namespace MELVOTIX
                             lblRace.Text = onvan;
                             lblFrom.Text = raceinfo[0].mabda;
                             lblTo.Text = maghsad;
-                            lblCount.Text = (raceinfo.Count+32).ToString() + Localization.Instance["bashgah"] + "  ,  " + xUsercount.ToString()
+                            lblCount.Text = raceinfo.Count.ToString() + Localization.Instance["bashgah"] + "  ,  " + xUsercount.ToString()
                                 + " " + Localization.Instance["user"] +
                                  "  ,  " 
                                 + xPigeoncount.ToString() + " " + Localization.Instance["pigeon1"];
