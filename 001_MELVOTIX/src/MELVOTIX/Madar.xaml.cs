@@ -72,7 +72,9 @@ namespace MELVOTIX
 
                         Sending = false;
                     }
-                } catch {
+                } catch (Exception ex) {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                    Sending = false;
                 }
             });
         }
@@ -136,8 +138,10 @@ namespace MELVOTIX
 
                 Sending = false;
             }
-            catch
+            catch (Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine(ex);
+                Sending = false;
             }
         }
 
