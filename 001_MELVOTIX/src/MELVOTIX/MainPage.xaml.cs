@@ -539,6 +539,7 @@ namespace MELVOTIX
             base.OnDisappearing();
             this.OnTop4OnlineStatus = false;
             OnlineStatusCounter = 1000;
+            Timer1.Stop();
             // Unsubscribe from the LanguageChanged message
             MessagingCenter.Unsubscribe<object, string>(this, "LanguageChanged");
         }
@@ -551,6 +552,7 @@ namespace MELVOTIX
                 base.OnAppearing();
 
                 this.OnTop4OnlineStatus = true;
+                Timer1.Start();
                 if (!App.LogedIn)
                 {
                     this.ImageSignOut.IsVisible = false;
@@ -1021,6 +1023,8 @@ namespace MELVOTIX
             Localization.Instance.SetLanguage(langCode, true);
             App.lang = langCode;
             MessagingCenter.Unsubscribe<object>(this, "LanguageChanged");
+            Timer1.Stop();
+            Timer1.Elapsed -= OnTimer1Elapsed;
             var fg = new MainPage();
             Application.Current.MainPage = fg;
         }
