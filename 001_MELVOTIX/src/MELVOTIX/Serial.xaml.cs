@@ -103,7 +103,7 @@ namespace MELVOTIX
                 }
                 catch
                 {
-
+                    Sending = false;
                 }
             });
         }
