@@ -14,8 +14,8 @@ namespace MELVOTIX
                 var image = new CachedImage();
                 image.SetBinding(CachedImage.SourceProperty, "ImageUrl");
                 image.Margin = new Thickness(0, 10, 0, 10);
-                image.SetBinding(VisualElement.HeightRequestProperty, "ImageWidth");
-                image.SetBinding(VisualElement.WidthRequestProperty, "ImageHeight");
+                image.SetBinding(VisualElement.HeightRequestProperty, "ImageHeight");
+                image.SetBinding(VisualElement.WidthRequestProperty, "ImageWidth");
                 image.DownsampleToViewSize = true;
                 image.CacheDuration = TimeSpan.FromDays(7);
                 return image;
