@@ -231,7 +231,7 @@ namespace MELVOTIX
                 lblPopMasafat.Text = raceonline?[idd].kilometr + " " + Localization.Instance["km"];
                 lblPopSpeedA.Text = raceonline?[idd].speed + " " + Localization.Instance["in_meter_min"];
                 lblPopSpeedB.Text = raceonline?[idd].speed2 + " " + Localization.Instance["in_km_hour"];
-                if (Preferences.Get("language", "fa") != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
+                if (Preferences.Get("language", "fa") != "fa" && !MyClass.vbStartsWith(App.Mobile, "07"))
                 {
                     var yy = MELVOTIX.Models.MyClass.ConvertToGregorianDate(raceonline?[idd].enddate ?? "") + " " + raceonline?[idd].endtime;
                     if (MELVOTIX.Models.MyClass.vbStartsWith(App.Mobile, "07")) yy = MyClass.SubtractMinutes(yy, App.defiqtime);
