@@ -139,7 +139,12 @@ namespace MELVOTIX
             catch (Exception)
             {
             }
-            try { clv1.ItemsSource = null; } catch { }
+            if (MyDataBOOL == false && (MyData == null || Models.MyClass.vbLength(MyData.Content) == 0))
+            {
+                try { clv1.ItemsSource = null; } catch { }
+                part_view.IsVisible = false;
+                part_retry.IsVisible = true;
+            }
             ai1.IsVisible = false;
             return 0;
         }
