@@ -52,6 +52,8 @@ namespace MELVOTIX
 			boxDOD2.HeightRequest = part_view.Height;
 			if (Connectivity.NetworkAccess == NetworkAccess.Internet)
 			{
+				try
+				{
 				HttpClient m_client = new HttpClient();
 				var retro2 = await m_client.GetAsync(Teron.SERVER_ADDRESS + "masters/getMastersInfo2.php?userid=" + Teron.SERVER_USER + "&mastercode=" + Preferences.Get("h", ""));
 				string textLogin2 = await retro2.Content.ReadAsStringAsync();
@@ -60,7 +62,7 @@ namespace MELVOTIX
                 if (own.Count() > 0)
 				{
 					lblInfo.Text = "";
-					IEnumerable arrayPigeons = own.Select(x => new
+					IEnumerable arrayPigeons = own.Select(x => new MasInfo
 					{
 						id = x.GetProperty("id").ToString(),
 						idd = x.GetProperty("idd").ToString(),
@@ -105,6 +107,13 @@ namespace MELVOTIX
 					lblCount.Text = info_pgn.Count() + " | " + Translator.GetValue("index", typeof(Madar), Language.LanguageR);
 				}
 				else
+				{
+					lblretrymsg.Text = Translator.GetValue("err_server_addr", typeof(Madar), Language.LanguageR);
+					part_retry.IsVisible = true;
+					ai1.IsRunning = false;
+				}
+				}
+				catch (Exception)
 				{
 					lblretrymsg.Text = Translator.GetValue("err_server_addr", typeof(Madar), Language.LanguageR);
 					part_retry.IsVisible = true;
