@@ -302,7 +302,7 @@ namespace MELVOTIX
 							Sending = false;
 						}
 					}
-					catch { }
+					catch (Exception ex) { Sending = false; Console.WriteLine(ex.Message); }
 				});
 			});
 		}
