@@ -20,8 +20,8 @@ namespace MELVOTIX
                     CacheDuration = TimeSpan.FromDays(7)
                 };
                 image.SetBinding(CachedImage.SourceProperty, "ImageUrl");
-                image.SetBinding(VisualElement.HeightRequestProperty, "ImageWidth");
-                image.SetBinding(VisualElement.WidthRequestProperty, "ImageHeight");
+                image.SetBinding(VisualElement.HeightRequestProperty, "ImageHeight");
+                image.SetBinding(VisualElement.WidthRequestProperty, "ImageWidth");
                 return image;
             });
         }
