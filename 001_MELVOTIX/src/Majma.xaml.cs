@@ -72,11 +72,11 @@ namespace MELVOTIX
 
         void SaveCache(string iiReqKey, string iiString)
         {
-            if (iiReqKey== "racestatelist1402")
+            if (MyClass.vbStartsWith(iiReqKey, "majmalists1402"))
             {
                 string1402 = iiString;
             }
-            else if (iiReqKey == "racestatelist1403")
+            else if (MyClass.vbStartsWith(iiReqKey, "majmalists1403"))
             {
                 string1403 = iiString;
             }
@@ -88,14 +88,14 @@ namespace MELVOTIX
 
         bool IsCacheExists(string iiReqKey,string iiString)
         {
-            if (iiReqKey == "racestatelist1402")
+            if (MyClass.vbStartsWith(iiReqKey, "majmalists1402"))
             {
                 if (string1402 == iiString)
                 {
                     return true;
                 }
             }
-            else if (iiReqKey == "racestatelist1403")
+            else if (MyClass.vbStartsWith(iiReqKey, "majmalists1403"))
             {
                 if (string1403 == iiString)
                 {
@@ -145,11 +145,13 @@ namespace MELVOTIX
 
             if (MyClass.vbLength(s) == 0)
             {
+                ai1.IsVisible = false;
                 return false;
             }
 
             if (MyClass.vbStartsWith(s, App.ErrorOfSendRequest))
             {
+                ai1.IsVisible = false;
                 return false;
             }
 
