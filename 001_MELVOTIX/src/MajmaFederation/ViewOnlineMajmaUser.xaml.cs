@@ -178,7 +178,12 @@ namespace MELVOTIX
             }
             try
             {
-                clv1.ItemsSource = null;
+                if (users == null || users.Count == 0)
+                {
+                    clv1.ItemsSource = null;
+                    part_view.IsVisible = false;
+                    part_retry.IsVisible = true;
+                }
             }
             catch
             {
