@@ -323,7 +323,7 @@ namespace MELVOTIX
                                 }
 
                                 try
-                                {   if(pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || (pikPage.Items.Count * 100) >= this.pigeonCounter )
+                                {   if(pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || (pikPage.Items.Count * 100) < this.pigeonCounter )
                                     {
                                         System.Console.Write("LastSelectedIndex=");
                                         System.Console.WriteLine(pikPage.SelectedIndex);
@@ -338,8 +338,8 @@ namespace MELVOTIX
                                         {
                                             MakeIndex(this.pigeonCounter);
                                             pikPage.SelectedIndex = ssSelectedIndex;
+                                            this.IsUserSelected = true;
                                         });
-                                        this.IsUserSelected = true;
                                     }
                                 }
                                 catch
