@@ -283,7 +283,7 @@ namespace MELVOTIX
                                 if (
                                     (pikPage.SelectedIndex < 0) ||
                                     (pikPage.Items.Count == 0) ||
-                                    (pikPage.Items.Count * 100) >= pigeonCounter
+                                    (pikPage.Items.Count * 100) < pigeonCounter
                                 )
                                 {
 
@@ -302,8 +302,8 @@ namespace MELVOTIX
                                     {
                                         MakeIndex(pigeonCounter);
                                         pikPage.SelectedIndex = ssSelectedIndex;
+                                        IsUserSelected = true;
                                     });
-                                    IsUserSelected = true;
                                 }
 
                             }
