@@ -1,5 +1,6 @@
 using MELVOTIX.Models;
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -133,8 +134,8 @@ namespace MELVOTIX
                 }
             }
 
-            App.RahkeshMapLat = location.Latitude.ToString("F7").Replace("/", ".");
-            App.RahkeshMapLng = location.Longitude.ToString("F7").Replace("/", ".");
+            App.RahkeshMapLat = location.Latitude.ToString("F7", CultureInfo.InvariantCulture).Replace("/", ".");
+            App.RahkeshMapLng = location.Longitude.ToString("F7", CultureInfo.InvariantCulture).Replace("/", ".");
             string fromto = App.RahkeshMapFor + "<br>" + App.RahkeshMapLat + "<br>" + App.RahkeshMapLng;
 
             mustreload = false;
@@ -194,16 +195,25 @@ namespace MELVOTIX
         private async Task<int> GetMarkerPosition()
         {
             string javascript = "getCurrentMarkerPosition()";
-            string result = await MapWebView.EvaluateJavaScriptAsync(javascript);
+            string result;
+            try
+            {
+                result = await MapWebView.EvaluateJavaScriptAsync(javascript);
+            }
+            catch
+            {
+                return 0;
+            }
             if (!string.IsNullOrEmpty(result))
             {
                 var coordinates = result.Split(',');
+                if (coordinates.Length < 2) { return 0; }
                 string lat = coordinates[0];
                 string lon = coordinates[1];
-                if (double.TryParse(lat, out double latitude) && double.TryParse(lon, out double longitude))
+                if (double.TryParse(lat, NumberStyles.Float, CultureInfo.InvariantCulture, out double latitude) && double.TryParse(lon, NumberStyles.Float, CultureInfo.InvariantCulture, out double longitude))
                 {
-                    App.RahkeshMapLat = latitude.ToString("F7").Replace("/", ".");
-                    App.RahkeshMapLng = longitude.ToString("F7").Replace("/", ".");
+                    App.RahkeshMapLat = latitude.ToString("F7", CultureInfo.InvariantCulture).Replace("/", ".");
+                    App.RahkeshMapLng = longitude.ToString("F7", CultureInfo.InvariantCulture).Replace("/", ".");
                 }
             }
             return 0;
