@@ -26,6 +26,8 @@ namespace MELVOTIX
 		private int labelheight = MyClass.DSW(7);
 		private Thickness labelmargin = new Thickness { Bottom = MyClass.DSW(0.5), Top = MyClass.DSW(0.5) };
 		private bool CanAutoChangeChipring = true;
+		private Func<bool> blinkTick;
+		private bool blinkRunning = false;
 		private int col2 = MyClass.DSW(68);
 		private int col3 = MyClass.DSW(20);
 
@@ -103,8 +105,13 @@ namespace MELVOTIX
 			slChipringTitle.Margin = new Thickness { Top = -MyClass.DSW(1.5) };
 			slList.Margin = new Thickness { Top = -MyClass.DSW(2) };
 
-			Device.StartTimer(TimeSpan.FromSeconds(0.5), () => // interval of 500 ms
+			blinkTick = () => // interval of 500 ms
 			{
+				if (disappeared)
+				{
+					blinkRunning = false;
+					return false;
+				}
 				if (!CanAutoChangeChipring)
 				{
 					lblChipring.TextColor = Color.DarkBlue;
@@ -125,7 +132,9 @@ namespace MELVOTIX
 					}
 					return true;
 				}
-			});
+			};
+			blinkRunning = true;
+			Device.StartTimer(TimeSpan.FromSeconds(0.5), blinkTick);
 		}
 
 		async void btnretry_Clicked(System.Object sender, System.EventArgs e)
@@ -165,6 +174,11 @@ namespace MELVOTIX
 		{
 			base.OnAppearing();
 			disappeared = false;
+			if (!blinkRunning && blinkTick != null)
+			{
+				blinkRunning = true;
+				Device.StartTimer(TimeSpan.FromSeconds(0.5), blinkTick);
+			}
 			if (RefreshTimer != null)
 			{
 				RefreshTimer.Enabled = true;
@@ -258,7 +272,7 @@ namespace MELVOTIX
 		{
 			Task.Run(() =>
 			{
-				Device.BeginInvokeOnMainThread(() =>
+				Device.BeginInvokeOnMainThread(async () =>
 				{
 					if (disappeared)
 					{
@@ -269,7 +283,14 @@ namespace MELVOTIX
 						RefreshTimer.Enabled = false;
 					}
 
-					LoadChipringList();
+					try
+					{
+						await LoadChipringList();
+					}
+					catch (Exception ex)
+					{
+						Console.WriteLine(ex.Message);
+					}
 
 					if (RefreshTimer != null && disappeared == false)
 					{
