@@ -169,8 +169,8 @@ namespace MELVOTIX
                     return 0;
                 }
             }
-            LocalRahkeshMapLat = location.Latitude.ToString("F7").Replace("/", ".");
-            LocalRahkeshMapLng = location.Longitude.ToString("F7").Replace("/", ".");
+            LocalRahkeshMapLat = location.Latitude.ToString("F7", System.Globalization.CultureInfo.InvariantCulture).Replace("/", ".");
+            LocalRahkeshMapLng = location.Longitude.ToString("F7", System.Globalization.CultureInfo.InvariantCulture).Replace("/", ".");
 
             string m1 = Localization.Instance["mabda"] + " <b>" + System.Net.WebUtility.HtmlEncode(Convert.ToString(App.selecteddavari.mabda)) + "</b>" + "<br>" + System.Net.WebUtility.HtmlEncode(Convert.ToString(App.RahkeshMapFor)) + "<br>" + LocalRahkeshMapLat + "<br>" + LocalRahkeshMapLng;
             mustreload = false;
@@ -349,6 +349,8 @@ namespace MELVOTIX
         }
         private async void OnTimer1Elapsed(object sender, ElapsedEventArgs e)
         {
+            Device.BeginInvokeOnMainThread(() =>
+            {
             if (timer1ing) { return; }
             timer1ing = true;
             try
@@ -372,6 +374,7 @@ namespace MELVOTIX
             }
             catch { }
             timer1ing = false;
+            });
         }
     }
 }
