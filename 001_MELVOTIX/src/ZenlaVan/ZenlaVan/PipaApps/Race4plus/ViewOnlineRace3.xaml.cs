@@ -234,7 +234,7 @@ namespace MELVOTIX
                         TimeTimer.Dispose();
                         TimeTimer = null;
                     }
-                    Navigation.PopAsync();
+                    await MainThread.InvokeOnMainThreadAsync(() => Navigation.PopAsync());
 
                 }
             }
