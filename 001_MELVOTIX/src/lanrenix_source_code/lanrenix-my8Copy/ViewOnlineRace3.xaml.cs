@@ -370,19 +370,19 @@ namespace MELVOTIX
 
                                     try
                                     {
-                                        if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || pikPage.Items.Count * 100 >= pigeonCounter)
+                                        if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || pikPage.Items.Count * 100 < pigeonCounter)
                                         {
                                             int ssSelectedIndex = pikPage.SelectedIndex;
                                             Console.Write("LastSelectedIndex=");
                                             Console.WriteLine(pikPage.SelectedIndex);
                                             if (ssSelectedIndex < 0) ssSelectedIndex = 0;
-                                            IsUserSelected = false;
                                             Device.BeginInvokeOnMainThread(() =>
                                             {
+                                                IsUserSelected = false;
                                                 MakeIndex(pigeonCounter);
                                                 pikPage.SelectedIndex = ssSelectedIndex;
+                                                IsUserSelected = true;
                                             });
-                                            IsUserSelected = true;
 
                                         }
 
