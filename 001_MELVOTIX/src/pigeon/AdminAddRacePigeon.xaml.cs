@@ -249,6 +249,7 @@ namespace MELVOTIX
                     }
                     clv1.ItemsSource = users.ToList();
 
+                    part_retry.IsVisible = false;
                     ai1.IsVisible = false;
                     part_view.IsVisible = true;
                     return 0;
