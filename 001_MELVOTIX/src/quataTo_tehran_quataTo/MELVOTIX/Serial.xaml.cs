@@ -164,9 +164,11 @@ namespace MELVOTIX
                                         {
                                             Config.storagePermission = true;
 
+                                            Directory.CreateDirectory(Direcories.Audio);
                                             var DecodedPicture = Loader.AppResources["beep"].ByteArray;
                                             File.WriteAllBytes(Path.Combine(Direcories.Audio, "beep.mp3"), DecodedPicture);
 
+                                            Directory.CreateDirectory(Direcories.Music);
                                             DecodedPicture = Loader.AppResources["alarm"].ByteArray;
                                             File.WriteAllBytes(Path.Combine(Direcories.Music, "alarm.wav"), DecodedPicture);
 
@@ -375,6 +377,8 @@ namespace MELVOTIX
                                 stL1.IsVisible = true;
                                 ai1.IsVisible = false;
                             }
+                            stL1.IsVisible = true;
+                            ai1.IsVisible = false;
                             ErrConfigxmode = false;
                             return true;
                         }
