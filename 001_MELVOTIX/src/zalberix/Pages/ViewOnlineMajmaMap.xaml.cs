@@ -62,7 +62,7 @@ namespace MELVOTIX
                     if (p.vbContain(","))
                     {
                         var q = p.Split(',');
-                        if (q.Count() > 6)
+                        if (q.Count() > 7)
                         {
                             var q1 = Array.IndexOf(names, q[7]);
                             if (q1 >= 0)
