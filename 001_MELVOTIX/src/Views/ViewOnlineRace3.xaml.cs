@@ -325,7 +325,7 @@ namespace MELVOTIX
                                 }
                                 try
                                 {
-                                    if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || ((pikPage.Items.Count) * 100) >= pigeonCounter)
+                                    if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || ((pikPage.Items.Count) * 100) < pigeonCounter)
                                     {
                                         Console.Write("LastSelectedIndex=");
                                         Console.WriteLine(pikPage.SelectedIndex);
@@ -341,8 +341,8 @@ namespace MELVOTIX
                                         {
                                             MakeIndex(pigeonCounter);
                                             pikPage.SelectedIndex = ssSelectedIndex;
+                                            IsUserSelected = true;
                                         });
-                                        IsUserSelected = true;
 
                                     }
                                 }

@@ -353,7 +353,7 @@ namespace MELVOTIX {
 
 									try
 									{
-										if (int.Parse(  pikPage.SelectedIndex+"")<0 || pikPage.Items.Count==0 || pikPage.Items.Count * 100 >= pigeonCounter)
+										if (int.Parse(  pikPage.SelectedIndex+"")<0 || pikPage.Items.Count==0 || pikPage.Items.Count * 100 < pigeonCounter)
 										{ 
 											Console.Write("LastSelectedIndex=");
 										Console.WriteLine(pikPage.SelectedIndex);
@@ -363,9 +363,8 @@ namespace MELVOTIX {
 											Device.BeginInvokeOnMainThread(() => {
 												MakeIndex(pigeonCounter);
 												pikPage.SelectedIndex = ssSelectedIndex;
+												IsUserSelected = true;
 											});
-
-											IsUserSelected = true;
 										}
 									}
 									catch
@@ -770,7 +769,7 @@ namespace MELVOTIX {
 
 								try
 								{
-									if (int.Parse(pikPage.SelectedIndex + "") < 0 || pikPage.Items.Count == 0 || pikPage.Items.Count * 100 >= pigeonCounter)
+									if (int.Parse(pikPage.SelectedIndex + "") < 0 || pikPage.Items.Count == 0 || pikPage.Items.Count * 100 < pigeonCounter)
 									{
 										Console.Write("LastSelectedIndex=");
 										Console.WriteLine(pikPage.SelectedIndex);
@@ -780,9 +779,8 @@ namespace MELVOTIX {
 										Device.BeginInvokeOnMainThread(() => {
 											MakeIndex(pigeonCounter);
 											pikPage.SelectedIndex = ssSelectedIndex;
+											IsUserSelected = true;
 										});
-
-										IsUserSelected = true;
 									}
 								}
 								catch

@@ -362,7 +362,7 @@ namespace MELVOTIX
 
                             try
                             {
-                                if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || (pikPage.Items.Count * 100) >= pigeonCounter)
+                                if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || (pikPage.Items.Count * 100) < pigeonCounter)
                                 {
                                     Console.Write("LastSelectedIndex=");
                                     Console.WriteLine(pikPage.SelectedIndex);
@@ -374,8 +374,8 @@ namespace MELVOTIX
                                     {
                                         MakeIndex(pigeonCounter);
                                         pikPage.SelectedIndex = ssSelectedIndex;
+                                        IsUserSelected = true;
                                     });
-                                    IsUserSelected = true;
                                 }
                             }
                             catch

@@ -669,7 +669,7 @@ namespace MELVOTIX
                                 if (
                                     (pikPage.SelectedIndex < 0) ||
                                     (pikPage.Items.Count == 0) ||
-                                    (pikPage.Items.Count * 100) >= pigeonCounter
+                                    (pikPage.Items.Count * 100) < pigeonCounter
                                 )
                                 {
 
@@ -688,8 +688,8 @@ namespace MELVOTIX
                                     {
                                         MakeIndex(pigeonCounter);
                                         pikPage.SelectedIndex = ssSelectedIndex;
+                                        IsUserSelected = true;
                                     });
-                                    IsUserSelected = true;
                                 }
 
                             }

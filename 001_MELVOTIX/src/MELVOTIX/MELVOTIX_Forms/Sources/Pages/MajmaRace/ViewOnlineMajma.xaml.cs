@@ -332,7 +332,7 @@ namespace MELVOTIX
 
                             try
                             {
-                                if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0||(pikPage.Items.Count*100)>=pigeonCounter)
+                                if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0||(pikPage.Items.Count*100)<pigeonCounter)
                                 {
                                     Console.Write("LastSelectedIndex=");
                                     Console.WriteLine(pikPage.SelectedIndex);
@@ -345,8 +345,8 @@ namespace MELVOTIX
                                     Device.BeginInvokeOnMainThread(() => {
                                         MakeIndex(pigeonCounter);
                                         pikPage.SelectedIndex = ssSelectedIndex;
+                                        IsUserSelected = true;
                                     });
-                                    IsUserSelected = true;
                                 }
                             }
                             catch
@@ -726,7 +726,7 @@ namespace MELVOTIX
                                 }
                                 try
                                 {
-                                    if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || (pikPage.Items.Count * 100) >= pigeonCounter)
+                                    if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || (pikPage.Items.Count * 100) < pigeonCounter)
                                     {
                                         Console.Write("LastSelectedIndex=");
                                         Console.WriteLine(pikPage.SelectedIndex);
@@ -739,8 +739,8 @@ namespace MELVOTIX
                                         Device.BeginInvokeOnMainThread(() => {
                                             MakeIndex(pigeonCounter);
                                             pikPage.SelectedIndex = ssSelectedIndex;
+                                            IsUserSelected = true;
                                         });
-                                        IsUserSelected = true;
                                     }
                                 }
                                 catch
