@@ -913,7 +913,7 @@ namespace MELVOTIX {
 									lblRace.Text =  raceinfo[0].onvanmosabeghe;
 									lblFrom.Text =  raceinfo[0].mabda;
 									lblTo.Text = raceinfo[0].maghsad;
-									lblCount.Text = (raceinfo[0].usercount+32).ToString() + Localization.Instance["user"]+"  ,  "+ raceinfo[0].pcount.ToString()+" "+Localization.Instance["pigeon1"];
+									lblCount.Text = raceinfo[0].usercount.ToString() + Localization.Instance["user"]+"  ,  "+ raceinfo[0].pcount.ToString()+" "+Localization.Instance["pigeon1"];
 									lblDistance.Text = raceinfo[0].kilometr+" "+Localization.Instance["km"];
 
 									App.onlinemap_from = raceinfo[0].mabda;
