@@ -61,7 +61,7 @@ namespace MELVOTIX
                                     staa4 += Environment.NewLine;
                                 }
                                 staa2 += raceinfo[i].clubname;
-                                staa3 = raceinfo[i].onvanmosabeghe;
+                                staa3 += raceinfo[i].onvanmosabeghe;
                                 staa4 += raceinfo[i].maghsad;
                                 sia1 += raceinfo[i].usercount;
                                 sib1 += raceinfo[i].pcount;
@@ -153,7 +153,7 @@ namespace MELVOTIX
                                 staa4 += Environment.NewLine;
                             }
                             staa2 += raceinfo[i].clubname;
-                            staa3 = raceinfo[i].onvanmosabeghe;
+                            staa3 += raceinfo[i].onvanmosabeghe;
                             staa4 += raceinfo[i].maghsad;
                             sia1 += raceinfo[i].usercount;
                             sib1 += raceinfo[i].pcount;

@@ -878,7 +878,7 @@ namespace MELVOTIX
 
                                 clubname = clubname + raceinfo[i].clubname;
 
-                                onvan = raceinfo[i].onvanmosabeghe;
+                                onvan = onvan + raceinfo[i].onvanmosabeghe;
 
                                  
 
