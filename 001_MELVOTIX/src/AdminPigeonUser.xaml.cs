@@ -293,7 +293,7 @@ namespace MELVOTIX
                 var searchResults = await Task.Run(() =>
                 {
                     var list0 = pigeons2.Where(item => item.shomarpelak == searchKeyword).ToList();
-                    var list1 = pigeons2.Where(item => item.shomarpelak != searchKeyword && item.shomarpelak.Contains(searchKeyword)).ToList();
+                    var list1 = pigeons2.Where(item => item.shomarpelak.Contains(searchKeyword)).ToList();
                     var list2 = pigeons2.Where(item => !item.shomarpelak.Contains(searchKeyword)).ToList();
                     return list0.Concat(list1).Concat(list2).ToList();
                 });
