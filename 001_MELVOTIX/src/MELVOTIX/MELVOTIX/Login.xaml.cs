@@ -226,6 +226,10 @@ namespace MELVOTIX
                         lblMsg.Text = Localization.Instance["try_again_err"];
                     }
                 }
+                else
+                {
+                    lblMsg.Text = Localization.Instance["try_again_err"];
+                }
 
 
             }
