@@ -157,10 +157,12 @@ namespace MELVOTIX
             System.Console.WriteLine("Load Started.");
             if (MyClass.vbLength(ss) == 0)
             {
+                ai1.IsVisible = false;
                 return false;
             }
             if (MyClass.vbStartsWith(ss, App.ErrorOfSendRequest))
             {
+                ai1.IsVisible = false;
                 return false;
             }
             if (iiTestCache)
