@@ -150,6 +150,10 @@ namespace MELVOTIX.Tests
 			Run("pick pikDavar 1");
 			Run("type txtMobile " + Referee);
 			Assert.Contains(Loc("ref_yet_rgstrd"), Run("tap buttonAdd"));
+			Run("type txtMobile " + Referee);
+			Run("pick pikDavar 1");
+			Assert.True(phone.WaitFor(() => Find<View>("part_view").IsVisible && Find<Entry>("txtMobile").Text == Referee, Patience), phone.Transcript);
+			Assert.Contains(Loc("ref_yet_rgstrd"), Run("tap buttonAdd"));
 			Assert.Contains(Loc("btn_ham") + " [bg #808080]", Run("show"));
 			TapInRow("clv1", 1, Loc("btn_ham"));
 			Assert.True(phone.WaitFor(() => assigned.Companion == 1, Patience), phone.Transcript);
@@ -206,6 +210,9 @@ namespace MELVOTIX.Tests
 			Assert.Equal(Loc("add_usr_to_clb_ok"), AnswerAlert());
 			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is AdminUsers && Rows("clv1") == 4, Patience), phone.Transcript);
 			Assert.Equal((Tehran, Member.Fancier), (Person(Clubless).ClubId, Person(Clubless).RoleId));
+			Run("type txtKey " + Clubless);
+			Run("tap buttonSearchMobile");
+			Assert.True(phone.WaitFor(() => RowOf<AdminClubUserType>("clv1", m => m.tell == Clubless) == 1, Patience), phone.Transcript);
 
 			OpenMemberRow(Clubless, Loc("del"));
 			AnswerAlert("no");

@@ -163,6 +163,8 @@ namespace MELVOTIX.Tests
 		{
 			var flight = Seed(TrainingFlight.New, true, 4, 5);
 			OpenFlight();
+			Run("wait 2");
+			Assert.Equal(Loc("rahkesh_not_started"), Find<Label>("lblZaman").Text);
 			Run("tap buttonBegin");
 			Run("alert no");
 			Assert.Equal(TrainingFlight.New, flight.Status);
@@ -189,6 +191,7 @@ namespace MELVOTIX.Tests
 			Assert.Contains("Liverahkeshdisplay.aspx?rid=7&", Run("tap btnSamane"));
 			Run("back");
 			Run("tap btnInfo");
+			Assert.Equal(start.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture), Find<Label>("lblBegin1").Text);
 			Run("tap buttonEnd");
 			Run("alert yes");
 			Assert.True(phone.WaitFor(() => PlatformServices.TopPage is Rahkesh && Find<CollectionView>("clv1").ItemsSource != null, Patience), phone.Transcript);

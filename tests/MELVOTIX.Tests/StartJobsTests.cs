@@ -68,6 +68,13 @@ namespace MELVOTIX.Tests
 			Assert.DoesNotContain("ImageSignOut", screen);
 			Assert.Equal("", (await SecureStorage.GetAsync(App.TokenKey)));
 			Assert.False(App.LogedIn);
+
+			server.Dispose();
+			Run("tap lblUser");
+			Run("type txtMobile " + Member);
+			Run("tap btnSendMobile");
+			Assert.True(phone.WaitFor(() => Find<Label>("lblMsg").Text == Loc("try_again_err"), Patience), phone.Transcript);
+			Assert.False(Find<ActivityIndicator>("ai1").IsVisible);
 		}
 
 		[Fact]
