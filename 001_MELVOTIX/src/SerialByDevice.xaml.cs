@@ -1,416 +1,435 @@
-using FFImageLoading.Forms;
-using Plugin.SimpleAudioPlayer;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using FFImageLoading.Forms;
+using MELVOTIX.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.StyleSheets;
 using Xamarin.Forms.Xaml;
-using static Xamarin.Essentials.Permissions;
 
 namespace MELVOTIX
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SerialByDevice : ContentPage
     {
-        private Label lblTitle;
-        private ActivityIndicator ai1;
-        private StackLayout part_retry;
-        private Label lblretrymsg;
-        private Button btnretry;
-        private StackLayout part_madar;
-        private Button buttonSelectDevice;
-        private Image imgDevice;
-        private ScrollView part_view;
-        private StackLayout slFrame;
-        private Label lblCount;
-        private Button buttonClear;
-        private Label lblInfo;
-        private CollectionView clv1;
-        private BoxView boxDOD2;
-        private StackLayout PigeonPopup;
-        private Frame popFrame;
-        private ImageButton btnPopClose;
-        private StackLayout axFrame;
-        private Frame frmUserPop;
-        private CachedImage imgUserPop;
-        private Frame frmPigeonPop;
-        private CachedImage imgPigeonPop;
-        private Label lblPopRotbe2;
-        private Label lblPopRotbe;
-        private Label lblPopPigeonName2;
-        private Label lblPopPigeonName;
-        private Label lblPopPigeonPelak2;
-        private Label lblPopPigeonPelakA;
-        private Label lblPopPigeonPelakB;
-        private Label lblPopPigeonPelakC;
-        private Label lblPopPigeonPelakD;
-        private Label lblPopPigeonGender2;
-        private Label lblPopPigeonGender;
-        private Label lblPopPigeonColor2;
-        private Label lblPopPigeonColor;
-        private Label lblPopMorabi2;
-        private Label lblPopMorabi;
-        private Label lblPopMasafat2;
-        private Label lblPopMasafat;
-        private Label lblPopInfo;
-
-        private void InitializeComponent()
+        private bool disappeared;
+        private List<MadarTagType> tags;
+        private int SelectedRow = -1;
+        private int InfoCounter = InfoCounterCOUNT;
+        private string LastId = "0";
+        private bool DeviceImgTf = false;
+        private System.Timers.Timer Timer1;
+        private System.Timers.Timer Timer2;
+        private System.Timers.Timer Timer3;
+        private bool Timer3ing = false;
+        private int SendStep = 0;
+        private bool Sending = false;
+        private bool isfirsttime = true;
+        private string Tag = "";
+        private int fontsize = MyClass.DSFont(2.19);
+        private int frameedge = MyClass.DSW(7.5);
+        private Thickness framemargin = new Thickness
+            {Left = MyClass.DSW(1), Right = MyClass.DSW(2), Top = MyClass.DSW(1), Bottom = MyClass.DSW(1)};
+        private Thickness textmargin = new Thickness {Top = -MyClass.DSW(1.5)};
+        private Thickness col2padding = new Thickness
+            {Top = MyClass.DSW(1), Bottom = MyClass.DSW(1), Right = MyClass.DSW(1)};
+        private int height1 = MyClass.DSW(15);
+        private int width1 = MyClass.DSW(18);
+        private int width2 = MyClass.DSW(18);
+        private int width3 = MyClass.DSW(62);
+        private Thickness margin1 = new Thickness {Top = -MyClass.DSW(2)};
+        private Thickness padding1 = new Thickness
         {
-            FlowDirection = FlowDirection.RightToLeft;
+            Top = MyClass.DSW(0.5), Left = MyClass.DSW(1), Bottom = MyClass.DSW(0.5), Right = MyClass.DSW(1)
+        };
 
-            var mainGrid = new Grid
-            {
-                BackgroundColor = Color.WhiteSmoke,
-                RowSpacing = 0,
-                ColumnSpacing = 0
-            };
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        public SerialByDevice()
+        {
+            InitializeComponent();
 
-            // Title bar
-            lblTitle = new Label
-            {
-                FontFamily = "yekan",
-                HorizontalTextAlignment = TextAlignment.Center,
-                VerticalTextAlignment = TextAlignment.Center,
-                FontAttributes = FontAttributes.Bold,
-                MaxLines = 1,
-                TextColor = Color.White
-            };
-            lblTitle.SetBinding(Label.TextProperty, LocBinding("[ser_by_piv_dev]"));
-            var titleBar = new StackLayout
-            {
-                BackgroundColor = Color.DarkBlue,
-                Padding = new Thickness(0),
-                Children = { lblTitle }
-            };
-            Grid.SetColumn(titleBar, 0);
-            mainGrid.Children.Add(titleBar);
+            lblretrymsg.FontSize = MyClass.DSFont(3.13);
+            btnretry.FontSize = MyClass.DSFont(2.5);
+            btnretry.CornerRadius = MyClass.DSW(2);
+            lblTitle.FontSize = MyClass.DSFont(2.8);
+            lblTitle.Margin = new Thickness
+                {Bottom = -MyClass.DSW(1), Left = MyClass.DSW(1), Right = MyClass.DSW(1)};
+            lblTitle.WidthRequest = MyClass.DSW(100);
+            lblTitle.Text = Localization.Instance["race_serials"] + " " + App.selecteddavari.onvanmosabeghe;
+            buttonSelectDevice.FontSize = MyClass.DSFont(3);
+            buttonSelectDevice.CornerRadius = MyClass.DSH(2);
+            buttonSelectDevice.Margin = new Thickness
+                {Top = MyClass.DSW(1), Left = MyClass.DSW(1), Right = MyClass.DSW(1)};
+            buttonClear.FontSize = MyClass.DSFont(2.5);
+            buttonClear.CornerRadius = MyClass.DSW(3);
+            Timer1 = new System.Timers.Timer(500);
+            Timer1.Elapsed += OnTimer1Elapsed;
+            Timer1.Start();
+            Timer2 = new System.Timers.Timer(1000);
+            Timer2.Elapsed += OnTimer2Elapsed;
+            Timer2.Start();
+            Timer3 = new System.Timers.Timer(1000);
+            Timer3.Elapsed += OnTimer3Elapsed;
+            Timer3.Start();
 
-            // Loading and retry
-            ai1 = new ActivityIndicator
-            {
-                HorizontalOptions = LayoutOptions.Center,
-                Margin = new Thickness(0, 100, 0, 0),
-                Color = Color.Blue,
-                IsRunning = true
-            };
-            lblretrymsg = new Label
-            {
-                FontSize = 10,
-                TextColor = Color.Red,
-                FontAttributes = FontAttributes.Bold,
-                Margin = new Thickness(0, 100, 0, 0),
-                HorizontalTextAlignment = TextAlignment.Center
-            };
-            lblretrymsg.SetBinding(Label.TextProperty, LocBinding("[error]"));
-            btnretry = new Button
-            {
-                BackgroundColor = Color.SteelBlue,
-                TextColor = Color.White,
-                HorizontalOptions = LayoutOptions.Center,
-                Margin = new Thickness(20)
-            };
-            btnretry.SetBinding(Button.TextProperty, LocBinding("[try_again2]"));
-            btnretry.Clicked += btnretry_Clicked;
-            part_retry = new StackLayout
-            {
-                IsVisible = false,
-                Children = { lblretrymsg, btnretry }
-            };
-            var statusPanel = new StackLayout
-            {
-                Padding = new Thickness(0),
-                Children = { ai1, part_retry }
-            };
-            Grid.SetRow(statusPanel, 1);
-            mainGrid.Children.Add(statusPanel);
+            frmPigeonPop.CornerRadius = MyClass.DSW(3);
+            frmPigeonPop.WidthRequest = MyClass.DSW(30);
+            frmPigeonPop.HeightRequest = MyClass.DSW(22.5);
+            imgPigeonPop.HeightRequest = frmPigeonPop.HeightRequest;
+            imgPigeonPop.WidthRequest = frmPigeonPop.WidthRequest;
+            frmUserPop.CornerRadius = MyClass.DSW(3);
+            frmUserPop.WidthRequest = MyClass.DSW(30);
+            frmUserPop.HeightRequest = MyClass.DSW(22.5);
+            imgUserPop.HeightRequest = frmUserPop.HeightRequest;
+            imgUserPop.WidthRequest = frmUserPop.WidthRequest;
+            axFrame.Margin = new Thickness {Top = -MyClass.DSW(7)};
+            popFrame.Margin = new Thickness {Bottom = -MyClass.DSW(4)};
+            popFrame.Padding = new Thickness {Right = MyClass.DSW(1), Left = MyClass.DSW(1)};
+            popFrame.CornerRadius = MyClass.DSW(5);
+            btnPopClose.Margin = new Thickness {Right = MyClass.DSW(1), Top = MyClass.DSW(1)};
+            lblPopPigeonName.FontSize = MyClass.DSFont(2.5);
+            lblPopPigeonName.Margin = new Thickness {Top = -MyClass.DSW(2)};
+            lblPopPigeonName2.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonName2.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonName2.WidthRequest = MyClass.DSW(25);
+            lblPopRotbe.FontSize = lblPopPigeonName.FontSize;
+            lblPopRotbe.Margin = new Thickness {Top = MyClass.DSW(2)};
+            lblPopRotbe2.Margin = lblPopRotbe.Margin;
+            lblPopRotbe2.FontSize = lblPopPigeonName.FontSize;
+            lblPopRotbe2.WidthRequest = lblPopPigeonName2.WidthRequest;
+            lblPopMorabi.FontSize = lblPopPigeonName.FontSize;
+            lblPopMorabi.Margin = lblPopPigeonName.Margin;
+            lblPopMorabi2.FontSize = lblPopPigeonName.FontSize;
+            lblPopMorabi2.Margin = lblPopPigeonName.Margin;
+            lblPopMorabi2.WidthRequest = lblPopPigeonName2.WidthRequest;
+            lblPopPigeonColor.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonColor.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonColor2.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonColor2.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonColor2.WidthRequest = lblPopPigeonName2.WidthRequest;
+            lblPopPigeonGender.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonGender.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonGender2.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonGender2.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonGender2.WidthRequest = lblPopPigeonName2.WidthRequest;
+            lblPopPigeonPelakA.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonPelakA.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonPelakB.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonPelakB.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonPelakC.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonPelakC.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonPelakD.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonPelakD.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonPelak2.FontSize = lblPopPigeonName.FontSize;
+            lblPopPigeonPelak2.Margin = lblPopPigeonName.Margin;
+            lblPopPigeonPelak2.WidthRequest = lblPopPigeonName2.WidthRequest;
+            lblPopMasafat.FontSize = lblPopPigeonName.FontSize;
+            lblPopMasafat.Margin = lblPopPigeonName.Margin;
+            lblPopMasafat2.FontSize = lblPopPigeonName.FontSize;
+            lblPopMasafat2.Margin = lblPopPigeonName.Margin;
+            lblPopMasafat2.WidthRequest = lblPopPigeonName2.WidthRequest;
+            lblPopInfo.FontSize = lblPopPigeonName.FontSize;
+            lblPopInfo.WidthRequest = MyClass.DSW(98);
 
-            // Device selection
-            buttonSelectDevice = new Button
-            {
-                BackgroundColor = Color.SteelBlue,
-                FontFamily = "yekan",
-                FontAttributes = FontAttributes.Bold,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                TextColor = Color.White
-            };
-            buttonSelectDevice.SetBinding(Button.TextProperty, LocBinding("[sel_piv_dev_4_ser]"));
-            buttonSelectDevice.Clicked += buttonSelectDevice_Clicked;
-            imgDevice = new Image { Source = "madar.png" };
-            part_madar = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Children = { buttonSelectDevice, imgDevice }
-            };
-            Grid.SetRow(part_madar, 2);
-            mainGrid.Children.Add(part_madar);
+            lblInfo.FontSize = MyClass.DSFont(2.5);
+            lblInfo.Margin = new Thickness {Top = MyClass.DSW(1)};
+            lblCount.FontSize = MyClass.DSFont(2.75);
+            imgDevice.WidthRequest = MyClass.DSW(20);
+            imgDevice.HeightRequest = imgDevice.WidthRequest;
+            imgDevice.Margin = new Thickness {Left = MyClass.DSW(39), Right = MyClass.DSW(39)};
+        }
 
-            // Result list
-            lblCount = new Label
-            {
-                TextColor = Color.Black,
-                HorizontalTextAlignment = TextAlignment.Center,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                FontFamily = "yekan",
-                MaxLines = 1,
-                FontAttributes = FontAttributes.Bold
-            };
-            lblCount.SetBinding(Label.TextProperty, LocBinding("[get_info_ing]"));
-            var countRow = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Children = { lblCount }
-            };
+        private async void btnretry_Clicked(object sender, EventArgs e)
+        {
+            isfirsttime = true;
+            OnAppearing();
+        }
 
-            buttonClear = new Button
+        protected override bool OnBackButtonPressed()
+        {
+            Console.WriteLine("████ BACK ████");
+            try
             {
-                BackgroundColor = Color.IndianRed,
-                FontFamily = "yekan",
-                IsVisible = false,
-                FontAttributes = FontAttributes.Bold,
-                TextColor = Color.White
-            };
-            buttonClear.SetBinding(Button.TextProperty, LocBinding("[cls_cnl_reg_pgn]"));
-            buttonClear.Clicked += buttonClear_Clicked;
-            lblInfo = new Label
+                Timer1?.Stop();
+            }
+            catch
             {
-                Text = "",
-                IsVisible = false,
-                TextColor = Color.Blue,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = "yekan",
-                FontAttributes = FontAttributes.Bold
-            };
-            clv1 = new CollectionView
-            {
-                ItemTemplate = new DataTemplate(LoadDataTemplate)
-            };
-            var listPanel = new StackLayout
-            {
-                Orientation = StackOrientation.Vertical,
-                Children = { buttonClear, lblInfo, clv1 }
-            };
+                // ignored
+            }
 
-            slFrame = new StackLayout
+            try
             {
-                Orientation = StackOrientation.Vertical,
-                Margin = new Thickness(10),
-                Children = { countRow, listPanel }
-            };
-
-            boxDOD2 = new BoxView
+                Timer2?.Stop();
+            }
+            catch
             {
-                Color = Color.Black,
-                IsVisible = false,
-                Opacity = 0.75,
-                VerticalOptions = LayoutOptions.FillAndExpand,
-                HorizontalOptions = LayoutOptions.FillAndExpand
-            };
-            var boxTap = new TapGestureRecognizer();
-            boxTap.Tapped += TapGestureRecognizer2_Tapped;
-            boxDOD2.GestureRecognizers.Add(boxTap);
+                // ignored
+            }
 
-            var viewGrid = new Grid();
-            viewGrid.Children.Add(slFrame);
-            viewGrid.Children.Add(boxDOD2);
-
-            part_view = new ScrollView
+            try
             {
-                IsVisible = false,
-                Padding = new Thickness(0),
-                Margin = new Thickness(0),
-                Content = viewGrid
-            };
-            Grid.SetRow(part_view, 3);
-            mainGrid.Children.Add(part_view);
-
-            // Pigeon popup
-            btnPopClose = new ImageButton
+                Timer3?.Stop();
+            }
+            catch
             {
-                Source = "close.png",
-                BackgroundColor = Color.Transparent
-            };
-            btnPopClose.Clicked += btnPopClose_Clicked;
-            var closeRow = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Children = { btnPopClose }
-            };
+                // ignored
+            }
 
-            imgUserPop = CreatePopImage();
-            frmUserPop = new Frame
-            {
-                BackgroundColor = Color.White,
-                Padding = new Thickness(0),
-                Content = imgUserPop
-            };
-            var userTap = new TapGestureRecognizer();
-            userTap.Tapped += TapimgUserPop;
-            frmUserPop.GestureRecognizers.Add(userTap);
+            return base.OnBackButtonPressed();
+        }
 
-            imgPigeonPop = CreatePopImage();
-            frmPigeonPop = new Frame
+        protected override async void OnAppearing()
+        {
+            if (!App.LogedIn)
             {
-                BackgroundColor = Color.White,
-                Padding = new Thickness(0),
-                Content = imgPigeonPop
-            };
-            var pigeonTap = new TapGestureRecognizer();
-            pigeonTap.Tapped += TapimgPigeonPop;
-            frmPigeonPop.GestureRecognizers.Add(pigeonTap);
+                await Navigation.PushModalAsync(new Login(), App.animationTF);
+                return;
+            }
 
-            axFrame = new StackLayout
+            if (MyClass.vbLength(App.UserData.clubid) == 0)
             {
-                Orientation = StackOrientation.Horizontal,
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Start,
-                Children = { frmUserPop, frmPigeonPop }
-            };
+                Application.Current.MainPage = new MainPage();
+                return;
+            }
 
-            lblPopRotbe2 = CreatePopCaptionLabel("[index]");
-            lblPopRotbe = CreatePopValueLabel(Color.DarkBlue);
-            lblPopPigeonName2 = CreatePopCaptionLabel("[pgn_nam]");
-            lblPopPigeonName = CreatePopValueLabel(Color.DarkBlue);
-            lblPopPigeonPelak2 = CreatePopCaptionLabel("[pelak]");
-            lblPopPigeonPelakA = CreatePopValueLabel(Color.Blue);
-            lblPopPigeonPelakB = CreatePopValueLabel(Color.DarkBlue);
-            lblPopPigeonPelakC = CreatePopValueLabel(Color.Blue);
-            lblPopPigeonPelakD = CreatePopValueLabel(Color.DarkBlue);
-            lblPopPigeonGender2 = CreatePopCaptionLabel("[gender]");
-            lblPopPigeonGender = CreatePopValueLabel(Color.DarkBlue);
-            lblPopPigeonColor2 = CreatePopCaptionLabel("[color]");
-            lblPopPigeonColor = CreatePopValueLabel(Color.DarkBlue);
-            lblPopMorabi2 = CreatePopCaptionLabel("[user_name]");
-            lblPopMorabi = CreatePopValueLabel(Color.DarkBlue);
-            lblPopMasafat2 = CreatePopCaptionLabel("[tell]");
-            lblPopMasafat = CreatePopValueLabel(Color.DarkBlue);
-
-            lblPopInfo = new Label
+            disappeared = false;
+            if (Timer1 != null)
             {
-                TextColor = Color.Blue,
-                HorizontalOptions = LayoutOptions.Center,
-                HorizontalTextAlignment = TextAlignment.Center,
-                FontFamily = "yekan",
-                FontAttributes = FontAttributes.Bold
-            };
-            lblPopInfo.SetBinding(Label.TextProperty, LocBinding("[for_reg_put_pgn_dev_mst]"));
+                Timer1.Enabled = true;
+            }
 
-            var popContent = new StackLayout
+            if (Timer2 != null)
             {
-                Orientation = StackOrientation.Vertical,
-                Spacing = 0,
-                Children =
+                Timer2.Enabled = true;
+            }
+
+            if (Timer3 != null)
+            {
+                Timer3.Enabled = true;
+            }
+
+            base.OnAppearing();
+            if (!isfirsttime)
+            {
+                return;
+            }
+
+            isfirsttime = false;
+            ai1.IsVisible = false;
+            part_retry.IsVisible = false;
+            part_view.IsVisible = true;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            disappeared = true;
+            if (Timer1 != null)
+            {
+                Timer1.Enabled = false;
+            }
+
+            if (Timer2 != null)
+            {
+                Timer2.Enabled = false;
+            }
+
+            if (Timer3 != null)
+            {
+                Timer3.Enabled = false;
+            }
+        }
+
+        private void OnTimer3Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        {
+            Task.Run(() =>
+            {
+                Device.BeginInvokeOnMainThread(async () =>
                 {
-                    closeRow,
-                    axFrame,
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopRotbe2, lblPopRotbe } },
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopPigeonName2, lblPopPigeonName } },
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopPigeonPelak2, lblPopPigeonPelakA, lblPopPigeonPelakB, lblPopPigeonPelakC, lblPopPigeonPelakD } },
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopPigeonGender2, lblPopPigeonGender } },
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopPigeonColor2, lblPopPigeonColor } },
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopMorabi2, lblPopMorabi } },
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopMasafat2, lblPopMasafat } },
-                    new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPopInfo } },
-                    new StackLayout
+                    if (!Timer3ing)
                     {
-                        Orientation = StackOrientation.Vertical,
-                        Spacing = 0,
-                        Children = { CreateSpacerLabel(), CreateSpacerLabel() }
+                        if (SendStep == 0)
+                        {
+                            Timer3ing = true;
+                            await GetLastPigeonAndCount();
+                            Timer3ing = false;
+                        }
+                        else if (SendStep == 2)
+                        {
+                            Timer3ing = true;
+                            await GetLastPigeonAndCountFINISH();
+                            Timer3ing = false;
+                        }
+                    }
+                });
+            });
+        }
+
+        private async Task<int> SendPigeon(string iiTag)
+        {
+            var ssR = 0;
+            part_retry.IsVisible = false;
+            if (!MyClass.INTERNET())
+            {
+                InfoCounter = 0;
+                lblInfo.Text = Localization.Instance["no_internet"] + Environment.NewLine +
+                               Localization.Instance["try_again"];
+                return ssR;
+            }
+
+            ai1.IsVisible = true;
+            part_retry.IsVisible = false;
+            part_view.IsVisible = false;
+            buttonClear.IsVisible = false;
+            try
+            {
+                var ssx = await MyClass.SendRequestPostAsync(new Req {req = "madaroktag", v0 = iiTag, v1 = tags[SelectedRow].pelak, v2 = App.selecteddavari.f_racingid.ToString(), v3 = tags[SelectedRow].tell});
+                if (MyClass.vbStartsWith(ssx, App.ErrorOfSendRequest))
+                {
+                    lblInfo.Text = Localization.Instance["sebd_req_err"] + Environment.NewLine +
+                                   Localization.Instance["try_again"];
+                }
+                else if (MyClass.vbStartsWith(ssx, "add,true"))
+                {
+                    lblInfo.Text = Localization.Instance["add_pgn_rac_ok"] + Environment.NewLine +
+                                   Localization.Instance["pgn_plk_no"] + " " + tags[SelectedRow].pelak +
+                                   Environment.NewLine +
+                                   Localization.Instance["user_tell"] + " " + tags[SelectedRow].tell +
+                                   Environment.NewLine;
+                    ssR = 1;
+                }
+                else if (MyClass.vbStartsWith(ssx, "add,false,"))
+                {
+                    lblInfo.Text = ssx.Replace("add,false,", "");
+                }
+                else
+                {
+                    {
+                        lblInfo.Text = Localization.Instance["sebd_req_err"] + Environment.NewLine +
+                                       Localization.Instance["try_again"];
                     }
                 }
-            };
-
-            popFrame = new Frame
+            }
+            catch
             {
-                BackgroundColor = Color.WhiteSmoke,
-                Padding = new Thickness(0),
-                Content = popContent
-            };
+                lblInfo.Text = Localization.Instance["sebd_req_err"] + Environment.NewLine +
+                               Localization.Instance["try_again"];
+            }
 
-            PigeonPopup = new StackLayout
-            {
-                IsVisible = false,
-                BackgroundColor = Color.FromRgba(0, 0, 0, 191),
-                Children = { popFrame }
-            };
-            Grid.SetRow(PigeonPopup, 4);
-            mainGrid.Children.Add(PigeonPopup);
-
-            // Footer
-            var footer = new StackLayout
-            {
-                Children = { new FooterMenu() }
-            };
-            Grid.SetRow(footer, 5);
-            mainGrid.Children.Add(footer);
-
-            Content = mainGrid;
+            ai1.IsVisible = false;
+            part_retry.IsVisible = false;
+            part_view.IsVisible = true;
+            return ssR;
         }
 
-        private static Binding LocBinding(string path)
+        private async Task<int> GetLastPigeonAndCount()
         {
-            return new Binding(path, source: Application.Current.Resources["Loc"]);
-        }
-
-        private static CachedImage CreatePopImage()
-        {
-            return new CachedImage
+            if (!MyClass.INTERNET())
             {
-                DownsampleToViewSize = true,
-                CacheDuration = TimeSpan.FromDays(7),
-                HeightRequest = 500,
-                Margin = new Thickness(0),
-                Aspect = Aspect.Fill
-            };
-        }
+                if (InfoCounter >= InfoCounterCOUNT)
+                {
+                    lblInfo.Text = Localization.Instance["no_internet"];
+                    InfoCounter = 0;
+                }
 
-        private static Label CreatePopCaptionLabel(string path)
-        {
-            var label = new Label
+                return 0;
+            }
+
+            try
             {
-                TextColor = Color.Black,
-                HorizontalTextAlignment = TextAlignment.End,
-                FontFamily = "yekan",
-                MaxLines = 1,
-                FontAttributes = FontAttributes.Bold
-            };
-            label.SetBinding(Label.TextProperty, LocBinding(path));
-            return label;
-        }
+                clv1.ItemsSource = null;
+                var tx = await MyClass.SendRequestPostAsync(new Req
+                    {req = "devicetag", v0 = App.selecteddavari.f_clubid, v1 = App.selecteddavari.f_racingid.ToString(), v2 = App.StrDavariSelectedDevice, v3 = LastId});
+                if (MyClass.vbStartsWith(tx, App.ErrorOfSendRequest))
+                {
+                    if (InfoCounter >= InfoCounterCOUNT)
+                    {
+                        lblInfo.Text = Localization.Instance["sebd_req_err"] + Environment.NewLine +
+                                       Localization.Instance["try_again"];
+                        InfoCounter = 0;
+                    }
+                }
+                else if (MyClass.vbStartsWith(tx, "count,"))
+                {
+                    lblCount.Text = Localization.Instance["serialed_count"] + " " + tx.Replace("count,", " ") + " " + Localization.Instance["pigeon1"];
+                }
+                else if (MyClass.vbLength(tx) < 10)
+                {
+                    if (InfoCounter >= InfoCounterCOUNT)
+                    {
+                        lblInfo.Text = Localization.Instance["pgn_not_fnd"];
+                        InfoCounter = 0;
+                    }
+                }
+                else
+                {
+                    tags = JsonSerializer.Deserialize<List<MadarTagType>>(tx);
+                    if (tags.Count == 0)
+                    {
+                        if (InfoCounter >= InfoCounterCOUNT)
+                        {
+                            lblInfo.Text = Localization.Instance["pgn_not_fnd"];
+                            InfoCounter = 0;
+                        }
+                    }
+                    else
+                    {
+                        lblCount.Text = Localization.Instance["serialed_count"] + " " + tags[0].sscount + " " + Localization.Instance["pigeon1"];
+                        LastId = tags[0].ssnewid;
+                        for (var ssi = 0; ssi < tags.Count; ssi++)
+                        {
+                            tags[ssi].id = ssi + 1;
+                            tags[ssi].height1 = this.height1;
+                            tags[ssi].width1 = this.width1;
+                            tags[ssi].width2 = this.width2;
+                            tags[ssi].width3 = this.width3;
+                            tags[ssi].margin1 = this.margin1;
+                            tags[ssi].padding1 = this.padding1;
+                            tags[ssi].color1 = "DarkBlue";
+                            tags[ssi].color2 = "Blue";
+                            tags[ssi].fontsize = this.fontsize;
+                            if (string.IsNullOrEmpty(tags[ssi].userimg))
+                            {
+                                tags[ssi].userimg = "xprofile.png";
+                            }
+                            else if (!tags[ssi].userimg.ToLower().Contains(".jpg"))
+                            {
+                                tags[ssi].userimg = "xprofile.png";
+                            }
 
-        private static Label CreatePopValueLabel(Color textColor)
-        {
-            return new Label
+                            if (string.IsNullOrEmpty(tags[ssi].pigeonimg))
+                            {
+                                tags[ssi].pigeonimg = "xpigeon.png";
+                            }
+                            else if (!tags[ssi].pigeonimg.ToLower().Contains(".jpg"))
+                            {
+                                tags[ssi].pigeonimg = "xpigeon.png";
+                            }
+                        }
+
+                        clv1.ItemsSource = tags.ToList();
+                        lblInfo.Text = "";
+                        InfoCounter = InfoCounterCOUNT;
+                        buttonClear.IsVisible = true;
+                        SendStep = 1;
+                        return tags.Count;
+
+
+                    }
+                }
+            }
+            catch
             {
-                Text = "*",
-                TextColor = textColor,
-                HorizontalOptions = LayoutOptions.Start,
-                FontFamily = "yekan",
-                MaxLines = 1,
-                FontAttributes = FontAttributes.Bold
-            };
+                if (InfoCounter >= InfoCounterCOUNT)
+                {
+                    lblInfo.Text = Localization.Instance["get_list_err"];
+                    InfoCounter = 0;
+                }
+            }
+
+            return 0;
         }
-
-        private static Label CreateSpacerLabel()
-        {
-            return new Label
-            {
-                Text = " ",
-                HorizontalOptions = LayoutOptions.Start,
-                FontFamily = "yekan",
-                MaxLines = 1,
-                FontAttributes = FontAttributes.Bold
-            };
-        }
-
-
     }
-
-
 }
