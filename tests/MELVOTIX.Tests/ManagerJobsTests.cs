@@ -74,7 +74,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job31_CreateAndRemoveTheClubsRaces()
+		public void CreateAndRemoveTheClubsRaces()
 		{
 			OpenRaces();
 			Assert.Contains(Loc("running_rac_ext"), Run("tap buttonNew"));
@@ -97,7 +97,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job32_EditARacesDetailsWithTheDatePicker()
+		public void EditARacesDetailsWithTheDatePicker()
 		{
 			OpenRaces();
 			OpenRaceRow(UndatedRace, Loc("edit"));
@@ -128,7 +128,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job33_AssignRefereesAndTheirDuties()
+		public void AssignRefereesAndTheirDuties()
 		{
 			OpenRaces();
 			OpenRaceRow(NewRace, Loc("do_refree"));
@@ -168,7 +168,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job34_ChooseWhichMembersPigeonsEnterARace()
+		public void ChooseWhichMembersPigeonsEnterARace()
 		{
 			lock (server.State) Person(Referee).Lat = "";
 			OpenRaces();
@@ -192,7 +192,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job38_ManageClubMembership()
+		public void ManageClubMembership()
 		{
 			OpenMembers();
 			Open<NewClubUser>("tap buttonNew");
@@ -223,7 +223,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job39_MaintainAMembersProfilePhotosAndPigeons()
+		public void MaintainAMembersProfilePhotosAndPigeons()
 		{
 			var photo = Photo(dataFolder);
 			OpenMembers();
@@ -266,7 +266,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job40_RecordAMembersLoftLocation()
+		public void RecordAMembersLoftLocation()
 		{
 			lock (server.State) Person(Fancier).Lat = Person(Fancier).Lng = "";
 			OpenMembers();
@@ -281,7 +281,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job41_SetClubRulesThatHoldForMembers()
+		public void SetClubRulesThatHoldForMembers()
 		{
 			OpenProfile(paid: false);
 			Open<AdminClubSettings>("tap buttonAdminClubSettings");
@@ -304,7 +304,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job42_MaintainTheClubsRefereePool()
+		public void MaintainTheClubsRefereePool()
 		{
 			OpenProfile(paid: false);
 			Open<AdminEditDavar>("tap buttonAdminEditDavar");
@@ -335,7 +335,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public async Task Job43_ManageChipRingsWithTheMasterReader()
+		public async Task ManageChipRingsWithTheMasterReader()
 		{
 			OpenProfile(paid: false);
 			Open<ChipringModir>("tap buttonChipringModir");
@@ -376,7 +376,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job44_ReadMembersSmsLoginCodes()
+		public void ReadMembersSmsLoginCodes()
 		{
 			Run("tap lblUser");
 			Run("type txtMobile " + Fancier);
@@ -391,7 +391,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job45_ViewTheChipsDevicesSentForARace()
+		public void ViewTheChipsDevicesSentForARace()
 		{
 			foreach (var (device, chip, time) in new[] { ("RNX10002", "0A1B2C3D4E04", "08:41:12"), ("RNX10001", "0A1B2C3D4E02", "09:02:31"), ("RNX20001", "0A1B2C3D4E09", "08:50:00"), ("RNX10001", "0A1B2C3D4E01", "13:00:00") })
 				Assert.StartsWith("true,", DeviceSays("read?device=" + device + "&chip=" + chip + "&time=2025-04-20%20" + time));

@@ -79,7 +79,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job17_EditMyProfileAndSeeMyLoftOnTheMap()
+		public void EditMyProfileAndSeeMyLoftOnTheMap()
 		{
 			OpenProfile();
 			Assert.False(Find<View>("slManager").IsVisible);
@@ -111,7 +111,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job18_ManageMyProfilePhotos()
+		public void ManageMyProfilePhotos()
 		{
 			OpenProfile();
 			Open<ImageUser>("tap buttonImageUser");
@@ -135,7 +135,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job19_ReviewMyPigeonsFindOneByRingAddAndEditAPigeon()
+		public void ReviewMyPigeonsFindOneByRingAddAndEditAPigeon()
 		{
 			OpenProfile();
 			Open<PigeonUser>("tap buttonPigeonUser");
@@ -187,7 +187,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job20_ManageMyPigeonsPhotos()
+		public void ManageMyPigeonsPhotos()
 		{
 			OpenProfile();
 			Open<PigeonUser>("tap buttonPigeonUser");
@@ -212,7 +212,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job21_AttachReplaceOrRemoveAChipRingWithMyReader()
+		public void AttachReplaceOrRemoveAChipRingWithMyReader()
 		{
 			foreach (var chip in new[] { "0A1B2C3D4E99", "0A1B2C3D4E01", "ABC123" })
 				Assert.StartsWith("true,", DeviceSays("read?device=RNX10002&chip=" + chip));
@@ -247,7 +247,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job22_ReadMyInbox()
+		public void ReadMyInbox()
 		{
 			OpenProfile();
 			Open<Inbox>("tap buttonInbox");
@@ -261,7 +261,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job23_SeeWhoSearchedForMyPigeons()
+		public void SeeWhoSearchedForMyPigeons()
 		{
 			LogIn(Referee);
 			Run("tap " + Loc("pelak"));
@@ -279,7 +279,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job24_ClockAPigeonInARunningRaceWithARaceCode()
+		public void ClockAPigeonInARunningRaceWithARaceCode()
 		{
 			var race = server.State.Races.First(r => r.Id == RunningRace);
 			var arash = PigeonWithRing("20002");
@@ -303,7 +303,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job25_RegisterDeleteOrHandOverMyClockingDevice()
+		public void RegisterDeleteOrHandOverMyClockingDevice()
 		{
 			OpenProfile();
 			Open<RegisterRenletix>("tap buttonRegisterRenletix");

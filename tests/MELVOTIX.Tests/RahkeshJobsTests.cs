@@ -52,7 +52,7 @@ namespace MELVOTIX.Tests
 			DeviceSays("read?device=" + deviceId + "&chip=" + chip + "&time=" + Uri.EscapeDataString(time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)));
 
 		[Fact]
-		public void Job13_PlanATrainingFlightThenEditAndDeleteIt()
+		public void PlanATrainingFlightThenEditAndDeleteIt()
 		{
 			OpenTrainingFlights();
 			Assert.Equal(Loc("rks_not_fnd"), Find<Label>("lblretrymsg").Text);
@@ -99,7 +99,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job14_SetTheReleaseAndLoftPointsOnTheMapAndViewTheRoute()
+		public void SetTheReleaseAndLoftPointsOnTheMapAndViewTheRoute()
 		{
 			var flight = Seed();
 			OpenFlight();
@@ -138,7 +138,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job15_ChooseThePigeonsThatFly()
+		public void ChooseThePigeonsThatFly()
 		{
 			var flight = Seed(points: true);
 			OpenFlight();
@@ -159,7 +159,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job16_RunTheTrainingFlightAndWatchArrivals()
+		public void RunTheTrainingFlightAndWatchArrivals()
 		{
 			var flight = Seed(TrainingFlight.New, true, 4, 5);
 			OpenFlight();

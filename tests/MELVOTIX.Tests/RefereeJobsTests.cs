@@ -67,7 +67,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job26_SeeMyRefereeAssignmentsAndTheRacePigeonList()
+		public void SeeMyRefereeAssignmentsAndTheRacePigeonList()
 		{
 			LogIn(Referee);
 			Open<Profile>("tap lblUser");
@@ -94,7 +94,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job27_RegisterPigeonsWithTheMasterReader()
+		public void RegisterPigeonsWithTheMasterReader()
 		{
 			OpenRace();
 			Open<Madar>("tap buttonSerial");
@@ -150,7 +150,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job27_RegisterPigeonsByHandWithTheirRaceCode()
+		public void RegisterPigeonsByHandWithTheirRaceCode()
 		{
 			OpenRace();
 			Open<Serial>("tap buttonSerial2");
@@ -167,7 +167,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job28_RegisterPigeonsThroughTheClubsRenletixDevices()
+		public void RegisterPigeonsThroughTheClubsRenletixDevices()
 		{
 			OpenRace();
 			Open<SerialByDevice>("tap buttonSerial3");
@@ -189,7 +189,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job29_StartARaceAtTheReleasePoint()
+		public void StartARaceAtTheReleasePoint()
 		{
 			OpenRace();
 			Run("gps off");
@@ -215,7 +215,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job30_EndARace()
+		public void EndARace()
 		{
 			var race = RaceById(NewRace);
 			race.Status = Race.Running;

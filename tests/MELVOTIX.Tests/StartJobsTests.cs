@@ -32,7 +32,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public async Task Job01_LogInWithMobileAndSmsCodeThenLogOut()
+		public async Task LogInWithMobileAndSmsCodeThenLogOut()
 		{
 			Run("tap lblUser");
 			Assert.IsType<Login>(PlatformServices.TopPage);
@@ -78,7 +78,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job02_SwitchLanguageChangesThePageTexts()
+		public void SwitchLanguageChangesThePageTexts()
 		{
 			var persian = Run("show");
 			Assert.Contains(Loc("races"), persian);
@@ -100,7 +100,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job03_HomePageShowsServerHtmlOnlineStatusAndNewMessageEnvelope()
+		public void HomePageShowsServerHtmlOnlineStatusAndNewMessageEnvelope()
 		{
 			Assert.Contains("فصل مسابقات ۱۴۰۴ آغاز شد.", Run("show").Split('\n').Single(line => line.Contains("WebView WebView1")));
 			LogIn();
@@ -116,7 +116,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job04_UpdateTileFindsTheNewVersionAndTheUpdatePageInstallsIt()
+		public void UpdateTileFindsTheNewVersionAndTheUpdatePageInstallsIt()
 		{
 			Run("tap row 14 of clv1");
 			Assert.True(phone.WaitFor(() => phone.WaitingAlerts.Count > 0, Patience), phone.Transcript);
@@ -139,7 +139,7 @@ namespace MELVOTIX.Tests
 		}
 
 		[Fact]
-		public void Job12_ExternalPagesOpenInWebViewFormAndTheVideoTileOpensItsAddress()
+		public void ExternalPagesOpenInWebViewFormAndTheVideoTileOpensItsAddress()
 		{
 			var screen = Run("tap row 12 of clv1");
 			Assert.IsType<WebViewForm>(PlatformServices.TopPage);
