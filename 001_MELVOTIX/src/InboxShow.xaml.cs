@@ -23,13 +23,13 @@ namespace MELVOTIX
         {
             InitializeComponent();
 
-            lblretrymsg.FontSize = (double)MyClass.DSFont(2.75);
-            btnretry.FontSize = (double)MyClass.DSFont(2.5);
+            lblretrymsg.FontSize = MyClass.DSFont(2.75);
+            btnretry.FontSize = MyClass.DSFont(2.5);
             btnretry.CornerRadius = MyClass.DSW(2);
-            lblTitle.FontSize = (double)MyClass.DSFont(2.2);
+            lblTitle.FontSize = MyClass.DSFont(2.2);
             int p = MyClass.DSW(1);
             lblTitle.Margin = new Thickness() { Bottom = -p, Left = p, Right = p };
-            lblTitle.WidthRequest = (double)MyClass.DSW(100);
+            lblTitle.WidthRequest = MyClass.DSW(100);
 
             WebViewText.Margin = new Thickness() { Top = MyClass.DSW(1), Bottom = MyClass.DSW(1), Left = MyClass.DSW(1), Right = MyClass.DSW(1) };
         }

@@ -38,7 +38,7 @@ namespace MELVOTIX
 
             frameMobile.WidthRequest = MyClass.DSW(80);
             frameMobile.HeightRequest = MyClass.DSW(14);
-            frameMobile.CornerRadius = (float)MyClass.DSW(4);
+            frameMobile.CornerRadius = MyClass.DSW(4);
             txtMobile.Margin = new Thickness(0, MyClass.DSW(0.5), 0, 0);
             txtMobile.WidthRequest = frameMobile.WidthRequest - MyClass.DSW(4);
             txtMobile.HeightRequest = frameMobile.HeightRequest - MyClass.DSW(1);

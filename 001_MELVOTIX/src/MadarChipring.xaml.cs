@@ -46,34 +46,34 @@ namespace MELVOTIX
         private int fontsize = MyClass.DSFont(2.19d);
         private int frameedge = MyClass.DSW(7.50d);
         private Thickness framemargin = new Thickness(
-            (double)MyClass.DSW(1.00d),
-            (double)MyClass.DSW(1.00d),
-            (double)MyClass.DSW(2.00d),
-            (double)MyClass.DSW(1.00d));
+            MyClass.DSW(1.00d),
+            MyClass.DSW(1.00d),
+            MyClass.DSW(2.00d),
+            MyClass.DSW(1.00d));
         private Thickness textmargin = new Thickness(
             0.00d,
-            (double)-MyClass.DSW(1.50d),
+            -MyClass.DSW(1.50d),
             0.00d,
             0.00d);
         private Thickness col2padding = new Thickness(
             0.00d,
-            (double)MyClass.DSW(1.00d),
-            (double)MyClass.DSW(1.00d),
-            (double)MyClass.DSW(1.00d));
+            MyClass.DSW(1.00d),
+            MyClass.DSW(1.00d),
+            MyClass.DSW(1.00d));
         private int height1 = MyClass.DSW(15.00d);
         private int width1 = MyClass.DSW(18.00d);
         private int width2 = MyClass.DSW(18.00d);
         private int width3 = MyClass.DSW(62.00d);
         private Thickness margin1 = new Thickness(
             0.00d,
-            (double)-MyClass.DSW(2.00d),
+            -MyClass.DSW(2.00d),
             0.00d,
             0.00d);
         private Thickness padding1 = new Thickness(
-            (double)MyClass.DSW(1.00d),
-            (double)MyClass.DSW(0.50d),
-            (double)MyClass.DSW(1.00d),
-            (double)MyClass.DSW(0.50d));
+            MyClass.DSW(1.00d),
+            MyClass.DSW(0.50d),
+            MyClass.DSW(1.00d),
+            MyClass.DSW(0.50d));
 
 
         public MadarChipring()
@@ -90,14 +90,14 @@ namespace MELVOTIX
             {
                 int s = MyClass.DSW(1.00d);
                 lblTitle.Margin = new Thickness(
-                    (double)s,
+                    s,
                     0.00d,
-                    (double)s,
+                    s,
                     (double)-s);
                 lblTitle.WidthRequest = MyClass.DSW(100.00d);
 
                 lblMadar.FontSize = MyClass.DSFont(3.75d);
-                lblMadar.Margin = new Thickness(0.00d, (double)MyClass.DSW(2.00d), 0.00d, (double)-MyClass.DSW(2.00d));
+                lblMadar.Margin = new Thickness(0.00d, MyClass.DSW(2.00d), 0.00d, -MyClass.DSW(2.00d));
                 imgMadar.WidthRequest = MyClass.DSW(14.00d);
                 imgMadar.HeightRequest = imgMadar.WidthRequest;
                 imgMadar.Margin = new Thickness(0.00d, (double)(s * 2), (double)(s * 2), 0.00d);
@@ -105,13 +105,13 @@ namespace MELVOTIX
 
                 imgPigeon.Source = App.pelak_search_data.ff_image;
 
-                FrameProfileImage0.Margin = new Thickness(0.00d, (double)MyClass.DSW(3.00d), (double)MyClass.DSW(5.00d), (double)MyClass.DSW(3.00d));
-                FrameProfileImage0.CornerRadius = (float)MyClass.DSW(5.00d);
+                FrameProfileImage0.Margin = new Thickness(0.00d, MyClass.DSW(3.00d), MyClass.DSW(5.00d), MyClass.DSW(3.00d));
+                FrameProfileImage0.CornerRadius = MyClass.DSW(5.00d);
                 FrameProfileImage0.WidthRequest = MyClass.DSW(30.00d);
                 FrameProfileImage0.HeightRequest = MyClass.DSW(23.00d);
 
                 s = MyClass.DSW(0.25d);
-                FrameProfileImage1.Margin = new Thickness((double)s, (double)s, (double)s, (double)s);
+                FrameProfileImage1.Margin = new Thickness(s, s, s, s);
                 FrameProfileImage1.CornerRadius = FrameProfileImage0.CornerRadius;
                 FrameProfileImage1.WidthRequest = MyClass.DSW(29.00d);
                 FrameProfileImage0.HeightRequest = MyClass.DSW(22.00d);
@@ -131,10 +131,10 @@ namespace MELVOTIX
                 lblSalPelak.FontSize = lblUser1.FontSize;
 
                 lblInfo0.FontSize = MyClass.DSFont(2.50d);
-                toChip.Margin = new Thickness(0.00d, (double)MyClass.DSW(2.00d), 0.00d, (double)0);
+                toChip.Margin = new Thickness(0.00d, MyClass.DSW(2.00d), 0.00d, 0);
                 lblInfo1.FontSize = MyClass.DSFont(4.00d);
                 lblInfo2.FontSize = lblInfo1.FontSize;
-                lblInfo2.Margin = new Thickness(0.00d, -(double)MyClass.DSW(3.00d), 0.00d, (double)0);
+                lblInfo2.Margin = new Thickness(0.00d, -MyClass.DSW(3.00d), 0.00d, 0);
 
                 buttonSet.FontSize = MyClass.DSFont(2.50d);
                 buttonSet.WidthRequest = MyClass.DSW(50.00d);

@@ -29,37 +29,37 @@ namespace MELVOTIX
         DateTime LastYearSelectDatetime = DateTime.Now.AddMinutes(-1);
 
         List<MajmaType> majmas;
-        int axsize = MyClass.DSW((double)9.6);
-        int infosize = MyClass.DSW((double)3.0);
-        int statesize = MyClass.DSW((double)4.0);
-        int frameedge = MyClass.DSW((double)3.0);
-        Thickness framemargin = new Thickness() {Left = MyClass.DSW((double)2.0), Right = MyClass.DSW((double)2.0), Top = MyClass.DSW((double)1.0), Bottom = MyClass.DSW((double)1.0)};
-        Thickness textmargin = new Thickness() {Top = -(MyClass.DSW((double)2.0))};
-        Thickness linemargin = new Thickness() { Bottom = MyClass.DSW((double)1.0) };
-        Thickness pdg1 = new Thickness() { Left = MyClass.DSW((double)2.0), Right = MyClass.DSW((double)2.0) };
-        int flagsize = MyClass.DSW((double)9.6);
+        int axsize = MyClass.DSW(9.6);
+        int infosize = MyClass.DSW(3.0);
+        int statesize = MyClass.DSW(4.0);
+        int frameedge = MyClass.DSW(3.0);
+        Thickness framemargin = new Thickness() {Left = MyClass.DSW(2.0), Right = MyClass.DSW(2.0), Top = MyClass.DSW(1.0), Bottom = MyClass.DSW(1.0)};
+        Thickness textmargin = new Thickness() {Top = -(MyClass.DSW(2.0))};
+        Thickness linemargin = new Thickness() { Bottom = MyClass.DSW(1.0) };
+        Thickness pdg1 = new Thickness() { Left = MyClass.DSW(2.0), Right = MyClass.DSW(2.0) };
+        int flagsize = MyClass.DSW(9.6);
       
         public Majma()
         {
             InitializeComponent();
 
-            lblretrymsg.FontSize = MyClass.DSFont((double)3.13);
-            btnretry.FontSize = MyClass.DSFont((double)2.5);
-            btnretry.CornerRadius = MyClass.DSW((double)2.0);
+            lblretrymsg.FontSize = MyClass.DSFont(3.13);
+            btnretry.FontSize = MyClass.DSFont(2.5);
+            btnretry.CornerRadius = MyClass.DSW(2.0);
 
-            lblTitle.FontSize = MyClass.DSFont((double)2.8);
-            var w1 = MyClass.DSW((double)1.0);
+            lblTitle.FontSize = MyClass.DSFont(2.8);
+            var w1 = MyClass.DSW(1.0);
             lblTitle.Margin = new Thickness() { Bottom = -w1, Left= w1, Right= w1};
-            lblTitle.WidthRequest = (int)(MyClass.DSW((double)100.0));
-            part_view.Padding = new Thickness() { Top = MyClass.DSW((double)1.0) };
+            lblTitle.WidthRequest = MyClass.DSW(100.0);
+            part_view.Padding = new Thickness() { Top = MyClass.DSW(1.0) };
 
-            btnEMSAL.FontSize = MyClass.DSFont((double)2.5);
+            btnEMSAL.FontSize = MyClass.DSFont(2.5);
             btn1403.FontSize = btnEMSAL.FontSize;
             btn1402.FontSize = btnEMSAL.FontSize;
             btnEMSAL.CornerRadius = 0;
             btn1403.CornerRadius = btnEMSAL.CornerRadius;
             btn1402.CornerRadius = btnEMSAL.CornerRadius;
-            slSAL.Spacing = MyClass.DSW((double)0.33);
+            slSAL.Spacing = MyClass.DSW(0.33);
 
             SetYearTab(App.SelectedYear);
         }
@@ -415,7 +415,7 @@ namespace MELVOTIX
                 if (sender == null) { return; }
                 var tgr = ((StackLayout)sender).GestureRecognizers[0] as TapGestureRecognizer;
                 if (tgr == null) { return; }
-                var s = ((object)(tgr.CommandParameter)).ToString();
+                var s = tgr.CommandParameter.ToString();
                 if (string.IsNullOrEmpty(s)) { return; }
                 int i0 = int.Parse(s);
                 if (i0 == 0) { return; }

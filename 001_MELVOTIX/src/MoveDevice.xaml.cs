@@ -52,7 +52,7 @@ namespace MELVOTIX
             txtProfile2.FontSize = MyClass.DSFont(2.5);
             txtProfile2.Margin = new Thickness() { Top = -MyClass.DSH(1), Left = MyClass.DSW(1), Right = MyClass.DSW(1) };
             FrameProfileImage0.Margin = new Thickness() { Top = MyClass.DSH(5), Left = MyClass.DSW(33), Right = MyClass.DSW(33) };
-            FrameProfileImage0.CornerRadius = (float)MyClass.DSW(5);
+            FrameProfileImage0.CornerRadius = MyClass.DSW(5);
             FrameProfileImage0.WidthRequest = MyClass.DSW(34);
             int d = MyClass.DSW(0.25);
             FrameProfileImage1.Margin = new Thickness() { Top = d, Bottom = d, Left = d, Right = d };

@@ -45,7 +45,7 @@ public partial class NewClubUser : ContentPage
 
 
         FrameProfileImage0.Margin = new Thickness() { Left = MyClass.DSW(33), Right = MyClass.DSW(33) };
-        FrameProfileImage0.CornerRadius = (float)MyClass.DSW(5.0);
+        FrameProfileImage0.CornerRadius = MyClass.DSW(5.0);
         FrameProfileImage0.WidthRequest = MyClass.DSW(34);
         nm = MyClass.DSW(0.25);
         FrameProfileImage1.Margin = new Thickness() { Top = nm, Bottom = nm, Left = nm, Right = nm };

@@ -125,13 +125,13 @@ namespace MELVOTIX
 			lblRefresh.FontSize = MyClass.DSFont(MyClass._FONT_SIZE_N);
 			slRefresh.Margin = new Thickness { Top = -MyClass.DSW(2.5), Bottom = -MyClass.DSW(MyClass.MarginSize / 2) };
 
-			frmPigeonPop.CornerRadius = (float)MyClass.DSW(3);
+			frmPigeonPop.CornerRadius = MyClass.DSW(3);
 			frmPigeonPop.WidthRequest = MyClass.DSW(30);
 			frmPigeonPop.HeightRequest = MyClass.DSW(22.5);
 			imgPigeonPop.HeightRequest = frmPigeonPop.HeightRequest;
 			imgPigeonPop.WidthRequest = frmPigeonPop.WidthRequest;
 
-			frmUserPop.CornerRadius = (float)MyClass.DSW(3);
+			frmUserPop.CornerRadius = MyClass.DSW(3);
 			frmUserPop.WidthRequest = MyClass.DSW(30);
 			frmUserPop.HeightRequest = MyClass.DSW(22.5);
 			imgUserPop.HeightRequest = frmUserPop.HeightRequest;
@@ -140,7 +140,7 @@ namespace MELVOTIX
 			axFrame.Margin = new Thickness { Top = -MyClass.DSW(7) };
 			popFrame.Margin = new Thickness { Bottom = -MyClass.DSW(4) };
 			popFrame.Padding = new Thickness { Right = MyClass.DSW(MyClass.MarginSize / 2), Left = MyClass.DSW(MyClass.MarginSize / 2) };
-			popFrame.CornerRadius = (float)MyClass.DSW(5);
+			popFrame.CornerRadius = MyClass.DSW(5);
 
 			btnPopClose.Margin = new Thickness { Right = MyClass.DSW(MyClass.MarginSize / 2), Top = MyClass.DSW(MyClass.MarginSize / 2) };
 

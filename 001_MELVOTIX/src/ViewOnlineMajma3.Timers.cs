@@ -113,12 +113,12 @@ namespace MELVOTIX
             pikPage.WidthRequest = Models.MyClass.DSW(30);
             lblRefresh.FontSize = Models.MyClass.DSFont(2.50);
             slRefresh.Margin = new Thickness() { Top = -Models.MyClass.DSW(2.50), Bottom = -Models.MyClass.DSW(1) };
-            frmPigeonPop.CornerRadius = (float)Models.MyClass.DSW(3);
+            frmPigeonPop.CornerRadius = Models.MyClass.DSW(3);
             frmPigeonPop.WidthRequest = Models.MyClass.DSW(30);
             frmPigeonPop.HeightRequest = Models.MyClass.DSW(22.5);
             imgPigeonPop.HeightRequest = frmPigeonPop.HeightRequest;
             imgPigeonPop.WidthRequest = frmPigeonPop.WidthRequest;
-            frmUserPop.CornerRadius = (float)Models.MyClass.DSW(3);
+            frmUserPop.CornerRadius = Models.MyClass.DSW(3);
             frmUserPop.WidthRequest = Models.MyClass.DSW(30);
             frmUserPop.HeightRequest = Models.MyClass.DSW(22.5);
             imgUserPop.HeightRequest = frmUserPop.HeightRequest;
@@ -126,7 +126,7 @@ namespace MELVOTIX
             axFrame.Margin = new Thickness() { Top = -Models.MyClass.DSW(7) };
             popFrame.Margin = new Thickness() { Bottom = -Models.MyClass.DSW(4) };
             popFrame.Padding = new Thickness() { Right = Models.MyClass.DSW(1), Left = Models.MyClass.DSW(1) };
-            popFrame.CornerRadius = (float)Models.MyClass.DSW(5);
+            popFrame.CornerRadius = Models.MyClass.DSW(5);
             btnPopClose.Margin = new Thickness() { Right = Models.MyClass.DSW(1), Top = Models.MyClass.DSW(1) };
             lblPopPigeonName.FontSize = Models.MyClass.DSFont(2.5);
             lblPopPigeonName.Margin = new Thickness() { Top = -Models.MyClass.DSW(2) };

@@ -34,33 +34,33 @@ namespace MELVOTIX
 	{
 		void UpdateScreen()
 		{
-			lblretrymsg.FontSize = (double)MyClass.DSFont(3.13);
-			btnretry.FontSize = (double)MyClass.DSFont((float)2.5);
+			lblretrymsg.FontSize = MyClass.DSFont(3.13);
+			btnretry.FontSize = MyClass.DSFont(2.5f);
 			btnretry.CornerRadius = MyClass.DSW(2f);
 
 			//🔵🔵🔵▬▬▬▬▬▬▬▬▬▬▬
-			lblTitle.FontSize = (double)MyClass.DSFont(2.8);
+			lblTitle.FontSize = MyClass.DSFont(2.8);
 			var tm = MyClass.DSW(1f);
 			lblTitle.Margin = new Thickness{ Left=tm,Right=tm, Bottom=-tm };
 			lblTitle.WidthRequest = (double)(MyClass.DSW(100f) - (tm*2));
 
-			tabtitlerun.WidthRequest = (double)(MyClass.DSW(24.25f));
+			tabtitlerun.WidthRequest = MyClass.DSW(24.25f);
 			tabtitlenext.WidthRequest = tabtitlerun.WidthRequest;
 			tabtitleend.WidthRequest = tabtitlerun.WidthRequest;
 			tabtitlesamane.WidthRequest = tabtitlerun.WidthRequest;
 			
 			//🔵🔵🔵▬▬▬▬▬▬▬▬▬▬▬
-			btnResult.FontSize = (double)MyClass.DSFont((float)2f);
-			btnInfo.FontSize = (double)btnResult.FontSize;
+			btnResult.FontSize = MyClass.DSFont(2f);
+			btnInfo.FontSize = btnResult.FontSize;
 			
-			btnMorabian.FontSize = (double)btnResult.FontSize;
-			btnSamane.FontSize = (double)btnResult.FontSize;
+			btnMorabian.FontSize = btnResult.FontSize;
+			btnSamane.FontSize = btnResult.FontSize;
 			
-			lblretrymsg.FontSize = (double)MyClass.DSFont(3.13);
-			lblretrymsg.WidthRequest = (double)MyClass.DSW(100f);
-			btnretry.FontSize = (double)MyClass.DSFont((float)2.5);
+			lblretrymsg.FontSize = MyClass.DSFont(3.13);
+			lblretrymsg.WidthRequest = MyClass.DSW(100f);
+			btnretry.FontSize = MyClass.DSFont(2.5f);
 			btnResult.WidthRequest = tabtitlerun.WidthRequest;
-			btnResult.HeightRequest = (double)MyClass.DSH(5.5f);
+			btnResult.HeightRequest = MyClass.DSH(5.5f);
 			btnInfo.WidthRequest = tabtitlenext.WidthRequest;
 			btnInfo.HeightRequest = btnResult.HeightRequest;
 			btnMorabian.WidthRequest = tabtitleend.WidthRequest;
@@ -68,221 +68,221 @@ namespace MELVOTIX
 			btnSamane.WidthRequest = tabtitleend.WidthRequest;
 			btnSamane.HeightRequest = btnResult.HeightRequest;
 			
-			frmLogo.CornerRadius = (float)MyClass.DSW(3f);
-			frmLogo.HeightRequest = (double)MyClass.DSW(30f);
-			frmLogo.WidthRequest = (double)frmLogo.HeightRequest;
-			imgLogo.HeightRequest = (double)frmLogo.HeightRequest;
-			imgLogo.WidthRequest = (double)frmLogo.WidthRequest;
+			frmLogo.CornerRadius = MyClass.DSW(3f);
+			frmLogo.HeightRequest = MyClass.DSW(30f);
+			frmLogo.WidthRequest = frmLogo.HeightRequest;
+			imgLogo.HeightRequest = frmLogo.HeightRequest;
+			imgLogo.WidthRequest = frmLogo.WidthRequest;
 			
 			int aw = (int)((MyClass.DSW(100f) - frmLogo.WidthRequest)/2);
 			frmLogo.Margin = new Thickness {
-				Left = (double)aw,
-				Right = (double)aw,
-				Top = (double)MyClass.DSW(5f),
-				Bottom = (double)MyClass.DSW(1f),
+				Left = aw,
+				Right = aw,
+				Top = MyClass.DSW(5f),
+				Bottom = MyClass.DSW(1f),
 			};
 
-			lblState2.WidthRequest = (double)MyClass.DSW(20f);
-			lblState2.FontSize = (double)MyClass.DSFont((float)2.5);
-			lblState.FontSize = (double)lblState2.FontSize;
-			lblClub2.WidthRequest = (double)lblState2.WidthRequest;
-			lblClub2.FontSize = (double)lblState2.FontSize;
-			lblClub.FontSize = (double)lblState2.FontSize;
+			lblState2.WidthRequest = MyClass.DSW(20f);
+			lblState2.FontSize = MyClass.DSFont(2.5f);
+			lblState.FontSize = lblState2.FontSize;
+			lblClub2.WidthRequest = lblState2.WidthRequest;
+			lblClub2.FontSize = lblState2.FontSize;
+			lblClub.FontSize = lblState2.FontSize;
 			slClubInfo.Margin = new Thickness {
-				Top = (double)MyClass.DSW(-2f),
+				Top = MyClass.DSW(-2f),
 			};
 			
-			lblRace2.WidthRequest = (double)lblState2.WidthRequest;
-			lblRace2.FontSize = (double)lblState2.FontSize;
-			lblRace.FontSize = (double)lblState2.FontSize;
+			lblRace2.WidthRequest = lblState2.WidthRequest;
+			lblRace2.FontSize = lblState2.FontSize;
+			lblRace.FontSize = lblState2.FontSize;
 			slRaceInfo.Margin = (Thickness)slClubInfo.Margin;
 
-			lblFrom2.WidthRequest = (double)lblState2.WidthRequest;
-			lblFrom2.FontSize = (double)lblState2.FontSize;
-			lblFrom.FontSize = (double)lblState2.FontSize;
+			lblFrom2.WidthRequest = lblState2.WidthRequest;
+			lblFrom2.FontSize = lblState2.FontSize;
+			lblFrom.FontSize = lblState2.FontSize;
 			slFromInfo.Margin = (Thickness)slClubInfo.Margin;
 			
-			lblTo2.WidthRequest = (double)lblState2.WidthRequest;
-			lblTo2.FontSize = (double)lblState2.FontSize;
-			lblTo.FontSize = (double)lblState2.FontSize;
+			lblTo2.WidthRequest = lblState2.WidthRequest;
+			lblTo2.FontSize = lblState2.FontSize;
+			lblTo.FontSize = lblState2.FontSize;
 			slToInfo.Margin = (Thickness)slClubInfo.Margin;
 			
-			lblCount2.WidthRequest = (double)lblState2.WidthRequest;
-			lblCount2.FontSize = (double)lblState2.FontSize;
-			lblCount.FontSize = (double)lblState2.FontSize;
+			lblCount2.WidthRequest = lblState2.WidthRequest;
+			lblCount2.FontSize = lblState2.FontSize;
+			lblCount.FontSize = lblState2.FontSize;
 			slCountInfo.Margin = (Thickness)slClubInfo.Margin;
 			
-			lblDistance2.WidthRequest = (double)lblState2.WidthRequest;
-			lblDistance2.FontSize = (double)lblState2.FontSize;
-			lblDistance.FontSize = (double)lblState2.FontSize;
+			lblDistance2.WidthRequest = lblState2.WidthRequest;
+			lblDistance2.FontSize = lblState2.FontSize;
+			lblDistance.FontSize = lblState2.FontSize;
 			slDistanceInfo.Margin = (Thickness)slClubInfo.Margin;
 			
-			lblVaziatR2.WidthRequest = (double)lblState2.WidthRequest;
-			lblVaziatR2.FontSize = (double)lblState2.FontSize;
-			lblVaziatR.FontSize = (double)lblState2.FontSize;
+			lblVaziatR2.WidthRequest = lblState2.WidthRequest;
+			lblVaziatR2.FontSize = lblState2.FontSize;
+			lblVaziatR.FontSize = lblState2.FontSize;
 			slVaziatR.Margin = (Thickness)slClubInfo.Margin;
 
-			sl_imgMap.WidthRequest = (double)lblState2.WidthRequest;
-			lblMap.FontSize = (double)lblState2.FontSize;
-			imgMap.WidthRequest = (double)MyClass.DSW(5f);
-			imgMap.HeightRequest = (double)imgMap.WidthRequest;
+			sl_imgMap.WidthRequest = lblState2.WidthRequest;
+			lblMap.FontSize = lblState2.FontSize;
+			imgMap.WidthRequest = MyClass.DSW(5f);
+			imgMap.HeightRequest = imgMap.WidthRequest;
 			imgMap.Margin = new Thickness {
-				Right = (double)MyClass.DSW(15f),
+				Right = MyClass.DSW(15f),
 			};
 
-			sl_imgUser.WidthRequest = (double)sl_imgMap.WidthRequest;
-			lblUser.FontSize = (double)lblMap.FontSize;
-			imgUser.WidthRequest = (double)imgMap.WidthRequest;
-			imgUser.HeightRequest = (double)imgMap.HeightRequest;
+			sl_imgUser.WidthRequest = sl_imgMap.WidthRequest;
+			lblUser.FontSize = lblMap.FontSize;
+			imgUser.WidthRequest = imgMap.WidthRequest;
+			imgUser.HeightRequest = imgMap.HeightRequest;
 			imgUser.Margin = (Thickness)imgMap.Margin;
 			
-			sl_imgDavar.WidthRequest = (double)sl_imgMap.WidthRequest;
-			lblDavar.FontSize = (double)lblMap.FontSize;
-			imgDavar.WidthRequest = (double)imgMap.WidthRequest;
-			imgDavar.HeightRequest = (double)imgMap.HeightRequest;
+			sl_imgDavar.WidthRequest = sl_imgMap.WidthRequest;
+			lblDavar.FontSize = lblMap.FontSize;
+			imgDavar.WidthRequest = imgMap.WidthRequest;
+			imgDavar.HeightRequest = imgMap.HeightRequest;
 			imgDavar.Margin = (Thickness)imgMap.Margin;
 
-			sl_imgSamane.WidthRequest = (double)sl_imgMap.WidthRequest;
-			lblSamane.FontSize = (double)lblMap.FontSize;
-			imgSamane.WidthRequest = (double)imgMap.WidthRequest;
-			imgSamane.HeightRequest = (double)imgMap.HeightRequest;
+			sl_imgSamane.WidthRequest = sl_imgMap.WidthRequest;
+			lblSamane.FontSize = lblMap.FontSize;
+			imgSamane.WidthRequest = imgMap.WidthRequest;
+			imgSamane.HeightRequest = imgMap.HeightRequest;
 			imgSamane.Margin = (Thickness)imgMap.Margin;
 			
-			lblPBack.FontSize = (double)MyClass.DSFont((float)2.5);
+			lblPBack.FontSize = MyClass.DSFont(2.5f);
 			lblPBack.Margin = new Thickness {
-				Top = (double)MyClass.DSW(1f),
+				Top = MyClass.DSW(1f),
 			};
-			lblZaman.FontSize = (double)MyClass.DSFont((float)2.5);
+			lblZaman.FontSize = MyClass.DSFont(2.5f);
 			lblZaman.Margin = new Thickness {
 				Top = (double)(-MyClass.DSW(2.5f)),
 			};
 
-			LabelDown.FontSize = (double)MyClass.DSFont((float)3.75);
-			LabelDown.WidthRequest = (double)MyClass.DSW(20f);
-			LabelUp.FontSize =(double)LabelDown.FontSize;
-			LabelUp.WidthRequest = (double)MyClass.DSW(20f);
-			LabelSpace1.FontSize =(double)LabelDown.FontSize;
-			LabelSpace1.WidthRequest = (double)MyClass.DSW(15f);
-			LabelSpace2.FontSize =(double)LabelDown.FontSize;
-			LabelSpace2.WidthRequest = (double)MyClass.DSW(15f);
+			LabelDown.FontSize = MyClass.DSFont(3.75f);
+			LabelDown.WidthRequest = MyClass.DSW(20f);
+			LabelUp.FontSize =LabelDown.FontSize;
+			LabelUp.WidthRequest = MyClass.DSW(20f);
+			LabelSpace1.FontSize =LabelDown.FontSize;
+			LabelSpace1.WidthRequest = MyClass.DSW(15f);
+			LabelSpace2.FontSize =LabelDown.FontSize;
+			LabelSpace2.WidthRequest = MyClass.DSW(15f);
 			
-			pikPage.FontSize = (double)MyClass.DSFont((float)3f);
-			pikPage.WidthRequest = (double)MyClass.DSW(30f);
-			lblRefresh.FontSize = (double)MyClass.DSFont((float)2.5);
+			pikPage.FontSize = MyClass.DSFont(3f);
+			pikPage.WidthRequest = MyClass.DSW(30f);
+			lblRefresh.FontSize = MyClass.DSFont(2.5f);
 			slRefresh.Margin = new Thickness	{
 				Top = (double)(-MyClass.DSW(2.5f)),
 				Bottom = (double)(-MyClass.DSW(1f)),
 			};
 
 			//🔵🔵🔵▬▬▬▬▬▬▬▬▬▬▬
-			frmPigeonPop.CornerRadius = (float)MyClass.DSW(3f);
-			frmPigeonPop.WidthRequest = (double)MyClass.DSW(30f);
-			frmPigeonPop.HeightRequest = (double)MyClass.DSW(22.5f);
-			imgPigeonPop.HeightRequest = (double)frmPigeonPop.HeightRequest;
-			imgPigeonPop.WidthRequest = (double)frmPigeonPop.WidthRequest;
-			frmUserPop.CornerRadius = (float)MyClass.DSW(3f);
-			frmUserPop.WidthRequest = (double)MyClass.DSW(30f);
-			frmUserPop.HeightRequest = (double)MyClass.DSW(22.5f);
-			imgUserPop.HeightRequest = (double)frmUserPop.HeightRequest;
-			imgUserPop.WidthRequest = (double)frmUserPop.WidthRequest;
+			frmPigeonPop.CornerRadius = MyClass.DSW(3f);
+			frmPigeonPop.WidthRequest = MyClass.DSW(30f);
+			frmPigeonPop.HeightRequest = MyClass.DSW(22.5f);
+			imgPigeonPop.HeightRequest = frmPigeonPop.HeightRequest;
+			imgPigeonPop.WidthRequest = frmPigeonPop.WidthRequest;
+			frmUserPop.CornerRadius = MyClass.DSW(3f);
+			frmUserPop.WidthRequest = MyClass.DSW(30f);
+			frmUserPop.HeightRequest = MyClass.DSW(22.5f);
+			imgUserPop.HeightRequest = frmUserPop.HeightRequest;
+			imgUserPop.WidthRequest = frmUserPop.WidthRequest;
 			axFrame.Margin = new Thickness{ Top=(double)(-MyClass.DSW(7f)) };
 			popFrame.Margin = new Thickness{ Bottom=(double)(-MyClass.DSW(4f)) };
-			popFrame.Padding = new Thickness{ Left=(double)MyClass.DSW(1f), Right=(double)MyClass.DSW(1f) };
-			popFrame.CornerRadius = (float)MyClass.DSW(5f);
+			popFrame.Padding = new Thickness{ Left=MyClass.DSW(1f), Right=MyClass.DSW(1f) };
+			popFrame.CornerRadius = MyClass.DSW(5f);
 			btnPopClose.Margin = new Thickness {
-				Right = (double)MyClass.DSW(1f),
-				Top = (double)MyClass.DSW(1f),
+				Right = MyClass.DSW(1f),
+				Top = MyClass.DSW(1f),
 			};
 
-			lblPopPigeonName.FontSize = (double)MyClass.DSFont((float)2.5);
+			lblPopPigeonName.FontSize = MyClass.DSFont(2.5f);
 			lblPopPigeonName.Margin = new Thickness {
 				Top = (double)(-MyClass.DSW(2f)),
 			};
-			lblPopPigeonName2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonName2.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonName2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonName2.WidthRequest = (double)MyClass.DSW(25f);
+			lblPopPigeonName2.WidthRequest = MyClass.DSW(25f);
 
-			lblPopMorabi.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopMorabi.FontSize = lblPopPigeonName.FontSize;
 			lblPopMorabi.Margin = new Thickness { Top=MyClass.DSH(1f), };
-			lblPopMorabi2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopMorabi2.FontSize = lblPopPigeonName.FontSize;
 			lblPopMorabi2.Margin = (Thickness)lblPopMorabi.Margin;
-			lblPopMorabi2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopMorabi2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopBashgah.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopBashgah.FontSize = lblPopPigeonName.FontSize;
 			lblPopBashgah.Margin = (Thickness)lblPopPigeonName.Margin;
 			lblPopBashgah2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopBashgah2.FontSize = (double)lblPopPigeonName.FontSize;
-			lblPopBashgah2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopBashgah2.FontSize = lblPopPigeonName.FontSize;
+			lblPopBashgah2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopRotbe.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopRotbe.FontSize = lblPopPigeonName.FontSize;
 			lblPopRotbe.Margin = (Thickness)lblPopPigeonName.Margin;
 			lblPopRotbe2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopRotbe2.FontSize = (double)lblPopPigeonName.FontSize;
-			lblPopRotbe2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopRotbe2.FontSize = lblPopPigeonName.FontSize;
+			lblPopRotbe2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopPigeonColor.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonColor.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonColor.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonColor2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonColor2.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonColor2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonColor2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopPigeonColor2.WidthRequest = lblPopPigeonName2.WidthRequest;
 			
-			lblPopPigeonGender.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonGender.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonGender.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonGender2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonGender2.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonGender2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonGender2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopPigeonGender2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopPigeonPelakA.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonPelakA.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonPelakA.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonPelakB.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonPelakB.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonPelakB.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonPelakC.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonPelakC.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonPelakC.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonPelakD.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonPelakD.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonPelakD.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonPelak2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopPigeonPelak2.FontSize = lblPopPigeonName.FontSize;
 			lblPopPigeonPelak2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopPigeonPelak2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopPigeonPelak2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopMasafat.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopMasafat.FontSize = lblPopPigeonName.FontSize;
 			lblPopMasafat.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopMasafat2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopMasafat2.FontSize = lblPopPigeonName.FontSize;
 			lblPopMasafat2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopMasafat2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopMasafat2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopSpeedA.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopSpeedA.FontSize = lblPopPigeonName.FontSize;
 			lblPopSpeedA.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopSpeedA2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopSpeedA2.FontSize = lblPopPigeonName.FontSize;
 			lblPopSpeedA2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopSpeedA2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopSpeedA2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopParvaz.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopParvaz.FontSize = lblPopPigeonName.FontSize;
 			lblPopParvaz.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopParvaz2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopParvaz2.FontSize = lblPopPigeonName.FontSize;
 			lblPopParvaz2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopParvaz2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopParvaz2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopSpeedB.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopSpeedB.FontSize = lblPopPigeonName.FontSize;
 			lblPopSpeedB.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopSpeedB2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopSpeedB2.FontSize = lblPopPigeonName.FontSize;
 			lblPopSpeedB2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopSpeedB2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopSpeedB2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopDatetime.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopDatetime.FontSize = lblPopPigeonName.FontSize;
 			lblPopDatetime.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopDatetime2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopDatetime2.FontSize = lblPopPigeonName.FontSize;
 			lblPopDatetime2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopDatetime2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopDatetime2.WidthRequest = lblPopPigeonName2.WidthRequest;
 
-			lblPopSabt.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopSabt.FontSize = lblPopPigeonName.FontSize;
 			lblPopSabt.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopSabt2.FontSize = (double)lblPopPigeonName.FontSize;
+			lblPopSabt2.FontSize = lblPopPigeonName.FontSize;
 			lblPopSabt2.Margin = (Thickness)lblPopPigeonName.Margin;
-			lblPopSabt2.WidthRequest = (double)lblPopPigeonName2.WidthRequest;
+			lblPopSabt2.WidthRequest = lblPopPigeonName2.WidthRequest;
 			
 			//🔵🔵🔵▬▬▬▬▬▬▬▬▬▬▬
 			sttab1.Margin=new Thickness{
-				Top = (double)MyClass.DSW(2f),
+				Top = MyClass.DSW(2f),
 			};
 
 			sttab2.Margin=(Thickness)sttab1.Margin;

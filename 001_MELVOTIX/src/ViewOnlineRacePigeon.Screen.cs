@@ -13,10 +13,10 @@ namespace MELVOTIX
         private void UpdateScreen()
         {
             #region Header
-            lblretrymsg.FontSize = (double)MyClass.DSFont(3.13);
-            btnretry.FontSize = (double)MyClass.DSFont(2.5f);
+            lblretrymsg.FontSize = MyClass.DSFont(3.13);
+            btnretry.FontSize = MyClass.DSFont(2.5f);
             btnretry.CornerRadius = MyClass.DSW(2);
-            lblTitle.FontSize = (double)MyClass.DSFont(2.8);
+            lblTitle.FontSize = MyClass.DSFont(2.8);
             int _Margin = MyClass.DSW(1);
             lblTitle.Margin = new Thickness(_Margin, 0, _Margin, 0 - _Margin);
             lblTitle.WidthRequest = MyClass.DSW(100) - (_Margin * 2);
@@ -24,13 +24,13 @@ namespace MELVOTIX
             tabtitlenext.WidthRequest = tabtitlerun.WidthRequest;
             tabtitleend.WidthRequest = tabtitlerun.WidthRequest;
             tabtitlesamane.WidthRequest = tabtitlerun.WidthRequest;
-            btnResult.FontSize = (double)(MyClass.DSFont(2f));
+            btnResult.FontSize = MyClass.DSFont(2f);
             btnInfo.FontSize = btnResult.FontSize;
             btnMorabian.FontSize = btnResult.FontSize;
             btnSamane.FontSize = btnResult.FontSize;
-            lblretrymsg.FontSize = (double)MyClass.DSFont(3.13);
+            lblretrymsg.FontSize = MyClass.DSFont(3.13);
             lblretrymsg.WidthRequest = MyClass.DSW(100);
-            btnretry.FontSize = (double)MyClass.DSFont(2.5f);
+            btnretry.FontSize = MyClass.DSFont(2.5f);
             btnResult.WidthRequest = tabtitlerun.WidthRequest;
             btnResult.HeightRequest = MyClass.DSH(5.5f);
             btnInfo.WidthRequest = tabtitlenext.WidthRequest;
@@ -39,7 +39,7 @@ namespace MELVOTIX
             btnMorabian.HeightRequest = btnResult.HeightRequest;
             btnSamane.WidthRequest = tabtitleend.WidthRequest;
             btnSamane.HeightRequest = btnResult.HeightRequest;
-            frmLogo.CornerRadius = (float)MyClass.DSW(3);
+            frmLogo.CornerRadius = MyClass.DSW(3);
             frmLogo.HeightRequest = MyClass.DSW(30);
             frmLogo.WidthRequest = frmLogo.HeightRequest;
             imgLogo.HeightRequest = frmLogo.HeightRequest;
@@ -100,11 +100,11 @@ namespace MELVOTIX
             #endregion
 
             ////Record pigeons
-            lblPBack.FontSize = (double)MyClass.DSFont(2.5f);
+            lblPBack.FontSize = MyClass.DSFont(2.5f);
             lblPBack.Margin = new Thickness(0, MyClass.DSW(1), 0, 0);
-            lblZaman.FontSize = (double)MyClass.DSFont(2.5f);
+            lblZaman.FontSize = MyClass.DSFont(2.5f);
             lblZaman.Margin = new Thickness(0, -MyClass.DSW(2.5f), 0, 0);
-            LabelDown.FontSize = (double)MyClass.DSFont(3.75f);
+            LabelDown.FontSize = MyClass.DSFont(3.75f);
             LabelDown.WidthRequest = MyClass.DSW(20);
             LabelUp.FontSize = LabelDown.FontSize;
             LabelUp.WidthRequest = MyClass.DSW(20);
@@ -112,9 +112,9 @@ namespace MELVOTIX
             LabelSpace1.WidthRequest = MyClass.DSW(15);
             LabelSpace2.FontSize = LabelDown.FontSize;
             LabelSpace2.WidthRequest = MyClass.DSW(15);
-            pikPage.FontSize = (double)MyClass.DSFont(3);
+            pikPage.FontSize = MyClass.DSFont(3);
             pikPage.WidthRequest = MyClass.DSW(30);
-            lblRefresh.FontSize = (double)MyClass.DSFont(2.5f);
+            lblRefresh.FontSize = MyClass.DSFont(2.5f);
             slRefresh.Margin = new Thickness(0, -MyClass.DSW(2.5f), 0, -MyClass.DSW(1));
 
             ////Popup ShowPigeon
@@ -131,9 +131,9 @@ namespace MELVOTIX
             axFrame.Margin = new Thickness(0, 0 - MyClass.DSW(7), 0, 0);
             popFrame.Margin = new Thickness(0, 0, 0, 0 - MyClass.DSW(4));
             popFrame.Padding = new Thickness(MyClass.DSW(1), 0, MyClass.DSW(1), 0);
-            popFrame.CornerRadius = (float)MyClass.DSW(5f);
+            popFrame.CornerRadius = MyClass.DSW(5f);
             btnPopClose.Margin = new Thickness(0, MyClass.DSW(1), MyClass.DSW(1), 0);
-            lblPopPigeonName.FontSize = (double)MyClass.DSFont(2.5f);
+            lblPopPigeonName.FontSize = MyClass.DSFont(2.5f);
             lblPopPigeonName.Margin = new Thickness(0, (double)(0 - MyClass.DSW(2)), 0, 0);
             lblPopPigeonName2.FontSize = lblPopPigeonName.FontSize;
             lblPopPigeonName2.Margin = lblPopPigeonName.Margin;
