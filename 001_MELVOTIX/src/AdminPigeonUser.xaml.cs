@@ -124,8 +124,8 @@ namespace MELVOTIX
                         }
                     }
                     pigeons2 = JsonSerializer.Deserialize<List<UserPigeonType>>(JsonSerializer.Serialize(pigeons));
-                    string lng = Preferences.Get("language", "fa");
-                    if (lng == "ar")
+                    string lang = Preferences.Get("language", "fa");
+                    if (lang == "ar")
                     {
                         for (int ij = 0; ij < pigeons2.Count; ij++)
                         {
@@ -179,7 +179,7 @@ namespace MELVOTIX
                             }
                         }
                     }
-                    else if (lng == "en")
+                    else if (lang == "en")
                     {
                         for (int ij = 0; ij < pigeons2.Count; ij++)
                         {

@@ -117,8 +117,8 @@ namespace MELVOTIX
                             pigeons[i].pelakcolor2 = "#000000";
                         }
                     }
-                    string language = Preferences.Get("language", "fa");
-                    if (language == "ar")
+                    string lang = Preferences.Get("language", "fa");
+                    if (lang == "ar")
                     {
                         for (int i = 0; i < pigeons.Count; i++)
                         {
@@ -131,7 +131,7 @@ namespace MELVOTIX
                             catch { pigeons[i].rangkabotar = "..."; }
                         }
                     }
-                    else if (language == "en")
+                    else if (lang == "en")
                     {
                         for (int i = 0; i < pigeons.Count; i++)
                         {

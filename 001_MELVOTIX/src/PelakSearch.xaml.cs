@@ -182,8 +182,8 @@ namespace MELVOTIX
                         }
                     }
 
-                    var dd = Xamarin.Essentials.Preferences.Get("language", "fa");
-                    if (dd == "ar")
+                    var lang = Xamarin.Essentials.Preferences.Get("language", "fa");
+                    if (lang == "ar")
                     {
                         for (int i = 0; i < pigeons.Count; i++)
                         {
@@ -196,7 +196,7 @@ namespace MELVOTIX
                             catch { pigeons[i].rangkabotar = "..."; }
                         }
                     }
-                    else if (dd == "en")
+                    else if (lang == "en")
                     {
                         for (int i = 0; i < pigeons.Count; i++)
                         {

@@ -53,7 +53,7 @@ namespace MELVOTIX
             part_retry.IsVisible = false;
 
             String REPLYS;
-            String l = Preferences.Get("language", "fa");
+            String lang = Preferences.Get("language", "fa");
             try
             {
 
@@ -85,7 +85,7 @@ namespace MELVOTIX
 
                         if ((i + 1) % 2 == 0) { AllSearch[i].color1 = Color.FromRgb(238, 238, 238); }
                         else { AllSearch[i].color1 = Color.FromRgb(221, 221, 221); }
-                        if (l != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
+                        if (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
                         {
                             AllSearch[i].f_datetime = AllSearch[i].f_datetime.Split(' ')[0];
                         }

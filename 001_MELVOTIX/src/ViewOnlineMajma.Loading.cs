@@ -120,7 +120,7 @@ namespace MELVOTIX
                             Device.BeginInvokeOnMainThread(() =>
                             {
                             });
-                            var language1 = Preferences.Get("language", "fa");
+                            var lang = Preferences.Get("language", "fa");
                             for (int i = 0; i < raceonline.Count; i++)
                             {
                                         raceonline[i].usertell=MyClass.MaskLast5(raceonline[i].usertell);
@@ -254,7 +254,7 @@ namespace MELVOTIX
                                     raceonline[i].pigeonimg = "xpigeon.png";
                                 }
 
-                                if (language1 == "ar")
+                                if (lang == "ar")
                                 {
                                     try
                                     {
@@ -292,7 +292,7 @@ namespace MELVOTIX
                                 }
                                 else
 
-                                    if (language1 == "en")
+                                    if (lang == "en")
                                 {
                                     try
                                     {
@@ -516,7 +516,7 @@ namespace MELVOTIX
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
                                 });
-                                var language1 = Preferences.Get("language", "fa");
+                                var lang = Preferences.Get("language", "fa");
                                 for (int i = 0; i < raceonline.Count; i++)
                                 {
                                     raceonline[i].usertell=MyClass.MaskLast5(raceonline[i].usertell);
@@ -649,7 +649,7 @@ namespace MELVOTIX
                                         raceonline[i].pigeonimg = "xpigeon.png";
                                     }
 
-                                    if (language1 == "ar")
+                                    if (lang == "ar")
                                     {
                                         try
                                         {
@@ -686,7 +686,7 @@ namespace MELVOTIX
                                         }
                                     }
                                     else
-                                        if (language1 == "en")
+                                        if (lang == "en")
                                     {
                                         try
                                         {
@@ -858,52 +858,52 @@ namespace MELVOTIX
                     {
                         if (raceinfo.Count > 0)
                         {
-                            var xNK = MyClass.DSW(30);
-                            var im = new List<ImageModel>();
+                            var logoSize = MyClass.DSW(30);
+                            var logos = new List<ImageModel>();
 
-                            string clubname = "";
-                            string onvan = "";
-                            string maghsad = "";
-                            int xUsercount = 0;
-                            int xPigeoncount = 0;
+                            string clubNames = "";
+                            string raceTitles = "";
+                            string destinations = "";
+                            int userCount = 0;
+                            int pigeonCount = 0;
 
                             for (int i = 0; i < raceinfo.Count; i++)
                             {
                                 if (i > 0)
                                 {
-                                    clubname = clubname + Environment.NewLine;
-                                    onvan = onvan + Environment.NewLine;
-                                    maghsad = maghsad + Environment.NewLine;
+                                    clubNames = clubNames + Environment.NewLine;
+                                    raceTitles = raceTitles + Environment.NewLine;
+                                    destinations = destinations + Environment.NewLine;
                                 }
 
-                                clubname = clubname + raceinfo[i].clubname;
+                                clubNames = clubNames + raceinfo[i].clubname;
 
-                                onvan = onvan + raceinfo[i].onvanmosabeghe;
+                                raceTitles = raceTitles + raceinfo[i].onvanmosabeghe;
 
                                  
 
-                                maghsad = maghsad + raceinfo[i].maghsad;
+                                destinations = destinations + raceinfo[i].maghsad;
                                 
-                                xUsercount = xUsercount + raceinfo[i].usercount;
-                                xPigeoncount = xPigeoncount + raceinfo[i].pcount;
+                                userCount = userCount + raceinfo[i].usercount;
+                                pigeonCount = pigeonCount + raceinfo[i].pcount;
 
-                                im.Add(new ImageModel
+                                logos.Add(new ImageModel
                                 {
                                     ImageUrl = raceinfo[i].clublogo,
-                                    ImageWidth = xNK,
-                                    ImageHeight = xNK,
+                                    ImageWidth = logoSize,
+                                    ImageHeight = logoSize,
                                 });
                             }
-                            clvax. ItemsSource = im.ToList(); 
+                            clvax. ItemsSource = logos.ToList(); 
                             lblState.Text = App.selectedmajma4online.name;
-                            lblClub.Text = clubname;
-                            lblRace.Text = onvan;
+                            lblClub.Text = clubNames;
+                            lblRace.Text = raceTitles;
                             lblFrom.Text = raceinfo[0].mabda;
-                            lblTo.Text = maghsad;
-                            lblCount.Text = raceinfo.Count.ToString() + Localization.Instance["bashgah"] + "  ,  " + xUsercount.ToString()
+                            lblTo.Text = destinations;
+                            lblCount.Text = raceinfo.Count.ToString() + Localization.Instance["bashgah"] + "  ,  " + userCount.ToString()
                                 + " " + Localization.Instance["user"] +
                                  "  ,  " 
-                                + xPigeoncount.ToString() + " " + Localization.Instance["pigeon1"];
+                                + pigeonCount.ToString() + " " + Localization.Instance["pigeon1"];
                             lblDistance.Text = raceinfo[0].kilometr + " " + Localization.Instance["km"]; App.onlinemap_from = raceinfo[0].mabda; App.onlinemap_to = raceinfo[0].maghsad;
                             App.onlinemap_lat1 = raceinfo[0].racingstartlat;
                             App.onlinemap_lng1 = raceinfo[0].racingstartlng;

@@ -30,35 +30,35 @@ public partial class ViewOnlineMajma : ContentPage
                 raceinfo = System.Text.Json.JsonSerializer.Deserialize<List<RaceInfoType>>(s);
                 if (raceinfo.Count > 0)
                 {
-                    int Siz = MyClass.DSW(30);
-                    List<Models.ImageModel> Items1 = new List<Models.ImageModel>();
-                    string c = "";
-                    string d = "";
-                    string e = "";
-                    int t = 0;
-                    int k = 0;
+                    int logoSize = MyClass.DSW(30);
+                    List<Models.ImageModel> logos = new List<Models.ImageModel>();
+                    string clubNames = "";
+                    string raceTitles = "";
+                    string destinations = "";
+                    int userCount = 0;
+                    int pigeonCount = 0;
                     for (int x = 0; x < raceinfo.Count; x++)
                     {
                         if (x > 0)
                         {
-                            c = c + Environment.NewLine;
-                            d = d + Environment.NewLine;
-                            e = e + Environment.NewLine;
+                            clubNames = clubNames + Environment.NewLine;
+                            raceTitles = raceTitles + Environment.NewLine;
+                            destinations = destinations + Environment.NewLine;
                         }
-                        c = c + raceinfo[x].clubname;
-                        d = d + raceinfo[x].onvanmosabeghe;
-                        e = e + raceinfo[x].maghsad;
-                        t = t + raceinfo[x].usercount;
-                        k = k + raceinfo[x].pcount;
-                        Items1.Add(new Models.ImageModel { ImageUrl = raceinfo[x].clublogo, ImageWidth = Siz, ImageHeight = Siz });
+                        clubNames = clubNames + raceinfo[x].clubname;
+                        raceTitles = raceTitles + raceinfo[x].onvanmosabeghe;
+                        destinations = destinations + raceinfo[x].maghsad;
+                        userCount = userCount + raceinfo[x].usercount;
+                        pigeonCount = pigeonCount + raceinfo[x].pcount;
+                        logos.Add(new Models.ImageModel { ImageUrl = raceinfo[x].clublogo, ImageWidth = logoSize, ImageHeight = logoSize });
                     }
-                    clvax.ItemsSource = Items1.ToList();
+                    clvax.ItemsSource = logos.ToList();
                     lblState.Text = App.selectedmajma4online.name;
-                    lblClub.Text = c;
-                    lblRace.Text = d;
+                    lblClub.Text = clubNames;
+                    lblRace.Text = raceTitles;
                     lblFrom.Text = raceinfo[0].mabda;
-                    lblTo.Text = e;
-                    lblCount.Text = raceinfo.Count.ToString() + Localization.Instance["bashgah"] + "  ,  " + t.ToString() + " " + Localization.Instance["user"] + "  ,  " + k.ToString() + " " + Localization.Instance["pigeon1"];
+                    lblTo.Text = destinations;
+                    lblCount.Text = raceinfo.Count.ToString() + Localization.Instance["bashgah"] + "  ,  " + userCount.ToString() + " " + Localization.Instance["user"] + "  ,  " + pigeonCount.ToString() + " " + Localization.Instance["pigeon1"];
                     lblDistance.Text = raceinfo[0].kilometr + " " + Localization.Instance["km"];
                     App.onlinemap_from = raceinfo[0].mabda;
                     App.onlinemap_to = raceinfo[0].maghsad;
@@ -125,86 +125,86 @@ public partial class ViewOnlineMajma : ContentPage
         try
         {
             if (sender == null) return;
-            TapGestureRecognizer ddgs = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
-            if (ddgs == null) return;
-            string iin = ((TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0]).CommandParameter.ToString();
-            if (string.IsNullOrEmpty(iin)) return;
-            int iix = int.Parse(iin);
-            if (iix < 1) return;
-            iix -= 1;
-            SelectedRow = iix;
-            if (iix == 0)
+            TapGestureRecognizer tap = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
+            if (tap == null) return;
+            string parameter = tap.CommandParameter.ToString();
+            if (string.IsNullOrEmpty(parameter)) return;
+            int row = int.Parse(parameter);
+            if (row < 1) return;
+            row -= 1;
+            SelectedRow = row;
+            if (row == 0)
             {
                 lblPopRotbe.Text = Localization.Instance["no111"];
             }
-            else if (iix == 1)
+            else if (row == 1)
             {
                 lblPopRotbe.Text = Localization.Instance["no222"];
             }
-            else if (iix == 2)
+            else if (row == 2)
             {
                 lblPopRotbe.Text = Localization.Instance["no333"];
             }
             else
             {
-                lblPopRotbe.Text = (iix + 1).ToString();
+                lblPopRotbe.Text = (row + 1).ToString();
             }
-            imgPigeonPop.Source = raceonline[iix].pigeonimg;
-            imgUserPop.Source = raceonline[iix].userimg;
-            lblPopPigeonName.Text = raceonline[iix].pigeonname;
-            lblPopMorabi.Text = raceonline[iix].username;
-            lblPopBashgah.Text = raceonline[iix].clubname;
-            lblPopPigeonPelakA.Text = raceonline[iix].sall;
-            lblPopPigeonPelakB.Text = raceonline[iix].ringcountry;
-            lblPopPigeonPelakC.Text = raceonline[iix].pelak;
-            lblPopPigeonPelakD.Text = raceonline[iix].ringcolor;
-            lblPopPigeonColor.Text = raceonline[iix].pigeoncolor;
+            imgPigeonPop.Source = raceonline[row].pigeonimg;
+            imgUserPop.Source = raceonline[row].userimg;
+            lblPopPigeonName.Text = raceonline[row].pigeonname;
+            lblPopMorabi.Text = raceonline[row].username;
+            lblPopBashgah.Text = raceonline[row].clubname;
+            lblPopPigeonPelakA.Text = raceonline[row].sall;
+            lblPopPigeonPelakB.Text = raceonline[row].ringcountry;
+            lblPopPigeonPelakC.Text = raceonline[row].pelak;
+            lblPopPigeonPelakD.Text = raceonline[row].ringcolor;
+            lblPopPigeonColor.Text = raceonline[row].pigeoncolor;
             lblPopPigeonGender.Text = Localization.Instance["unknow"];
-            string courLan = Xamarin.Essentials.Preferences.Get("language", "fa");
-            if (!string.IsNullOrEmpty(raceonline[iix].gender))
+            string lang = Xamarin.Essentials.Preferences.Get("language", "fa");
+            if (!string.IsNullOrEmpty(raceonline[row].gender))
             {
-                if (raceonline[iix].gender.ToLower() == "gender0.png")
+                if (raceonline[row].gender.ToLower() == "gender0.png")
                 {
                     lblPopPigeonGender.Text = Localization.Instance["female"];
                 }
-                else if (raceonline[iix].gender.ToLower() == "gender1.png")
+                else if (raceonline[row].gender.ToLower() == "gender1.png")
                 {
                     lblPopPigeonGender.Text = Localization.Instance["male"];
                 }
                 else
                 {
-                    if (courLan == "fa")
+                    if (lang == "fa")
                     {
                         lblPopPigeonGender.Text = App.ListGenderFA[3];
                     }
-                    else if (courLan == "ar")
+                    else if (lang == "ar")
                     {
                         lblPopPigeonGender.Text = App.ListGenderAR[3];
                     }
-                    else if (courLan == "en")
+                    else if (lang == "en")
                     {
                         lblPopPigeonGender.Text = App.ListGenderEN[3];
                     }
                 }
             }
-            lblPopMasafat.Text = raceonline[iix].kilometr + " " + Localization.Instance["km"];
-            lblPopParvaz.Text = raceonline[iix].timerace;
-            lblPopSpeedA.Text = raceonline[iix].speed + " " + Localization.Instance["in_meter_min"];
-            lblPopSpeedB.Text = raceonline[iix].speed2 + " " + Localization.Instance["in_km_hour"];
-            if (courLan != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
+            lblPopMasafat.Text = raceonline[row].kilometr + " " + Localization.Instance["km"];
+            lblPopParvaz.Text = raceonline[row].timerace;
+            lblPopSpeedA.Text = raceonline[row].speed + " " + Localization.Instance["in_meter_min"];
+            lblPopSpeedB.Text = raceonline[row].speed2 + " " + Localization.Instance["in_km_hour"];
+            if (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
             {
-                string dtg = MyClass.ConvertToGregorianDate(raceonline[iix].enddate) + " " + raceonline[iix].endtime;
+                string endDateTime = MyClass.ConvertToGregorianDate(raceonline[row].enddate) + " " + raceonline[row].endtime;
                 if (MyClass.vbStartsWith(App.Mobile, "07"))
                 {
-                    dtg = MyClass.SubtractMinutes(dtg, App.defiqtime);
+                    endDateTime = MyClass.SubtractMinutes(endDateTime, App.defiqtime);
                 }
-                lblPopDatetime.Text = dtg;
+                lblPopDatetime.Text = endDateTime;
             }
             else
             {
-                lblPopDatetime.Text = raceonline[iix].enddate + " " + raceonline[iix].endtime;
+                lblPopDatetime.Text = raceonline[row].enddate + " " + raceonline[row].endtime;
             }
-            if (MyClass.vbLength(raceonline[iix].device) > 5)
+            if (MyClass.vbLength(raceonline[row].device) > 5)
             {
                 lblPopSabt.Text = Localization.Instance["by_renletix"];
             }
@@ -479,17 +479,17 @@ public partial class ViewOnlineMajma : ContentPage
         try
         {
             if (sender == null) return;
-            TapGestureRecognizer ddgs = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
-            if (ddgs == null) return;
-            string iin = ((TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0]).CommandParameter.ToString();
-            if (string.IsNullOrEmpty(iin)) return;
-            int iix = int.Parse(iin);
-            if (iix < 1) return;
-            iix -= 1;
+            TapGestureRecognizer tap = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
+            if (tap == null) return;
+            string parameter = tap.CommandParameter.ToString();
+            if (string.IsNullOrEmpty(parameter)) return;
+            int row = int.Parse(parameter);
+            if (row < 1) return;
+            row -= 1;
             App.rUserPigeonReq = "majmaonline4user";
             App.rUserPigeonId = App.selectedmajma4online.id;
-            App.rUserPigeonTell = raceusers[iix].tell;
-            App.rUserPigeonTitle = (Localization.Instance["majma"] + " " + App.selectedmajma4online.name) + Environment.NewLine + (Localization.Instance["pigeons"] + " " + raceusers[iix].name);
+            App.rUserPigeonTell = raceusers[row].tell;
+            App.rUserPigeonTitle = (Localization.Instance["majma"] + " " + App.selectedmajma4online.name) + Environment.NewLine + (Localization.Instance["pigeons"] + " " + raceusers[row].name);
             await Navigation.PushModalAsync(new ViewOnlineRacePigeon(), App.animationTF);
         }
         catch

@@ -45,35 +45,35 @@ namespace MELVOTIX
                     {
                         if (raceinfo.Count > 0)
                         {
-                            int icwh = MyClass.DSW(30);
-                            List<ImageModel> ImageSource22 = new List<ImageModel>();
-                            string staa2 = "";
-                            string staa3 = "";
-                            string staa4 = "";
-                            int sia1 = 0;
-                            int sib1 = 0;
+                            int logoSize = MyClass.DSW(30);
+                            List<ImageModel> logos = new List<ImageModel>();
+                            string clubNames = "";
+                            string raceTitles = "";
+                            string destinations = "";
+                            int userCount = 0;
+                            int pigeonCount = 0;
                             for (int i = 0; i < raceinfo.Count; i++)
                             {
                                 if (i > 0)
                                 {
-                                    staa2 += Environment.NewLine;
-                                    staa3 += Environment.NewLine;
-                                    staa4 += Environment.NewLine;
+                                    clubNames += Environment.NewLine;
+                                    raceTitles += Environment.NewLine;
+                                    destinations += Environment.NewLine;
                                 }
-                                staa2 += raceinfo[i].clubname;
-                                staa3 += raceinfo[i].onvanmosabeghe;
-                                staa4 += raceinfo[i].maghsad;
-                                sia1 += raceinfo[i].usercount;
-                                sib1 += raceinfo[i].pcount;
-                                ImageSource22.Add(new ImageModel { ImageUrl = raceinfo[i].clublogo, ImageWidth = icwh, ImageHeight = icwh });
+                                clubNames += raceinfo[i].clubname;
+                                raceTitles += raceinfo[i].onvanmosabeghe;
+                                destinations += raceinfo[i].maghsad;
+                                userCount += raceinfo[i].usercount;
+                                pigeonCount += raceinfo[i].pcount;
+                                logos.Add(new ImageModel { ImageUrl = raceinfo[i].clublogo, ImageWidth = logoSize, ImageHeight = logoSize });
                             }
-                            clvax.ItemsSource = ImageSource22.ToList();
+                            clvax.ItemsSource = logos.ToList();
                             lblState.Text = App.selectedmajma4online.name;
-                            lblClub.Text = staa2;
-                            lblRace.Text = staa3;
+                            lblClub.Text = clubNames;
+                            lblRace.Text = raceTitles;
                             lblFrom.Text = raceinfo[0].mabda;
-                            lblTo.Text = staa4;
-                            lblCount.Text = raceinfo.Count.ToString() + " " + Localization.Instance["bashgah"] + "  ,  " + sia1.ToString() + " " + Localization.Instance["user"] + "  ,  " + sib1.ToString() + " " + Localization.Instance["pigeon1"];
+                            lblTo.Text = destinations;
+                            lblCount.Text = raceinfo.Count.ToString() + " " + Localization.Instance["bashgah"] + "  ,  " + userCount.ToString() + " " + Localization.Instance["user"] + "  ,  " + pigeonCount.ToString() + " " + Localization.Instance["pigeon1"];
                             lblDistance.Text = raceinfo[0].kilometr + " " + Localization.Instance["km"];
                             App.onlinemap_from = raceinfo[0].mabda;
                             App.onlinemap_to = raceinfo[0].maghsad;
@@ -137,35 +137,35 @@ namespace MELVOTIX
                     raceinfo = JsonSerializer.Deserialize<List<RaceInfoType>>(x);
                     if (raceinfo.Count > 0)
                     {
-                        int icwh = MyClass.DSW(30);
-                        List<ImageModel> ImageSource22 = new List<ImageModel>();
-                        string staa2 = "";
-                        string staa3 = "";
-                        string staa4 = "";
-                        int sia1 = 0;
-                        int sib1 = 0;
+                        int logoSize = MyClass.DSW(30);
+                        List<ImageModel> logos = new List<ImageModel>();
+                        string clubNames = "";
+                        string raceTitles = "";
+                        string destinations = "";
+                        int userCount = 0;
+                        int pigeonCount = 0;
                         for (int i = 0; i < raceinfo.Count; i++)
                         {
                             if (i > 0)
                             {
-                                staa2 += Environment.NewLine;
-                                staa3 += Environment.NewLine;
-                                staa4 += Environment.NewLine;
+                                clubNames += Environment.NewLine;
+                                raceTitles += Environment.NewLine;
+                                destinations += Environment.NewLine;
                             }
-                            staa2 += raceinfo[i].clubname;
-                            staa3 += raceinfo[i].onvanmosabeghe;
-                            staa4 += raceinfo[i].maghsad;
-                            sia1 += raceinfo[i].usercount;
-                            sib1 += raceinfo[i].pcount;
-                            ImageSource22.Add(new ImageModel { ImageUrl = raceinfo[i].clublogo, ImageWidth = icwh, ImageHeight = icwh });
+                            clubNames += raceinfo[i].clubname;
+                            raceTitles += raceinfo[i].onvanmosabeghe;
+                            destinations += raceinfo[i].maghsad;
+                            userCount += raceinfo[i].usercount;
+                            pigeonCount += raceinfo[i].pcount;
+                            logos.Add(new ImageModel { ImageUrl = raceinfo[i].clublogo, ImageWidth = logoSize, ImageHeight = logoSize });
                         }
-                        clvax.ItemsSource = ImageSource22.ToList();
+                        clvax.ItemsSource = logos.ToList();
                         lblState.Text = App.selectedmajma4online.name;
-                        lblClub.Text = staa2;
-                        lblRace.Text = staa3;
+                        lblClub.Text = clubNames;
+                        lblRace.Text = raceTitles;
                         lblFrom.Text = raceinfo[0].mabda;
-                        lblTo.Text = staa4;
-                        lblCount.Text = raceinfo.Count.ToString() + " " + Localization.Instance["bashgah"] + "  ,  " + sia1.ToString() + " " + Localization.Instance["user"] + "  ,  " + sib1.ToString() + " " + Localization.Instance["pigeon1"];
+                        lblTo.Text = destinations;
+                        lblCount.Text = raceinfo.Count.ToString() + " " + Localization.Instance["bashgah"] + "  ,  " + userCount.ToString() + " " + Localization.Instance["user"] + "  ,  " + pigeonCount.ToString() + " " + Localization.Instance["pigeon1"];
                         lblDistance.Text = raceinfo[0].kilometr + " " + Localization.Instance["km"];
                         App.onlinemap_from = raceinfo[0].mabda;
                         App.onlinemap_to = raceinfo[0].maghsad;
@@ -233,94 +233,94 @@ namespace MELVOTIX
                 {
                     return;
                 }
-                TapGestureRecognizer s = (TapGestureRecognizer)((Grid)sender).GestureRecognizers[0];
-                if (s == null)
+                TapGestureRecognizer tap = (TapGestureRecognizer)((Grid)sender).GestureRecognizers[0];
+                if (tap == null)
                 {
                     return;
                 }
-                string x = s.CommandParameter.ToString();
-                if (string.IsNullOrEmpty(x))
+                string parameter = tap.CommandParameter.ToString();
+                if (string.IsNullOrEmpty(parameter))
                 {
                     return;
                 }
-                int r = int.Parse(x);
-                if (r < 1)
+                int row = int.Parse(parameter);
+                if (row < 1)
                 {
                     return;
                 }
-                r -= 1;
-                SelectedRow = r;
-                if (r == 0)
+                row -= 1;
+                SelectedRow = row;
+                if (row == 0)
                 {
                     lblPopRotbe.Text = Localization.Instance["no111"];
                 }
-                else if (r == 1)
+                else if (row == 1)
                 {
                     lblPopRotbe.Text = Localization.Instance["no222"];
                 }
-                else if (r == 2)
+                else if (row == 2)
                 {
                     lblPopRotbe.Text = Localization.Instance["no333"];
                 }
                 else
                 {
-                    lblPopRotbe.Text = (r + 1).ToString();
+                    lblPopRotbe.Text = (row + 1).ToString();
                 }
-                imgPigeonPop.Source = raceonline[r].pigeonimg;
-                imgUserPop.Source = raceonline[r].userimg;
-                lblPopPigeonName.Text = raceonline[r].pigeonname;
-                lblPopMorabi.Text = raceonline[r].username;
-                lblPopBashgah.Text = raceonline[r].clubname;
-                lblPopPigeonPelakA.Text = raceonline[r].sall;
-                lblPopPigeonPelakB.Text = raceonline[r].ringcountry;
-                lblPopPigeonPelakC.Text = raceonline[r].pelak;
-                lblPopPigeonPelakD.Text = raceonline[r].ringcolor;
-                lblPopPigeonColor.Text = raceonline[r].pigeoncolor;
+                imgPigeonPop.Source = raceonline[row].pigeonimg;
+                imgUserPop.Source = raceonline[row].userimg;
+                lblPopPigeonName.Text = raceonline[row].pigeonname;
+                lblPopMorabi.Text = raceonline[row].username;
+                lblPopBashgah.Text = raceonline[row].clubname;
+                lblPopPigeonPelakA.Text = raceonline[row].sall;
+                lblPopPigeonPelakB.Text = raceonline[row].ringcountry;
+                lblPopPigeonPelakC.Text = raceonline[row].pelak;
+                lblPopPigeonPelakD.Text = raceonline[row].ringcolor;
+                lblPopPigeonColor.Text = raceonline[row].pigeoncolor;
                 lblPopPigeonGender.Text = Localization.Instance["unknow"];
-                string aa = Preferences.Get("language", "fa");
-                if (string.IsNullOrEmpty(raceonline[r].gender) == false)
+                string lang = Preferences.Get("language", "fa");
+                if (string.IsNullOrEmpty(raceonline[row].gender) == false)
                 {
-                    if (raceonline[r].gender.ToLower() == "gender0.png")
+                    if (raceonline[row].gender.ToLower() == "gender0.png")
                     {
                         //ماده
                         lblPopPigeonGender.Text = Localization.Instance["female"];
                     }
-                    else if (raceonline[r].gender.ToLower() == "gender1.png")
+                    else if (raceonline[row].gender.ToLower() == "gender1.png")
                     {
                         //نر
                         lblPopPigeonGender.Text = Localization.Instance["male"];
                     }
-                    else if (aa == "fa")
+                    else if (lang == "fa")
                     {
                         lblPopPigeonGender.Text = App.ListGenderFA[3];
                     }
-                    else if (aa == "ar")
+                    else if (lang == "ar")
                     {
                         lblPopPigeonGender.Text = App.ListGenderAR[3];
                     }
-                    else if (aa == "en")
+                    else if (lang == "en")
                     {
                         lblPopPigeonGender.Text = App.ListGenderEN[3];
                     }
                 }
-                lblPopMasafat.Text = raceonline[r].kilometr + " " + Localization.Instance["km"];
-                lblPopParvaz.Text = raceonline[r].timerace;
-                lblPopSpeedA.Text = raceonline[r].speed + " " + Localization.Instance["in_meter_min"];
-                lblPopSpeedB.Text = raceonline[r].speed2 + " " + Localization.Instance["in_km_hour"];
-                if (aa == "fa" && !MyClass.vbStartsWith(App.Mobile, "07"))
+                lblPopMasafat.Text = raceonline[row].kilometr + " " + Localization.Instance["km"];
+                lblPopParvaz.Text = raceonline[row].timerace;
+                lblPopSpeedA.Text = raceonline[row].speed + " " + Localization.Instance["in_meter_min"];
+                lblPopSpeedB.Text = raceonline[row].speed2 + " " + Localization.Instance["in_km_hour"];
+                if (lang == "fa" && !MyClass.vbStartsWith(App.Mobile, "07"))
                 {
-                    lblPopDatetime.Text = raceonline[r].enddate + " " + raceonline[r].endtime;
+                    lblPopDatetime.Text = raceonline[row].enddate + " " + raceonline[row].endtime;
                 }
                 else
                 {
-                    string wa = MyClass.ConvertToGregorianDate(raceonline[r].enddate) + " " + raceonline[r].endtime;
+                    string endDateTime = MyClass.ConvertToGregorianDate(raceonline[row].enddate) + " " + raceonline[row].endtime;
                     if (MyClass.vbStartsWith(App.Mobile, "07"))
                     {
-                        wa = MyClass.SubtractMinutes(wa, App.defiqtime);
+                        endDateTime = MyClass.SubtractMinutes(endDateTime, App.defiqtime);
                     }
-                    lblPopDatetime.Text = wa;
+                    lblPopDatetime.Text = endDateTime;
                 }
-                if (MyClass.vbLength(raceonline[r].device) > 5)
+                if (MyClass.vbLength(raceonline[row].device) > 5)
                 {
                     lblPopSabt.Text = Localization.Instance["by_renletix"];
                 }
@@ -597,26 +597,26 @@ namespace MELVOTIX
                 {
                     return;
                 }
-                TapGestureRecognizer s = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
-                if (s == null)
+                TapGestureRecognizer tap = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
+                if (tap == null)
                 {
                     return;
                 }
-                string x = s.CommandParameter.ToString();
-                if (string.IsNullOrEmpty(x))
+                string parameter = tap.CommandParameter.ToString();
+                if (string.IsNullOrEmpty(parameter))
                 {
                     return;
                 }
-                int r = int.Parse(x);
-                if (r < 1)
+                int row = int.Parse(parameter);
+                if (row < 1)
                 {
                     return;
                 }
-                r -= 1;
+                row -= 1;
                 App.rUserPigeonReq = "majmaonline4user";
                 App.rUserPigeonId = App.selectedmajma4online.id;
-                App.rUserPigeonTell = raceusers[r].tell;
-                App.rUserPigeonTitle = Localization.Instance["majma"] + " " + App.selectedmajma4online.name + Environment.NewLine + Localization.Instance["pigeons"] + " " + raceusers[r].name;
+                App.rUserPigeonTell = raceusers[row].tell;
+                App.rUserPigeonTitle = Localization.Instance["majma"] + " " + App.selectedmajma4online.name + Environment.NewLine + Localization.Instance["pigeons"] + " " + raceusers[row].name;
                 await Navigation.PushModalAsync(new ViewOnlineRacePigeon(), App.animationTF);
             }
             catch

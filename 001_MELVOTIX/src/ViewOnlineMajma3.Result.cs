@@ -130,7 +130,7 @@ namespace MELVOTIX
                             {
                             });
 
-                            var Curlang = Preferences.Get("language", "fa");
+                            var lang = Preferences.Get("language", "fa");
                             for (int i = 0; i < raceonline.Count; i++)
                             {
                                 if ((i + 1) % 2 == 0)
@@ -284,7 +284,7 @@ namespace MELVOTIX
                                     raceonline[i].pigeonimg = "xpigeon.png";
                                 }
 
-                                if (Curlang == "ar")
+                                if (lang == "ar")
                                 {
                                     try
                                     {
@@ -320,7 +320,7 @@ namespace MELVOTIX
                                         raceonline[i].pigeoncolor = "...";
                                     }
                                 }
-                                else if (Curlang == "en")
+                                else if (lang == "en")
                                 {
                                     try
                                     {

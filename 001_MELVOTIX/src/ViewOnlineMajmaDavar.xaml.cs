@@ -69,7 +69,7 @@ namespace MELVOTIX
             await ShowRaceDavarList();
 
         }
-        async Task<int> ShowRaceDavarList1111111111()
+        async Task<int> ShowRaceDavarListWithoutCache()
         {
 
             if (!MyClass.INTERNET())

@@ -49,50 +49,50 @@ namespace MELVOTIX
             part_retry.IsVisible = false;
             part_view.IsVisible = true;
 
-            var pp = "";
-            var zzz = new string[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" };
-            var names = new string[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" };
-            Int32 xjj = -1;
-            int xj = 100;
+            var markers = "";
+            var colors = new string[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" };
+            var colorClubs = new string[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" };
+            Int32 lastColor = -1;
+            int color = 100;
 
             try
             {
-                foreach (var p in App.onlinemap_allgps.Split(';'))
+                foreach (var entry in App.onlinemap_allgps.Split(';'))
                 {
-                    if (p.vbContain(","))
+                    if (entry.vbContain(","))
                     {
-                        var q = p.Split(',');
-                        if (q.Count() > 7)
+                        var fields = entry.Split(',');
+                        if (fields.Count() > 7)
                         {
-                            var q1 = Array.IndexOf(names, q[7]);
-                            if (q1 >= 0)
+                            var found = Array.IndexOf(colorClubs, fields[7]);
+                            if (found >= 0)
                             {
-                                xj = q1;
+                                color = found;
                             }
                             else
-                            if (xjj + 1 == zzz.Length)
+                            if (lastColor + 1 == colors.Length)
                             {
-                                xj = xjj;
+                                color = lastColor;
                             }
                             else
                             {
-                                xjj += 1;
-                                xj = xjj;
-                                names[xjj] = q[7];
+                                lastColor += 1;
+                                color = lastColor;
+                                colorClubs[lastColor] = fields[7];
                             }
 
-                            if (q[2].vbStartsWith("07"))
+                            if (fields[2].vbStartsWith("07"))
                             {
-                                q[2] = MyClass.MaskLast5(q[2]);
+                                fields[2] = MyClass.MaskLast5(fields[2]);
                             }
 
-                            pp += ("var endLatLng = L.latLng('#s1', '#s2'); " +
+                            markers += ("var endLatLng = L.latLng('#s1', '#s2'); " +
                                      "L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); " +
                                      "map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());")
-                                .Replace("#s1", JsEscape(q[0]))
-                                .Replace("#s2", JsEscape(q[1]))
-                                .Replace("#s3", JsEscape(WebUtility.HtmlEncode(q[7]) + "<br><b>" + WebUtility.HtmlEncode(q[2]) + "</b><br>" + WebUtility.HtmlEncode(q[3]) + "<br>" + WebUtility.HtmlEncode(q[5]) + " M/M<br>" + WebUtility.HtmlEncode(q[4]) + " KM<br><img src=\"" + WebUtility.HtmlEncode(q[6]) + "\" style=\"width: 100px;\">"))
-                                .Replace("#s4", zzz[xj])
+                                .Replace("#s1", JsEscape(fields[0]))
+                                .Replace("#s2", JsEscape(fields[1]))
+                                .Replace("#s3", JsEscape(WebUtility.HtmlEncode(fields[7]) + "<br><b>" + WebUtility.HtmlEncode(fields[2]) + "</b><br>" + WebUtility.HtmlEncode(fields[3]) + "<br>" + WebUtility.HtmlEncode(fields[5]) + " M/M<br>" + WebUtility.HtmlEncode(fields[4]) + " KM<br><img src=\"" + WebUtility.HtmlEncode(fields[6]) + "\" style=\"width: 100px;\">"))
+                                .Replace("#s4", colors[color])
                                 ;
                         }
                     }
@@ -138,7 +138,7 @@ namespace MELVOTIX
     </script>
 </body>
 </html>"
-                        .Replace("@sMm@#@", pp)
+                        .Replace("@sMm@#@", markers)
                         .Replace("@sMm@lat1@", JsEscape(App.onlinemap_lat1))
                         .Replace("@sMm@lng1@", JsEscape(App.onlinemap_lng1))
                         .Replace("@sMm@from@", JsEscape(WebUtility.HtmlEncode(App.onlinemap_from)))

@@ -47,44 +47,44 @@ namespace MELVOTIX
 			part_retry.IsVisible = false;
 			part_view.IsVisible = true;
 
-			string mypolyline = "";
-			string[] arrCols1 = new[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" }; //14 rows
-			string[] arrCols2 = new[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" }; //14 rows
-			int icounter = -1;
-			int thiscolorindex = 100;
+			string markers = "";
+			string[] colors = new[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" }; //14 rows
+			string[] colorClubs = new[] { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" }; //14 rows
+			int lastColor = -1;
+			int color = 100;
 			try
 			{
-				foreach (string it in App.onlinemap_allgps.Split(';'))
+				foreach (string entry in App.onlinemap_allgps.Split(';'))
 				{
-					if (MyClass.vbContain(it, ","))
+					if (MyClass.vbContain(entry, ","))
 					{
-						var myitem = it.Split(',');
-						if (myitem.Count() > 7)
+						var fields = entry.Split(',');
+						if (fields.Count() > 7)
 						{
-							int indx = Array.IndexOf(arrCols2, myitem[7]);
-							if (indx >= 0)
+							int found = Array.IndexOf(colorClubs, fields[7]);
+							if (found >= 0)
 							{
-								thiscolorindex = indx;
+								color = found;
 							}
 							else
 							{
-								if (icounter + 1 > arrCols1.Count() - 1)
+								if (lastColor + 1 > colors.Count() - 1)
 								{
-									thiscolorindex = icounter;
+									color = lastColor;
 								}
 								else
 								{
-									icounter += 1;
-									thiscolorindex = icounter;
-									arrCols2[icounter] = myitem[7];
+									lastColor += 1;
+									color = lastColor;
+									colorClubs[lastColor] = fields[7];
 								}
 							}
-							if (MyClass.vbStartsWith(myitem[2], "07"))
+							if (MyClass.vbStartsWith(fields[2], "07"))
 							{
-								myitem[2] = MyClass.MaskLast5(myitem[2]);
+								fields[2] = MyClass.MaskLast5(fields[2]);
 							}
-							string popupHtml = WebUtility.HtmlEncode(myitem[7]) + "<br><b>" + WebUtility.HtmlEncode(myitem[2]) + "</b><br>" + WebUtility.HtmlEncode(myitem[3]) + "<br>" + WebUtility.HtmlEncode(myitem[5]) + " M/M<br>" + WebUtility.HtmlEncode(myitem[4]) + " KM<br><img src=\"" + WebUtility.HtmlEncode(myitem[6]) + "\" style=\"width: 100px;\">";
-							mypolyline += ("var endLatLng = L.latLng(#s1, #s2); L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());").Replace("#s1", JsNumber(myitem[0])).Replace("#s2", JsNumber(myitem[1])).Replace("#s3", JsText(popupHtml)).Replace("#s4", arrCols1[thiscolorindex]);
+							string popupHtml = WebUtility.HtmlEncode(fields[7]) + "<br><b>" + WebUtility.HtmlEncode(fields[2]) + "</b><br>" + WebUtility.HtmlEncode(fields[3]) + "<br>" + WebUtility.HtmlEncode(fields[5]) + " M/M<br>" + WebUtility.HtmlEncode(fields[4]) + " KM<br><img src=\"" + WebUtility.HtmlEncode(fields[6]) + "\" style=\"width: 100px;\">";
+							markers += ("var endLatLng = L.latLng(#s1, #s2); L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());").Replace("#s1", JsNumber(fields[0])).Replace("#s2", JsNumber(fields[1])).Replace("#s3", JsText(popupHtml)).Replace("#s4", colors[color]);
 						}
 					}
 				}
@@ -137,7 +137,7 @@ namespace MELVOTIX
         startMarker.openPopup();
     </script>
 </body>
-</html>".Replace("@sMm@#@", mypolyline).Replace("@sMm@lat1@", JsNumber(App.onlinemap_lat1)).Replace("@sMm@lng1@", JsNumber(App.onlinemap_lng1)).Replace("@sMm@from@", JsText(WebUtility.HtmlEncode(App.onlinemap_from)))
+</html>".Replace("@sMm@#@", markers).Replace("@sMm@lat1@", JsNumber(App.onlinemap_lat1)).Replace("@sMm@lng1@", JsNumber(App.onlinemap_lng1)).Replace("@sMm@from@", JsText(WebUtility.HtmlEncode(App.onlinemap_from)))
 			};
 
 			MapWebView.Source = htmlSource;

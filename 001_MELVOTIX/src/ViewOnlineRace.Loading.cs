@@ -133,7 +133,7 @@ namespace MELVOTIX {
 									lblPBack.Text = Localization.Instance["count"] + " " + pigeonCounter.ToString() + " " + Localization.Instance["pigeon_of"] + " " + App.selectedrace4online.pigeoncount.ToString() + " " + Localization.Instance["n_of_png"];
 								});
 
-								string ssLanguage = Preferences.Get("language", "fa");
+								string lang = Preferences.Get("language", "fa");
 								for (int i = 0; i < raceonline.Count; i++)
 							{
 								raceonline[i].usertell = MyClass.MaskLast5(raceonline[i].usertell);
@@ -265,7 +265,7 @@ namespace MELVOTIX {
 									}
 
 
-									if (ssLanguage == "ar")
+									if (lang == "ar")
 									{
 										try
 										{
@@ -307,7 +307,7 @@ namespace MELVOTIX {
 
 									}
 									else
-										if (ssLanguage == "en")
+										if (lang == "en")
 									{
 										try
 										{
@@ -353,11 +353,11 @@ namespace MELVOTIX {
 
 									try
 									{
-										if (int.Parse(  pikPage.SelectedIndex+"")<0 || pikPage.Items.Count==0 || pikPage.Items.Count * 100 < pigeonCounter)
+										if (pikPage.SelectedIndex<0 || pikPage.Items.Count==0 || pikPage.Items.Count * 100 < pigeonCounter)
 										{ 
 											Console.Write("LastSelectedIndex=");
 										Console.WriteLine(pikPage.SelectedIndex);
-											int ssSelectedIndex = int.Parse(pikPage.SelectedIndex + "");
+											int ssSelectedIndex = pikPage.SelectedIndex;
 											if (ssSelectedIndex < 0) { ssSelectedIndex = 0; }
 											IsUserSelected = false;
 											Device.BeginInvokeOnMainThread(() => {
@@ -550,7 +550,7 @@ namespace MELVOTIX {
 									lblPBack.Text = Localization.Instance["count"] + " " + pigeonCounter.ToString() + " " + Localization.Instance["pigeon_of"] + " " + App.selectedrace4online.pigeoncount.ToString() + " " + Localization.Instance["n_of_png"];
 								});
 
-								string ssLanguage = Preferences.Get("language", "fa");
+								string lang = Preferences.Get("language", "fa");
 								for (int i = 0; i < raceonline.Count; i++)
 								{
 									raceonline[i].usertell = MyClass.MaskLast5(raceonline[i].usertell);
@@ -682,7 +682,7 @@ namespace MELVOTIX {
 									}
 
 
-									if (ssLanguage == "ar")
+									if (lang == "ar")
 									{
 										try
 										{
@@ -724,7 +724,7 @@ namespace MELVOTIX {
 
 									}
 									else
-										if (ssLanguage == "en")
+										if (lang == "en")
 									{
 										try
 										{
@@ -769,11 +769,11 @@ namespace MELVOTIX {
 
 								try
 								{
-									if (int.Parse(pikPage.SelectedIndex + "") < 0 || pikPage.Items.Count == 0 || pikPage.Items.Count * 100 < pigeonCounter)
+									if (pikPage.SelectedIndex < 0 || pikPage.Items.Count == 0 || pikPage.Items.Count * 100 < pigeonCounter)
 									{
 										Console.Write("LastSelectedIndex=");
 										Console.WriteLine(pikPage.SelectedIndex);
-										int ssSelectedIndex = int.Parse(pikPage.SelectedIndex + "");
+										int ssSelectedIndex = pikPage.SelectedIndex;
 										if (ssSelectedIndex < 0) { ssSelectedIndex = 0; }
 										IsUserSelected = false;
 										Device.BeginInvokeOnMainThread(() => {

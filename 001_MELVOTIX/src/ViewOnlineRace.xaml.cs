@@ -138,76 +138,76 @@ namespace MELVOTIX
                 {
                     return;
                 }
-                TapGestureRecognizer tg = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
-                if (tg == null)
+                TapGestureRecognizer tap = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
+                if (tap == null)
                 {
                     return;
                 }
-                var SelectedTag = tg.CommandParameter.ToString();
-                if (string.IsNullOrEmpty(SelectedTag))
+                var parameter = tap.CommandParameter.ToString();
+                if (string.IsNullOrEmpty(parameter))
                 {
                     return;
                 }
 
-                int SelectedIndex = int.Parse(SelectedTag);
+                int row = int.Parse(parameter);
 
-                if (SelectedIndex < 1) return;
-                SelectedIndex -= 1;
+                if (row < 1) return;
+                row -= 1;
 
-                SelectedRow = SelectedIndex;
+                SelectedRow = row;
 
-                if (SelectedIndex == 0)
+                if (row == 0)
                 {
                     this.lblPopRotbe.Text = Localization.Instance["no111"];
 
                 }
-                else if (SelectedIndex == 1)
+                else if (row == 1)
                 {
                     this.lblPopRotbe.Text = Localization.Instance["no222"];
 
                 }
-                else if (SelectedIndex == 2)
+                else if (row == 2)
                 {
                     this.lblPopRotbe.Text = Localization.Instance["no333"];
 
                 }
                 else
                 {
-                    this.lblPopRotbe.Text = (SelectedIndex + 1).ToString();
+                    this.lblPopRotbe.Text = (row + 1).ToString();
 
                 }
 
-                this.imgPigeonPop.Source = raceonline[SelectedIndex].pigeonimg;
-                this.imgUserPop.Source = raceonline[SelectedIndex].userimg;
+                this.imgPigeonPop.Source = raceonline[row].pigeonimg;
+                this.imgUserPop.Source = raceonline[row].userimg;
 
-                this.lblPopPigeonName.Text = raceonline[SelectedIndex].pigeonname;
-                this.lblPopMorabi.Text = raceonline[SelectedIndex].username;
-                this.lblPopBashgah.Text = raceonline[SelectedIndex].clubname;
+                this.lblPopPigeonName.Text = raceonline[row].pigeonname;
+                this.lblPopMorabi.Text = raceonline[row].username;
+                this.lblPopBashgah.Text = raceonline[row].clubname;
 
-                this.lblPopPigeonPelakA.Text = raceonline[SelectedIndex].sall;
-                this.lblPopPigeonPelakB.Text = raceonline[SelectedIndex].ringcountry;
-                this.lblPopPigeonPelakC.Text = raceonline[SelectedIndex].pelak;
-                this.lblPopPigeonPelakD.Text = raceonline[SelectedIndex].ringcolor;
+                this.lblPopPigeonPelakA.Text = raceonline[row].sall;
+                this.lblPopPigeonPelakB.Text = raceonline[row].ringcountry;
+                this.lblPopPigeonPelakC.Text = raceonline[row].pelak;
+                this.lblPopPigeonPelakD.Text = raceonline[row].ringcolor;
 
-                this.lblPopPigeonColor.Text = raceonline[SelectedIndex].pigeoncolor;
+                this.lblPopPigeonColor.Text = raceonline[row].pigeoncolor;
                 this.lblPopPigeonGender.Text = Localization.Instance["unknow"];
 
-                String sLocal = Preferences.Get("language", "fa");
-                if (!String.IsNullOrEmpty(raceonline[SelectedIndex].gender))
+                String lang = Preferences.Get("language", "fa");
+                if (!String.IsNullOrEmpty(raceonline[row].gender))
                 {
-                    if (raceonline[SelectedIndex].gender.ToLower() == "gender0.png")
+                    if (raceonline[row].gender.ToLower() == "gender0.png")
                     {
                         this.lblPopPigeonGender.Text = Localization.Instance["female"];
 
                     }
-                    else if (raceonline[SelectedIndex].gender.ToLower() == "gender1.png")
+                    else if (raceonline[row].gender.ToLower() == "gender1.png")
                     {
                         this.lblPopPigeonGender.Text = Localization.Instance["male"];
 
                     }
                     else
                     {
-                        if (sLocal == "fa")
+                        if (lang == "fa")
                         {
                             this.lblPopPigeonGender.Text = App.ListGenderFA[3];
 
@@ -215,14 +215,14 @@ namespace MELVOTIX
                         }
                         else
                         {
-                            if (sLocal == "ar")
+                            if (lang == "ar")
                             {
                                 this.lblPopPigeonGender.Text = App.ListGenderAR[3];
 
                             }
                             else
                             {
-                                if (sLocal == "en")
+                                if (lang == "en")
                                 {
                                     this.lblPopPigeonGender.Text = App.ListGenderEN[3];
 
@@ -235,25 +235,25 @@ namespace MELVOTIX
                 }
 
 
-                this.lblPopMasafat.Text = raceonline[SelectedIndex].kilometr + " " + Localization.Instance["km"];
-                this.lblPopParvaz.Text = raceonline[SelectedIndex].timerace;
-                this.lblPopSpeedA.Text = raceonline[SelectedIndex].speed + " " + Localization.Instance["in_meter_min"];
-                this.lblPopSpeedB.Text = raceonline[SelectedIndex].speed2 + " " + Localization.Instance["in_km_hour"];
+                this.lblPopMasafat.Text = raceonline[row].kilometr + " " + Localization.Instance["km"];
+                this.lblPopParvaz.Text = raceonline[row].timerace;
+                this.lblPopSpeedA.Text = raceonline[row].speed + " " + Localization.Instance["in_meter_min"];
+                this.lblPopSpeedB.Text = raceonline[row].speed2 + " " + Localization.Instance["in_km_hour"];
 
-                if ((sLocal != "fa") || (MyClass.vbStartsWith(App.Mobile, "07")))
+                if ((lang != "fa") || (MyClass.vbStartsWith(App.Mobile, "07")))
                 {
-                    string ssRegDate = MyClass.ConvertToGregorianDate(raceonline[SelectedIndex].enddate) + " " + raceonline[SelectedIndex].endtime;
+                    string endDateTime = MyClass.ConvertToGregorianDate(raceonline[row].enddate) + " " + raceonline[row].endtime;
                     if (MyClass.vbStartsWith(App.Mobile, "07"))
                     {
-                        ssRegDate = MyClass.SubtractMinutes(ssRegDate, App.defiqtime);
+                        endDateTime = MyClass.SubtractMinutes(endDateTime, App.defiqtime);
                     }
-                    this.lblPopDatetime.Text = ssRegDate;
+                    this.lblPopDatetime.Text = endDateTime;
                 }
                 else
                 {
-                    this.lblPopDatetime.Text = raceonline[SelectedIndex].enddate + " " + raceonline[SelectedIndex].endtime;
+                    this.lblPopDatetime.Text = raceonline[row].enddate + " " + raceonline[row].endtime;
                 }
-                if (MyClass.vbLength(raceonline[SelectedIndex].device) > 5)
+                if (MyClass.vbLength(raceonline[row].device) > 5)
                 {
                     this.lblPopSabt.Text = Localization.Instance["by_renletix"];
                 }
@@ -586,27 +586,27 @@ namespace MELVOTIX
                 {
                     return;
                 }
-                TapGestureRecognizer tg = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
-                if (tg == null)
+                TapGestureRecognizer tap = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
+                if (tap == null)
                 {
                     return;
                 }
-                var SelectedTag = tg.CommandParameter.ToString();
-                if (string.IsNullOrEmpty(SelectedTag))
+                var parameter = tap.CommandParameter.ToString();
+                if (string.IsNullOrEmpty(parameter))
                 {
                     return;
                 }
 
-                int SelectedIndex = int.Parse(SelectedTag);
+                int row = int.Parse(parameter);
 
-                if (SelectedIndex < 1) return;
+                if (row < 1) return;
 
-                SelectedIndex -= 1;
+                row -= 1;
 
                 App.rUserPigeonReq = "raceonline4user";
                 App.rUserPigeonId = App.selectedrace4online.id;
-                App.rUserPigeonTell = raceusers[SelectedIndex].tell;
-                App.rUserPigeonTitle = Localization.Instance["race"] + " " + App.selectedrace4online.onvanmosabeghe + Environment.NewLine + Localization.Instance["pigeons"] + " " + raceusers[SelectedIndex].name;
+                App.rUserPigeonTell = raceusers[row].tell;
+                App.rUserPigeonTitle = Localization.Instance["race"] + " " + App.selectedrace4online.onvanmosabeghe + Environment.NewLine + Localization.Instance["pigeons"] + " " + raceusers[row].name;
                 await Navigation.PushModalAsync(new ViewOnlineRacePigeon(), App.animationTF);
 
             }

@@ -92,7 +92,7 @@ namespace MELVOTIX
                                     lblPBack.Text = Localization.Instance["count"] + " " + pigeonCounter.ToString() + " " + Localization.Instance["pigeon_of"] + " " + App.selectedrace4online.pigeoncount.ToString() + " " + Localization.Instance["n_of_png"];
                                 });
 
-                                String currentLng1 = Preferences.Get("language", "fa");
+                                String lang = Preferences.Get("language", "fa");
                                 for (int i = 0; i < raceonline.Count; i++)
                                 {
                                     if (((i + 1) % 2) == 0)
@@ -249,7 +249,7 @@ namespace MELVOTIX
                                         }
                                     }
 
-                                    if (currentLng1 == "ar")
+                                    if (lang == "ar")
                                     {
                                         try
                                         {
@@ -285,7 +285,7 @@ namespace MELVOTIX
                                             raceonline[i].pigeoncolor = "...";
                                         }
                                     }
-                                    else if (currentLng1 == "en")
+                                    else if (lang == "en")
                                     {
                                         try
                                         {

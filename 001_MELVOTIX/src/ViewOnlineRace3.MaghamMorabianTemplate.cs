@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace MELVOTIX {
     public partial class ViewOnlineRace3 : ContentPage {
-        private sealed partial class aam {
+        private sealed partial class MaghamMorabianTemplate {
             internal object LoadDataTemplate() {
                 var stackMain = new StackLayout();
                 stackMain.SetValue(StackLayout.OrientationProperty, StackOrientation.Vertical);

@@ -148,7 +148,7 @@ namespace MELVOTIX
                                     {
                                         lblPBack.Text = Localization.Instance["count"] + " " + pigeonCounter.ToString() + " " + Localization.Instance["pigeon_of"] + " " + App.selectedrace4online.pigeoncount.ToString() + " " + Localization.Instance["n_of_png"];
                                     });
-                                    string id = Preferences.Get("language", "fa");
+                                    string lang = Preferences.Get("language", "fa");
                                     for (int i = 0; i < raceonline.Count; i++)
                                     {
                                         //row color
@@ -307,7 +307,7 @@ namespace MELVOTIX
                                             }
                                         }
 
-                                        if (id == "ar")
+                                        if (lang == "ar")
                                         {
                                             try
                                             {
@@ -336,7 +336,7 @@ namespace MELVOTIX
                                             }
                                         }
                                         else
-                                        if (id == "en")
+                                        if (lang == "en")
                                         {
                                             try
                                             {

@@ -43,11 +43,11 @@ namespace MELVOTIX
             InitializeComponent();
             DataTemplate raceItemTemplate = CreateRaceItemTemplate();
             clv1.ItemTemplate = new DataTemplate(() => ((ViewCell)raceItemTemplate.CreateContent()).View);
-            clv2.ItemTemplate = new DataTemplate(new aam { root = this }.LoadDataTemplate);
+            clv2.ItemTemplate = new DataTemplate(new MaghamMorabianTemplate { root = this }.LoadDataTemplate);
             changeTAB(0);
         }
 
-        private sealed partial class aam
+        private sealed partial class MaghamMorabianTemplate
         {
             internal ViewOnlineRace3 root;
         }

@@ -426,18 +426,18 @@ namespace MELVOTIX
             try
             {
                 if (sender == null) { return; }
-                var aa = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
-                if (aa == null) { return; }
-                string bb = aa.CommandParameter.ToString();
-                if (string.IsNullOrEmpty(bb)) { return; }
-                int cc = Int32.Parse(bb);
-                if (cc < 1) { return; }
-                cc--;
+                var tap = (TapGestureRecognizer)((StackLayout)sender).GestureRecognizers[0];
+                if (tap == null) { return; }
+                string parameter = tap.CommandParameter.ToString();
+                if (string.IsNullOrEmpty(parameter)) { return; }
+                int row = Int32.Parse(parameter);
+                if (row < 1) { return; }
+                row--;
                 App.rUserPigeonReq = "raceonline4user";
                 App.rUserPigeonId = App.selectedrace4online.id;
-                App.rUserPigeonTell = raceusers[cc].tell;
+                App.rUserPigeonTell = raceusers[row].tell;
                 App.rUserPigeonTitle = Localization.Instance["race"] + " " + App.selectedrace4online.onvanmosabeghe + Environment.NewLine
-                    + Localization.Instance["pigeons"] + " " + raceusers[cc].name;
+                    + Localization.Instance["pigeons"] + " " + raceusers[row].name;
                 await Navigation.PushModalAsync(new ViewOnlineRacePigeon(), App.animationTF);
             }
             catch { }
@@ -598,77 +598,77 @@ namespace MELVOTIX
             try
             {
                 if (sender == null) { return; }
-                var aa = (TapGestureRecognizer)((Grid)sender).GestureRecognizers[0];
-                if (aa == null) { return; }
-                string bb = aa.CommandParameter.ToString();
-                if (string.IsNullOrEmpty(bb)) { return; }
-                int cc = Int32.Parse(bb);
-                if (cc < 1) { return; }
-                cc--;
-                SelectedRow = cc;
-                if (cc == 0)
+                var tap = (TapGestureRecognizer)((Grid)sender).GestureRecognizers[0];
+                if (tap == null) { return; }
+                string parameter = tap.CommandParameter.ToString();
+                if (string.IsNullOrEmpty(parameter)) { return; }
+                int row = Int32.Parse(parameter);
+                if (row < 1) { return; }
+                row--;
+                SelectedRow = row;
+                if (row == 0)
                 {
                     lblPopRotbe.Text = Localization.Instance["no111"];
                 }
-                else if (cc == 1)
+                else if (row == 1)
                 {
                     lblPopRotbe.Text = Localization.Instance["no222"];
                 }
-                else if (cc == 2)
+                else if (row == 2)
                 {
                     lblPopRotbe.Text = Localization.Instance["no333"];
                 }
                 else
                 {
-                    lblPopRotbe.Text = (cc + 1).ToString();
+                    lblPopRotbe.Text = (row + 1).ToString();
                 }
-                imgPigeonPop.Source = raceonline[cc].pigeonimg;
-                imgUserPop.Source = raceonline[cc].userimg;
-                lblPopPigeonName.Text = raceonline[cc].pigeonname;
-                lblPopMorabi.Text = raceonline[cc].username;
-                lblPopBashgah.Text = raceonline[cc].clubname;
-                lblPopPigeonPelakA.Text = raceonline[cc].sall;
-                lblPopPigeonPelakB.Text = raceonline[cc].ringcountry;
-                lblPopPigeonPelakC.Text = raceonline[cc].pelak;
-                lblPopPigeonPelakD.Text = raceonline[cc].ringcolor;
-                lblPopPigeonColor.Text = raceonline[cc].pigeoncolor;
+                imgPigeonPop.Source = raceonline[row].pigeonimg;
+                imgUserPop.Source = raceonline[row].userimg;
+                lblPopPigeonName.Text = raceonline[row].pigeonname;
+                lblPopMorabi.Text = raceonline[row].username;
+                lblPopBashgah.Text = raceonline[row].clubname;
+                lblPopPigeonPelakA.Text = raceonline[row].sall;
+                lblPopPigeonPelakB.Text = raceonline[row].ringcountry;
+                lblPopPigeonPelakC.Text = raceonline[row].pelak;
+                lblPopPigeonPelakD.Text = raceonline[row].ringcolor;
+                lblPopPigeonColor.Text = raceonline[row].pigeoncolor;
                 lblPopPigeonGender.Text = Localization.Instance["unknow"];
-                var lll = Preferences.Get("language", "fa");
-                if (raceonline[cc].gender != null && raceonline[cc].gender != "")
+                var lang = Preferences.Get("language", "fa");
+                if (raceonline[row].gender != null && raceonline[row].gender != "")
                 {
-                    if (raceonline[cc].gender.ToLower() == "gender0.png")
+                    if (raceonline[row].gender.ToLower() == "gender0.png")
                     {
                         lblPopPigeonGender.Text = Localization.Instance["female"];
                     }
-                    else if (raceonline[cc].gender.ToLower() == "gender1.png")
+                    else if (raceonline[row].gender.ToLower() == "gender1.png")
                     {
                         lblPopPigeonGender.Text = Localization.Instance["male"];
                     }
                     else
                     {
-                        if (lll == "fa") { lblPopPigeonGender.Text = App.ListGenderFA[3]; } else 
-                        if (lll == "ar") { lblPopPigeonGender.Text = App.ListGenderAR[3]; } else 
-                        if (lll == "en") { lblPopPigeonGender.Text = App.ListGenderEN[3]; } 
+                        if (lang == "fa") { lblPopPigeonGender.Text = App.ListGenderFA[3]; } else 
+                        if (lang == "ar") { lblPopPigeonGender.Text = App.ListGenderAR[3]; } else 
+                        if (lang == "en") { lblPopPigeonGender.Text = App.ListGenderEN[3]; } 
                     }
                 }
-                lblPopMasafat.Text = raceonline[cc].kilometr + " " + Localization.Instance["km"];
-                lblPopParvaz.Text = raceonline[cc].timerace;
-                lblPopSpeedA.Text = raceonline[cc].speed + " " + Localization.Instance["in_meter_min"];
-                lblPopSpeedB.Text = raceonline[cc].speed2 + " " + Localization.Instance["in_km_hour"];
-                if (lll != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
+                lblPopMasafat.Text = raceonline[row].kilometr + " " + Localization.Instance["km"];
+                lblPopParvaz.Text = raceonline[row].timerace;
+                lblPopSpeedA.Text = raceonline[row].speed + " " + Localization.Instance["in_meter_min"];
+                lblPopSpeedB.Text = raceonline[row].speed2 + " " + Localization.Instance["in_km_hour"];
+                if (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
                 {
-                    var defrr = MyClass.ConvertToGregorianDate(raceonline[cc].enddate) + " " + raceonline[cc].endtime;
+                    var endDateTime = MyClass.ConvertToGregorianDate(raceonline[row].enddate) + " " + raceonline[row].endtime;
                     if (MyClass.vbStartsWith(App.Mobile, "07"))
                     {
-                        defrr = MyClass.SubtractMinutes(defrr, App.defiqtime);
+                        endDateTime = MyClass.SubtractMinutes(endDateTime, App.defiqtime);
                     }
-                    lblPopDatetime.Text = defrr;
+                    lblPopDatetime.Text = endDateTime;
                 }
                 else
                 {
-                    lblPopDatetime.Text = raceonline[cc].enddate + " " + raceonline[cc].endtime;
+                    lblPopDatetime.Text = raceonline[row].enddate + " " + raceonline[row].endtime;
                 }
-                if (MyClass.vbLength(raceonline[cc].device) > 5)
+                if (MyClass.vbLength(raceonline[row].device) > 5)
                 {
                     lblPopSabt.Text = Localization.Instance["by_renletix"];
                 }

@@ -51,30 +51,30 @@ namespace MELVOTIX
             ai1.IsVisible = true;
             part_retry.IsVisible = false;
             part_view.IsVisible = true;
-            var locs = "";
+            var markers = "";
 
             string[] colors = { "#ff0000", "#ff00ff", "#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" };
-            var xi = 100;
+            var color = 100;
             try
             {
-                foreach (var xi1 in App.onlinemap_allgps.Split(';'))
+                foreach (var entry in App.onlinemap_allgps.Split(';'))
                 {
-                    if (xi1.vbContain(","))
+                    if (entry.vbContain(","))
                     {
-                        var dd = xi1.Split(',');
+                        var fields = entry.Split(',');
                         string lat, lng;
-                        if (dd.Count() > 6 && TryJsNumber(dd[0], out lat) && TryJsNumber(dd[1], out lng))
+                        if (fields.Count() > 6 && TryJsNumber(fields[0], out lat) && TryJsNumber(fields[1], out lng))
                         {
-                            xi += 1;
-                            if (xi > 13)
-                                xi = 0;
-                            if (dd[2].vbStartsWith("07"))
-                                dd[2] = dd[2].MaskLast5();
-                            locs += "var endLatLng = L.latLng(#s1, #s2); L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());"
+                            color += 1;
+                            if (color > 13)
+                                color = 0;
+                            if (fields[2].vbStartsWith("07"))
+                                fields[2] = fields[2].MaskLast5();
+                            markers += "var endLatLng = L.latLng(#s1, #s2); L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());"
                                 .Replace("#s1", lat)
                                 .Replace("#s2", lng)
-                                .Replace("#s3", JsString("<b>" + WebUtility.HtmlEncode(dd[2]) + "</b><br>" + WebUtility.HtmlEncode(dd[3]) + "<br>" + WebUtility.HtmlEncode(dd[5]) + " M/M<br>" + WebUtility.HtmlEncode(dd[4]) + " KM<br>" + "<img src=\"" + WebUtility.HtmlEncode(dd[6]) + "\" style=\"width: 100px;\">"))
-                                .Replace("#s4", colors[xi]);
+                                .Replace("#s3", JsString("<b>" + WebUtility.HtmlEncode(fields[2]) + "</b><br>" + WebUtility.HtmlEncode(fields[3]) + "<br>" + WebUtility.HtmlEncode(fields[5]) + " M/M<br>" + WebUtility.HtmlEncode(fields[4]) + " KM<br>" + "<img src=\"" + WebUtility.HtmlEncode(fields[6]) + "\" style=\"width: 100px;\">"))
+                                .Replace("#s4", colors[color]);
                         }
                     }
                 }
@@ -118,7 +118,7 @@ namespace MELVOTIX
     </script>
 </body>
 </html>"
-.Replace("@sMm@#@", locs)
+.Replace("@sMm@#@", markers)
 .Replace("@sMm@lat1@", JsNumber(App.onlinemap_lat1))
 .Replace("@sMm@lng1@", JsNumber(App.onlinemap_lng1))
 .Replace("@sMm@from@", JsString(WebUtility.HtmlEncode(App.onlinemap_from)))

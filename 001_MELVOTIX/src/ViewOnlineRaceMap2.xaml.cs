@@ -46,28 +46,28 @@ namespace MELVOTIX
             part_retry.IsVisible = false;
             part_view.IsVisible = true;
 
-            string _allm = "";
+            string markers = "";
             string[] colors = { "#ff0000", "#ff00ff","#00ff00", "#0000ff", "#ff0000", "#00ee00", "#0000ff", "#990000", "#008800", "#000099", "#999900", "#990099", "#009999", "#999999" };
-            int ci = 100;
+            int color = 100;
 
             try
             {
-                foreach (string onem in App.onlinemap_allgps.Split(';'))
+                foreach (string entry in App.onlinemap_allgps.Split(';'))
                 {
 
-                    if (vbContain(onem, ","))
+                    if (vbContain(entry, ","))
                     {
-                        var twom = onem.Split(',');
-                        if (twom.Count() > 6)
+                        var fields = entry.Split(',');
+                        if (fields.Count() > 6)
                         {
-                            ci = ci + 1;
-                            if (ci > 13)
-                                ci = 0;
+                            color = color + 1;
+                            if (color > 13)
+                                color = 0;
 
-                            if (vbStartsWith(twom[2], "07"))
-                                twom[2] = MaskLast5(twom[2]);
+                            if (vbStartsWith(fields[2], "07"))
+                                fields[2] = MaskLast5(fields[2]);
 
-                            _allm = _allm + "var endLatLng = L.latLng('#s1', '#s2'); L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());".Replace("#s1", JsEscape(twom[0])).Replace("#s2", JsEscape(twom[1])).Replace("#s3", JsEscape("<b>" + System.Net.WebUtility.HtmlEncode(twom[2]) + "</b><br>" + System.Net.WebUtility.HtmlEncode(twom[3]) + "<br>" + System.Net.WebUtility.HtmlEncode(twom[5]) + " M/M<br>" + System.Net.WebUtility.HtmlEncode(twom[4]) + " KM<br><img src=\"" + System.Net.WebUtility.HtmlEncode(twom[6]) + "\" style=\"width: 100px;\">")).Replace("#s4", colors[ci]);
+                            markers = markers + "var endLatLng = L.latLng('#s1', '#s2'); L.marker(endLatLng).addTo(map).bindPopup('#s3', { className: \"popup-end\" }).openPopup(); map.fitBounds(L.polyline([startLatLng, endLatLng], { color: '#s4' }).addTo(map).getBounds());".Replace("#s1", JsEscape(fields[0])).Replace("#s2", JsEscape(fields[1])).Replace("#s3", JsEscape("<b>" + System.Net.WebUtility.HtmlEncode(fields[2]) + "</b><br>" + System.Net.WebUtility.HtmlEncode(fields[3]) + "<br>" + System.Net.WebUtility.HtmlEncode(fields[5]) + " M/M<br>" + System.Net.WebUtility.HtmlEncode(fields[4]) + " KM<br><img src=\"" + System.Net.WebUtility.HtmlEncode(fields[6]) + "\" style=\"width: 100px;\">")).Replace("#s4", colors[color]);
 
                         }
                     }
@@ -118,7 +118,7 @@ namespace MELVOTIX
         startMarker.openPopup();
     </script>
 </body>
-</html>".Replace("@sMm@#@", _allm).Replace("@sMm@lat1@", JsEscape(App.onlinemap_lat1)).Replace("@sMm@lng1@", JsEscape(App.onlinemap_lng1)).Replace("@sMm@from@", JsEscape(System.Net.WebUtility.HtmlEncode(App.onlinemap_from))).Replace("@sMm@mabda@", Localization.Instance["mabda"]);
+</html>".Replace("@sMm@#@", markers).Replace("@sMm@lat1@", JsEscape(App.onlinemap_lat1)).Replace("@sMm@lng1@", JsEscape(App.onlinemap_lng1)).Replace("@sMm@from@", JsEscape(System.Net.WebUtility.HtmlEncode(App.onlinemap_from))).Replace("@sMm@mabda@", Localization.Instance["mabda"]);
         
             MapWebView.Source = htmlSource;
 

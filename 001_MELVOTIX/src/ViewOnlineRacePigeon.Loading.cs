@@ -15,7 +15,7 @@ namespace MELVOTIX
 
         private async Task LoadPigeons()
         {
-            string sslang = Preferences.Get("language", "fa");
+            string lang = Preferences.Get("language", "fa");
 
             ai1.IsVisible = true;
             sttab1.IsVisible = false;
@@ -231,7 +231,7 @@ namespace MELVOTIX
                                     }
                                 }
 
-                                if (sslang == "ar")
+                                if (lang == "ar")
                                 {
                                     try
                                     {
@@ -252,7 +252,7 @@ namespace MELVOTIX
                                     }
 
                                 }
-                                else if (sslang == "en")
+                                else if (lang == "en")
                                 {
                                     try
                                     {
@@ -380,7 +380,7 @@ namespace MELVOTIX
 
         private async Task<int> LoadCachedPigeons()
         {
-            string sslang = Preferences.Get("language", "fa");
+            string lang = Preferences.Get("language", "fa");
 
             string XKeyRec = App.rUserPigeonReq + App.rUserPigeonId.ToString() + App.rUserPigeonTell + App.SelectedYear;
             string ssCache = String.Empty;
@@ -616,7 +616,7 @@ namespace MELVOTIX
                                     }
                                 }
 
-                                if (sslang == "ar")
+                                if (lang == "ar")
                                 {
                                     try
                                     {
@@ -637,7 +637,7 @@ namespace MELVOTIX
                                     }
 
                                 }
-                                else if (sslang == "en")
+                                else if (lang == "en")
                                 {
                                     try
                                     {
@@ -802,76 +802,76 @@ namespace MELVOTIX
 
                 StackLayout OriginalSender = (StackLayout)sender;
 
-                TapGestureRecognizer o = (TapGestureRecognizer)OriginalSender.GestureRecognizers[0];
+                TapGestureRecognizer tap = (TapGestureRecognizer)OriginalSender.GestureRecognizers[0];
 
-                if (o == null)
+                if (tap == null)
                 {
                     return;
                 }
 
                 //--------
 
-                string sso = o.CommandParameter.ToString();
+                string parameter = tap.CommandParameter.ToString();
 
-                if (String.IsNullOrEmpty(sso))
+                if (String.IsNullOrEmpty(parameter))
                 {
                     return;
 
                 }
 
-                int kindex = int.Parse(sso);
+                int row = int.Parse(parameter);
 
-                if (kindex < 1)
+                if (row < 1)
                 {
                     return;
                 }
 
-                kindex = kindex - 1;
+                row = row - 1;
 
 
-                SelectedRow = kindex;
+                SelectedRow = row;
 
-                if (kindex == 0)
+                if (row == 0)
                 {
                     lblPopRotbe.Text = Localization.Instance["no111"];
                 }
-                else if (kindex == 1)
+                else if (row == 1)
                 {
                     lblPopRotbe.Text = Localization.Instance["no222"];
                 }
-                else if (kindex == 2)
+                else if (row == 2)
                 {
                     lblPopRotbe.Text = Localization.Instance["no333"];
                 }
                 else
                 {
-                    lblPopRotbe.Text = (kindex + 1).ToString();
+                    lblPopRotbe.Text = (row + 1).ToString();
                 }
 
-                imgPigeonPop.Source = raceonline[kindex].pigeonimg;
+                imgPigeonPop.Source = raceonline[row].pigeonimg;
 
-                imgUserPop.Source = raceonline[kindex].userimg;
+                imgUserPop.Source = raceonline[row].userimg;
 
-                lblPopPigeonName.Text = raceonline[kindex].pigeonname;
+                lblPopPigeonName.Text = raceonline[row].pigeonname;
 
-                lblPopMorabi.Text = raceonline[kindex].username;
+                lblPopMorabi.Text = raceonline[row].username;
 
-                lblPopBashgah.Text = raceonline[kindex].clubname;
+                lblPopBashgah.Text = raceonline[row].clubname;
 
-                lblPopPigeonPelakA.Text = raceonline[kindex].sall;
+                lblPopPigeonPelakA.Text = raceonline[row].sall;
 
-                lblPopPigeonPelakB.Text = raceonline[kindex].ringcountry;
+                lblPopPigeonPelakB.Text = raceonline[row].ringcountry;
 
-                lblPopPigeonPelakC.Text = raceonline[kindex].pelak;
+                lblPopPigeonPelakC.Text = raceonline[row].pelak;
 
 
-                string sslang = Preferences.Get("language", "fa");
+                string lang = Preferences.Get("language", "fa");
 
-                if (sslang == "ar")
+                if (lang == "ar")
                 {
                     try
                     {
-                        int iIndex = App.ListRangePelakFA.IndexOf(raceonline[kindex].ringcolor);
+                        int iIndex = App.ListRangePelakFA.IndexOf(raceonline[row].ringcolor);
                         if (iIndex == -1)
                         {
                             lblPopPigeonPelakD.Text = "...";
@@ -888,11 +888,11 @@ namespace MELVOTIX
                     }
 
                 }
-                else if (sslang == "en")
+                else if (lang == "en")
                 {
                     try
                     {
-                        int iIndex = App.ListRangePelakFA.IndexOf(raceonline[kindex].ringcolor);
+                        int iIndex = App.ListRangePelakFA.IndexOf(raceonline[row].ringcolor);
                         if (iIndex == -1)
                         {
                             lblPopPigeonPelakD.Text = "...";
@@ -910,51 +910,51 @@ namespace MELVOTIX
                 }
                 else
                 {
-                    lblPopPigeonPelakD.Text = raceonline[kindex].ringcolor;
+                    lblPopPigeonPelakD.Text = raceonline[row].ringcolor;
 
                 }
 
 
-                lblPopPigeonColor.Text = raceonline[kindex].pigeoncolor;
+                lblPopPigeonColor.Text = raceonline[row].pigeoncolor;
 
                 lblPopPigeonGender.Text = Localization.Instance["unknow"];
 
-                if (!String.IsNullOrEmpty(raceonline[kindex].gender))
+                if (!String.IsNullOrEmpty(raceonline[row].gender))
                 {
-                    if (raceonline[kindex].gender.ToLower() == "gender0.png")
+                    if (raceonline[row].gender.ToLower() == "gender0.png")
                     {
                         lblPopPigeonGender.Text = Localization.Instance["female"];
                     }
 
-                    if (raceonline[kindex].gender.ToLower() == "gender1.png")
+                    if (raceonline[row].gender.ToLower() == "gender1.png")
                     {
                         lblPopPigeonGender.Text = Localization.Instance["male"];
                     }
                 }
 
-                lblPopMasafat.Text = raceonline[kindex].kilometr + " " + Localization.Instance["km"];
+                lblPopMasafat.Text = raceonline[row].kilometr + " " + Localization.Instance["km"];
 
-                lblPopParvaz.Text = raceonline[kindex].timerace;
+                lblPopParvaz.Text = raceonline[row].timerace;
 
-                lblPopSpeedA.Text = raceonline[kindex].speed + " " + Localization.Instance["in_meter_min"];
+                lblPopSpeedA.Text = raceonline[row].speed + " " + Localization.Instance["in_meter_min"];
 
-                lblPopSpeedB.Text = raceonline[kindex].speed2 + " " + Localization.Instance["in_km_hour"];
+                lblPopSpeedB.Text = raceonline[row].speed2 + " " + Localization.Instance["in_km_hour"];
 
-                if (sslang != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
+                if (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
                 {
-                    String xDT = MyClass.ConvertToGregorianDate(raceonline[kindex].enddate) + " " + raceonline[kindex].endtime;
+                    String endDateTime = MyClass.ConvertToGregorianDate(raceonline[row].enddate) + " " + raceonline[row].endtime;
                     if (MyClass.vbStartsWith(App.Mobile, "07"))
                     {
-                        xDT = MyClass.SubtractMinutes(xDT, App.defiqtime);
+                        endDateTime = MyClass.SubtractMinutes(endDateTime, App.defiqtime);
                     }
-                    lblPopDatetime.Text = xDT;
+                    lblPopDatetime.Text = endDateTime;
                 }
                 else
                 {
-                    lblPopDatetime.Text = raceonline[kindex].enddate + " " + raceonline[kindex].endtime;
+                    lblPopDatetime.Text = raceonline[row].enddate + " " + raceonline[row].endtime;
                 }
 
-                if (MyClass.vbLength(raceonline[kindex].device) > 5)
+                if (MyClass.vbLength(raceonline[row].device) > 5)
                 {
                     lblPopSabt.Text = Localization.Instance["by_renletix"];
                 }

@@ -204,40 +204,40 @@ namespace MELVOTIX
             {
                 if (sender == null) return;
                 var stacklayout = (StackLayout)sender;
-                var gestureRecognizer = (TapGestureRecognizer)stacklayout.GestureRecognizers[0];
-                if (gestureRecognizer == null) return;
-                string rq = gestureRecognizer.CommandParameter.ToString();
-                if (string.IsNullOrEmpty(rq)) return;
-                int idd = int.Parse(rq);
-                if (idd < 1) return;
-                idd--;
-                SelectedRow = idd;
-                lblPopRotbe.Text = (idd + 1).ToString();
-                imgPigeonPop.Source = raceonline?[idd].pigeonimg;
-                imgUserPop.Source = raceonline?[idd].userimg;
-                lblPopPigeonName.Text = raceonline?[idd].pigeonname;
-                lblPopMorabi.Text = raceonline?[idd].username;
-                lblPopPigeonPelakA.Text = raceonline?[idd].sall;
-                lblPopPigeonPelakB.Text = raceonline?[idd].ringcountry;
-                lblPopPigeonPelakC.Text = raceonline?[idd].pelak;
-                lblPopPigeonPelakD.Text = raceonline?[idd].ringcolor;
-                lblPopPigeonColor.Text = raceonline?[idd].pigeoncolor;
+                var tap = (TapGestureRecognizer)stacklayout.GestureRecognizers[0];
+                if (tap == null) return;
+                string parameter = tap.CommandParameter.ToString();
+                if (string.IsNullOrEmpty(parameter)) return;
+                int row = int.Parse(parameter);
+                if (row < 1) return;
+                row--;
+                SelectedRow = row;
+                lblPopRotbe.Text = (row + 1).ToString();
+                imgPigeonPop.Source = raceonline?[row].pigeonimg;
+                imgUserPop.Source = raceonline?[row].userimg;
+                lblPopPigeonName.Text = raceonline?[row].pigeonname;
+                lblPopMorabi.Text = raceonline?[row].username;
+                lblPopPigeonPelakA.Text = raceonline?[row].sall;
+                lblPopPigeonPelakB.Text = raceonline?[row].ringcountry;
+                lblPopPigeonPelakC.Text = raceonline?[row].pelak;
+                lblPopPigeonPelakD.Text = raceonline?[row].ringcolor;
+                lblPopPigeonColor.Text = raceonline?[row].pigeoncolor;
                 lblPopPigeonGender.Text = Localization.Instance["unknow"];
-                if (!string.IsNullOrEmpty(raceonline?[idd].gender))
+                if (!string.IsNullOrEmpty(raceonline?[row].gender))
                 {
-                    if (MELVOTIX.Models.MyClass.vbLower((raceonline?[idd].gender ?? "")) == "gender0.png") lblPopPigeonGender.Text = Localization.Instance["female"];
-                    if (MELVOTIX.Models.MyClass.vbLower((raceonline?[idd].gender ?? "")) == "gender1.png") lblPopPigeonGender.Text = Localization.Instance["male"];
+                    if (MELVOTIX.Models.MyClass.vbLower((raceonline?[row].gender ?? "")) == "gender0.png") lblPopPigeonGender.Text = Localization.Instance["female"];
+                    if (MELVOTIX.Models.MyClass.vbLower((raceonline?[row].gender ?? "")) == "gender1.png") lblPopPigeonGender.Text = Localization.Instance["male"];
                 }
-                lblPopMasafat.Text = raceonline?[idd].kilometr + " " + Localization.Instance["km"];
-                lblPopSpeedA.Text = raceonline?[idd].speed + " " + Localization.Instance["in_meter_min"];
-                lblPopSpeedB.Text = raceonline?[idd].speed2 + " " + Localization.Instance["in_km_hour"];
+                lblPopMasafat.Text = raceonline?[row].kilometr + " " + Localization.Instance["km"];
+                lblPopSpeedA.Text = raceonline?[row].speed + " " + Localization.Instance["in_meter_min"];
+                lblPopSpeedB.Text = raceonline?[row].speed2 + " " + Localization.Instance["in_km_hour"];
                 if (Preferences.Get("language", "fa") != "fa" && !MyClass.vbStartsWith(App.Mobile, "07"))
                 {
-                    var yy = MELVOTIX.Models.MyClass.ConvertToGregorianDate(raceonline?[idd].enddate ?? "") + " " + raceonline?[idd].endtime;
-                    if (MELVOTIX.Models.MyClass.vbStartsWith(App.Mobile, "07")) yy = MyClass.SubtractMinutes(yy, App.defiqtime);
-                    lblPopDatetime.Text = yy;
+                    var endDateTime = MELVOTIX.Models.MyClass.ConvertToGregorianDate(raceonline?[row].enddate ?? "") + " " + raceonline?[row].endtime;
+                    if (MELVOTIX.Models.MyClass.vbStartsWith(App.Mobile, "07")) endDateTime = MyClass.SubtractMinutes(endDateTime, App.defiqtime);
+                    lblPopDatetime.Text = endDateTime;
                 }
-                else lblPopDatetime.Text = raceonline?[idd].enddate + " " + raceonline?[idd].endtime;
+                else lblPopDatetime.Text = raceonline?[row].enddate + " " + raceonline?[row].endtime;
                 boxDOD.IsVisible = true;
                 PigeonPopup.IsVisible = true;
                 await PigeonPopup.FadeTo(1, 50);
