@@ -13,7 +13,7 @@ namespace MELVOTIX
 {
 	public partial class ViewOnlineMajma : ContentPage
 	{
-		private void dim()
+		private void ToggleStateColor()
 		{
 			if (lblVaziatR.TextColor == Color.Green)
 			{

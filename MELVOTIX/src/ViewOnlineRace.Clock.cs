@@ -31,7 +31,7 @@ namespace MELVOTIX
                 });
             }        
         }
-        private void BlinkVaziatR()
+        private void ToggleStateColor()
         {
             if (lblVaziatR.TextColor == Color.Green)
             {

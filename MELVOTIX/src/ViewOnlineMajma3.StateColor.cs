@@ -16,7 +16,7 @@ namespace MELVOTIX
     /// </summary>
     public partial class ViewOnlineMajma3 : ContentPage
     {
-        private void dpl()
+        private void ToggleStateColor()
         {
 
             if (lblVaziatR.TextColor == Color.Green)
