@@ -1023,8 +1023,6 @@ namespace MELVOTIX
             Localization.Instance.SetLanguage(langCode, true);
             App.lang = langCode;
             MessagingCenter.Unsubscribe<object>(this, "LanguageChanged");
-            Timer1.Stop();
-            Timer1.Elapsed -= OnTimer1Elapsed;
             var fg = new MainPage();
             Application.Current.MainPage = fg;
         }
