@@ -81,8 +81,8 @@ namespace MELVOTIX
 </html>"
             .Replace("@[#lat#]", App.ViewMapLat)
             .Replace("@[#lng#]", App.ViewMapLng)
-            .Replace("@[#name#]", EscapeForPopup(App.ViewMapName))
-            .Replace("@[#tell#]", EscapeForPopup(App.ViewMapTell))
+            .Replace("@[#name#]", ViewOnlineRahkeshMap.JsText(App.ViewMapName))
+            .Replace("@[#tell#]", ViewOnlineRahkeshMap.JsText(App.ViewMapTell))
             ;
 
 
@@ -96,16 +96,6 @@ namespace MELVOTIX
         {
             isfirsttime = true;
             OnAppearing();
-        }
-
-        private static string EscapeForPopup(string value)
-        {
-            return System.Net.WebUtility.HtmlEncode(value ?? string.Empty)
-                .Replace("\\", "\\\\")
-                .Replace("\r", "\\r")
-                .Replace("\n", "\\n")
-                .Replace("\u2028", "\\u2028")
-                .Replace("\u2029", "\\u2029");
         }
     }
 }

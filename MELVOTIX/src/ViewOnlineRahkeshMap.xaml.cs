@@ -121,7 +121,7 @@ namespace MELVOTIX
             }
             return "0";
         }
-        private static string JsText(string value)
+        internal static string JsText(string value)
         {
             if (value == null) { return string.Empty; }
             return WebUtility.HtmlEncode(value)
