@@ -369,7 +369,8 @@ namespace MELVOTIX
             }
 
             string lang = Preferences.Get("language", "fa");
-            if (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
+            bool gregorian = lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07");
+            if (gregorian)
             {
                 dt = MyClass.ConvertToGregorianDate(App.selectedrahkesh4online.startdate);
             }
@@ -380,7 +381,7 @@ namespace MELVOTIX
 
             if (App.selectedrahkesh4online.vaziat != 0)
             {
-                if (dt == App.selectedrahkesh4online.startdate && (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07")))
+                if (dt == App.selectedrahkesh4online.startdate && gregorian)
                 {
                     dt = Localization.Instance["unknow"];
                 }
@@ -397,7 +398,7 @@ namespace MELVOTIX
             }
             lblBegin1.Text = dt;
 
-            if (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07"))
+            if (gregorian)
             {
                 dt = MyClass.ConvertToGregorianDate(App.selectedrahkesh4online.enddate);
             }
@@ -410,7 +411,7 @@ namespace MELVOTIX
             {
                 dt = Localization.Instance["unknow"];
             }
-            else if (dt == App.selectedrahkesh4online.enddate && (lang != "fa" || MyClass.vbStartsWith(App.Mobile, "07")))
+            else if (dt == App.selectedrahkesh4online.enddate && gregorian)
             {
                 dt = Localization.Instance["unknow"];
             }
