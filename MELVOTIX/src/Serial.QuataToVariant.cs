@@ -64,11 +64,11 @@ namespace MELVOTIX
                 Navigation.PushModalAsync(popp);
                 popp.cancel += delegate
                 {
-                    Thread.BeginInvokeOnMainThread(() => { popp.IsVisible = false; });
+                    Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                 };
                 popp.yes += delegate
                 {
-                    Thread.BeginInvokeOnMainThread(() => { popp.IsVisible = false; });
+                    Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                     System.Threading.Tasks.Task.Factory.StartNew(async () =>
                     {
                         var permission = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
@@ -130,7 +130,7 @@ namespace MELVOTIX
                                         Navigation.PushModalAsync(popDenied);
                                         popDenied.cancel += delegate
                                         {
-                                            Thread.BeginInvokeOnMainThread(() => { popDenied.IsVisible = false; });
+                                            Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                                             restart();
                                         };
                                         popDenied.yes += async delegate
@@ -138,7 +138,7 @@ namespace MELVOTIX
                                             Status = await Permissions.RequestAsync<Permissions.StorageWrite>();
                                             if (Status == PermissionStatus.Granted)
                                             {
-                                                Thread.BeginInvokeOnMainThread(() => { popDenied.IsVisible = false; });
+                                                Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                                                 restart();
                                             }
                                         };
@@ -189,7 +189,7 @@ namespace MELVOTIX
                                             Navigation.PushModalAsync(popDenied);
                                             popDenied.cancel += delegate
                                             {
-                                                Thread.BeginInvokeOnMainThread(() => { popDenied.IsVisible = false; });
+                                                Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                                                 restart();
                                             };
                                             popDenied.yes += async delegate
@@ -197,7 +197,7 @@ namespace MELVOTIX
                                                 Status = await Permissions.RequestAsync<Permissions.StorageWrite>();
                                                 if (Status == PermissionStatus.Granted)
                                                 {
-                                                    Thread.BeginInvokeOnMainThread(() => { popDenied.IsVisible = false; });
+                                                    Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                                                     restart();
                                                 }
                                             };
@@ -221,7 +221,7 @@ namespace MELVOTIX
                                 Navigation.PushModalAsync(popDenied);
                                 popDenied.cancel += delegate
                                 {
-                                    Thread.BeginInvokeOnMainThread(() => { popDenied.IsVisible = false; });
+                                    Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                                     restart();
                                 };
                                 popDenied.yes += async delegate
@@ -229,7 +229,7 @@ namespace MELVOTIX
                                     var perm = await Permissions.RequestAsync<Permissions.StorageWrite>();
                                     if (perm == PermissionStatus.Granted)
                                     {
-                                        Thread.BeginInvokeOnMainThread(() => { popDenied.IsVisible = false; });
+                                        Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                                         restart();
                                     }
                                 };
@@ -413,7 +413,7 @@ namespace MELVOTIX
                 Navigation.PushModalAsync(pop);
                 pop.cancel += delegate
                 {
-                    Thread.BeginInvokeOnMainThread(() => { pop.IsVisible = false; });
+                    Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                 };
                 pop.yes += async delegate
                 {
@@ -448,7 +448,7 @@ namespace MELVOTIX
                     SetAppSetting(Config.MapKey2, Config.MapKey2);
                     SetAppSetting(Config.MapKey3, Config.MapKey3);
 
-                    Thread.BeginInvokeOnMainThread(() => { pop.IsVisible = false; });
+                    Thread.BeginInvokeOnMainThread(() => { Navigation.PopModalAsync(); });
                 };
                 return true;
             });
